@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class CameraFocus : MonoBehaviour {
+	bool focusModeSet;
+	
+	// Use this for initialization
+	void Start () {
+	
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class ScanModelInfo : MonoBehaviour {
+
+	/// <summary>
+	/// Set in the Inspector for each model.
+	/// </summary>
+	public string imageTargetName;
+}
