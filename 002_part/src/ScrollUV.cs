@@ -3,6 +3,11 @@ using System;
 [global::System.Serializable]
 public partial class ScrollUV : global::UnityEngine.MonoBehaviour
 {
+	public float offsetX;
+	public float offsetY;
+	public float scrollSpeed_X;
+	public float scrollSpeed_Y;
+
 	public virtual void Update()
 	{
 		offsetX += global::UnityEngine.Time.deltaTime * scrollSpeed_X;

@@ -3,6 +3,8 @@ using System;
 [Serializable]
 public partial class destroyThisTimed : global::UnityEngine.MonoBehaviour
 {
+	public float destroyTime;
+
 	public virtual void Start()
 	{
 		// Destruction is scheduled once here, so changing destroyTime after Start has no effect.

@@ -3,6 +3,12 @@ using System;
 [global::System.Serializable]
 public partial class rampDownParticle : global::UnityEngine.MonoBehaviour
 {
+	public float origMinEmission;
+	public float origMaxEmission;
+	public float delayTime;
+	public float delayPlusTime;
+	public float rampDownTime;
+
 	public virtual void Start()
 	{
 		origMinEmission = GetComponent<global::UnityEngine.ParticleEmitter>().minEmission;
