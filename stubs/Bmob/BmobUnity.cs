@@ -61,7 +61,8 @@ namespace cn.bmob.api
         {
             var id = "ob" + (++lastId).ToString("D8");
             row["objectId"] = id;
-            row["createdAt"] = row["updatedAt"] = Now();
+            row["createdAt"] = Now();
+            row["updatedAt"] = row["createdAt"];
             Table(table).Add(row);
             return id;
         }

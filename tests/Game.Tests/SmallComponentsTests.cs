@@ -36,7 +36,7 @@ namespace Game.Tests
             shaker.psAudio.clip = AudioClip.Create("ding", 44100, 1, 44100, false);
             Host.Step();
             Assert.False(shaker.ps.isPlaying);
-            Input.acceleration = new Vector3(0, 1.5f, 0);
+            Host.SetAcceleration(new Vector3(0, 1.5f, 0));
             Host.Step();
             Assert.True(Logged("Handheld.Vibrate"));
             Assert.True(shaker.ps.isPlaying);

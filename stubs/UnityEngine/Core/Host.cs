@@ -57,6 +57,7 @@ namespace UnityEngine
         public static void Tap(KeyCode key) { Press(key); Step(); Release(key); Step(); }
         public static void SetAxis(string name, float value) { Input.axes[name] = value; }
         public static void SetMouse(Vector3 position) { Input.mousePosition = position; }
+        public static void SetAcceleration(Vector3 value) { Input.acceleration = value; }
 
         internal static void Write(string line)
         {

@@ -9,6 +9,7 @@ namespace UnityEngine
     {
         public float length { get; private set; }
         internal AudioClip(string name, float length) { this.name = name; this.length = length; }
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) { return new AudioClip(name, (float)lengthSamples / frequency); }
 
         /// <summary>A clip from a WAV file: its length is data bytes / bytes per second (other formats are not read).</summary>
         internal static AudioClip FromWav(string name, byte[] wav)
