@@ -8,7 +8,6 @@ using ZXing;
 using ZXing.QrCode;
 using System.Text;
 using System.Reflection;
-using BmobSDK;
 public class MainMenueObjManager : MonoBehaviour
 {
     #region 全局

@@ -91,4 +91,3 @@ namespace cn.bmob.json
 namespace cn.bmob.scope { internal static class Anchor { } }
 namespace cn.bmob.drawable { internal static class Anchor { } }
 namespace cn.bmob.config { internal static class Anchor { } }
-namespace BmobSDK { internal static class Anchor { } }
