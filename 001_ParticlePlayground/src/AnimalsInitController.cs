@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using com.zxing;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

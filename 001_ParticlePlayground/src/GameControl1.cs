@@ -7,7 +7,6 @@ using UnityEngine.UI;
 
 using OpenCVForUnity;
 using OpenCVForUnitySample;
-using com.google.zxing;
 
 public class GameControl1 : MonoBehaviour
 {

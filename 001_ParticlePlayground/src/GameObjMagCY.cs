@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using System.Reflection;
 using OpenCVForUnitySample;
 using OpenCVForUnity;
-using com.google.zxing;
 using LitJson;
 
 public class GameObjMagCY : MonoBehaviour {

@@ -10,7 +10,6 @@ using System;
 using DG.Tweening;
 using System.Linq;
 using LitJson;
-using HSVPicker;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
