@@ -7,9 +7,12 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>Each test starts from an empty scene, fresh PlayerPrefs and an empty log.</summary>
-    public abstract class SceneTest
+    public abstract class SceneTest : System.IDisposable
     {
         protected SceneTest() { Host.Reset(); }
+
+        /// <summary>Destroys the scene, so the scripts' OnDestroy ends the threads and sockets they opened.</summary>
+        public void Dispose() { Host.Reset(); }
 
         protected static GameObject Make(string name, GameObject parent = null, bool active = true)
         {

@@ -36,7 +36,8 @@ namespace UnityEngine
         /// <summary>Empties the scene, the log, the input and gives PlayerPrefs a fresh folder.</summary>
         public static void Reset()
         {
-            foreach (var go in roots.ToArray()) go.destroyed = true;
+            foreach (var mb in Behaviours()) Call(mb, "OnApplicationQuit");
+            foreach (var go in roots.ToArray()) DestroyNow(go);
             roots.Clear(); toDestroy.Clear(); Log.Clear(); OpenedUrls.Clear(); SceneBuilders.Clear();
             pendingScene = null; pendingLoad = null; QuitRequested = false;
             activeScene = new SceneManagement.Scene(0, SceneNames[0]);
