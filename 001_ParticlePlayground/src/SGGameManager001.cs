@@ -1864,7 +1864,7 @@ public class SGGameManager001 : MonoBehaviour {
 		void OnEnable()
 		{
             sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);
+            iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
             
 			string hostName = Dns.GetHostName();
 			IPAddress[] IpList = Dns.GetHostAddresses(hostName);

@@ -1902,7 +1902,7 @@ public class SGGameManager1 : MonoBehaviour {
         void OnEnable()
         {
             sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);
+            iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
              string name = Dns.GetHostName();
 
             IPAddress[] ipadrlist = Dns.GetHostAddresses(name);

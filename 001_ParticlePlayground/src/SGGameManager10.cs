@@ -1687,7 +1687,7 @@ public class SGGameManager10 : MonoBehaviour {
 
 		void OnEnable() {
 			sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-			iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);
+			iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
 			string hostName = Dns.GetHostName();
 			IPAddress[] address = Dns.GetHostAddresses(hostName);
 

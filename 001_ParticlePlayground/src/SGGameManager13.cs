@@ -2080,7 +2080,7 @@ public class SGGameManager13 : MonoBehaviour
 		void OnEnable()
 		{
 			sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-			iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);
+			iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
 			#region 能得到ip地址
 			string hostName=System.Net.Dns .GetHostName ();
 			IPAddress[] ipAdrList = System.Net.Dns.GetHostAddresses (hostName);

@@ -1935,7 +1935,7 @@ public class SGGameManager14 : MonoBehaviour
             //创建套接字
             sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             //创建终端
-            iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);
+            iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
             //创建发现信息
             String HostName = Dns.GetHostName();   //得到主机名
             IPAddress[] ipa = Dns.GetHostAddresses(HostName);

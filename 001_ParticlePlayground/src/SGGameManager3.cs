@@ -2215,7 +2215,7 @@ public class SGGameManager3 : MonoBehaviour
         {
             sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 
-            iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);
+            iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
             string hostname = System.Net.Dns.GetHostName();
             IPAddress[] ips = System.Net.Dns.GetHostAddresses(hostname);
             string ValidIP = string.Empty;

@@ -1532,7 +1532,7 @@ public void StartGame(){
 		public string host = "0.0.0.0";
 		void OnEnable(){
 			sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-			iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);
+			iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
 
 			string hotsName =Dns.GetHostName();
 			IPAddress[] ipAdrList = Dns.GetHostAddresses(hotsName);

@@ -2006,7 +2006,7 @@ public class SGGameManager6: MonoBehaviour {
         private void OnEnable()
         {
             sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);
+            iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
 
             string host = Dns.GetHostName();
             IPAddress[] children = Dns.GetHostAddresses(host);

@@ -1771,7 +1771,7 @@ public class SGGameManager9 : MonoBehaviour {
 
 		void OnEnable(){
 			sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-			iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);
+			iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
 			string hostName = Dns.GetHostName();    //获取本机名
 			IPAddress[] ipHostInfo = Dns.GetHostAddresses(hostName);
 			string ipStr = string.Empty;

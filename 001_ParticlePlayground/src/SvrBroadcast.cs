@@ -20,7 +20,7 @@ public class SvrBroadcast : MonoBehaviour {
 	// Use this for initialization
 	void OnEnable () {
         sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-        iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);
+        iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
         string hostName = System.Net.Dns.GetHostName();
         IPAddress[] addressList = System.Net.Dns.GetHostAddresses(hostName);
 

@@ -1,0 +1,191 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The SG (handcraft) lesson scene as the Unity scene holds it: GameObjMagSG on "GameManager" with the
+    /// lesson's manager attached (its editor test mode), the lesson's bundle and the game-UI bundle in a temporary
+    /// folder named by the saved bundle-URL JSON, and the TV webcam found by the menu.</summary>
+    public class SGScene
+    {
+        public GameObject manager, quitImg, quitBtn, cancelBtn, loadingImg, cameraLostImg, quad, targetPlane, modelCamera, jdt, effects;
+        public Animator Jdt => jdt.GetComponent<Animator>();
+        public GameObject GameUI => GameObject.Find("gameUI(Clone)");
+        public string Ui(string child) => GameUI.transform.Find(child).GetComponent<Text>().text;
+
+        static readonly string[] audio = { "zhichulai", "greatending", "daojuchufa", "shibai", "bgm", "try", "xiahu", "yidong",
+            "xtchenggong", "xttaopao", "dj_shibai", "chufa", "tiao", "xiao" };
+
+        /// <summary>Builds the scene for lesson n (bundle "AB"+n). Prefabs get an Animator, or what build puts in them;
+        /// textures are the bundle's images besides t1, t3 (the outline, transparent in its centre) and objImg.</summary>
+        public static SGScene Build<T>(int n, string[] prefabs, string[] textures = null, Action<string, GameObject> build = null) where T : MonoBehaviour
+        {
+            string dir = Path.Combine(Application.persistentDataPath, "bundles"), ab = Path.Combine(dir, "sggame" + n + "ab");
+            Directory.CreateDirectory(ab);
+            Directory.CreateDirectory(Path.Combine(dir, "sggameui"));
+            Directory.CreateDirectory(Path.Combine(dir, "sggamemagdll" + n));
+            var wav = new MemoryStream();
+            using (var w = new BinaryWriter(wav))   // 0.1 s of 16-bit mono silence at 8 kHz
+            {
+                w.Write("RIFF".ToCharArray()); w.Write(36 + 1600); w.Write("WAVEfmt ".ToCharArray()); w.Write(16);
+                w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
+                w.Write("data".ToCharArray()); w.Write(1600); w.Write(new byte[1600]);
+            }
+            foreach (var a in audio) File.WriteAllBytes(Path.Combine(ab, a + ".wav"), wav.ToArray());
+            foreach (var t in new[] { "t1", "objImg" }.Concat(textures ?? new string[0])) File.WriteAllBytes(Path.Combine(ab, t + ".png"), new Texture2D(4, 4).EncodeToPNG());
+            var outline = new Texture2D(160, 90);
+            var px = new Color32[160 * 90];
+            for (int i = 0; i < px.Length; i++) px[i] = Math.Abs(i % 160 - 80) < 40 && Math.Abs(i / 160 - 45) < 25 ? new Color32(0, 0, 0, 0) : new Color32(0, 0, 0, 255);
+            outline.SetPixels32(px);
+            File.WriteAllBytes(Path.Combine(ab, "t3.png"), outline.EncodeToPNG());
+            Func<string, string> url = b => "\"file://" + Path.Combine(dir, b) + "\"";
+            PlayerPrefs.SetString("ABJdOfStr", "{\"GAMESG\":{\"AB" + n + "\":" + url("sggame" + n + "ab") + ",\"GAMEUI\":" + url("sggameui")
+                + ",\"GameManagerScriptURL" + n + "\":" + url("sggamemagdll" + n) + "}}");
+            PlayerPrefs.SetInt("OpenedLessonNum", n);
+            PlayerPrefs.SetString("IsLetvCameraFound", "true");
+            PlayerPrefs.SetString("BroadcastAddress", "127.0.0.1");
+            foreach (var p in prefabs)
+                Host.PrefabBuilders[p] = go => { if (build != null) build(p, go); if (go.GetComponent<Animator>() == null) go.AddComponent<Animator>(); };
+            Host.PrefabBuilders["gameUI"] = GameUIPrefab;
+
+            var s = new SGScene();
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            var canvas = new GameObject("Canvas");
+            Func<string, GameObject, bool, GameObject> make = (name, parent, active) =>
+            {
+                var go = new GameObject(name);
+                if (parent != null) go.transform.SetParent(parent.transform, false);
+                go.SetActive(active);
+                return go;
+            };
+            s.quitImg = make("quitImg", canvas, false);
+            s.quitBtn = make("quitBtn", s.quitImg, true); s.quitBtn.AddComponent<Button>();
+            s.cancelBtn = make("cancelBtn", s.quitImg, true); s.cancelBtn.AddComponent<Button>();
+            s.loadingImg = make("loadingImg", canvas, true);
+            s.cameraLostImg = make("cameraLostImg", canvas, false);
+            make("tip", s.cameraLostImg, true).AddComponent<Text>();
+            var mainCamera = make("Main Camera", null, true); mainCamera.AddComponent<Camera>();
+            s.quad = make("Quad", null, true); s.quad.AddComponent<MeshRenderer>();
+            s.targetPlane = make("targetPlane", null, true); s.targetPlane.AddComponent<MeshRenderer>();
+            var mcamPlane = make("mcamPlane", null, true); mcamPlane.AddComponent<MeshRenderer>();
+            var previewPlane = make("previewPlane", null, true); previewPlane.AddComponent<MeshRenderer>();
+            var bgPlane = make("bgPlane", null, false);
+            var ocean = make("ocean", bgPlane, true);
+            make("Water 2D Material 0", ocean, true); make("oceanbg", ocean, true);
+            s.modelCamera = make("modelCamera", null, false); s.modelCamera.AddComponent<Camera>(); s.modelCamera.AddComponent<AudioSource>();
+            s.jdt = make("jdtModel", null, true); s.jdt.AddComponent<Animator>(); s.jdt.AddComponent<AudioSource>();
+            s.effects = make("effects", null, true);
+            var sounds = make("Audio", null, true);
+
+            s.manager = make("GameManager", null, true);
+            var mag = s.manager.AddComponent<GameObjMagSG>();
+            mag.isAddedSptToTest = true;
+            mag.effectAS1 = sounds.AddComponent<AudioSource>(); mag.effectAS2 = sounds.AddComponent<AudioSource>();
+            mag.effectAS3 = sounds.AddComponent<AudioSource>(); mag.effectAS4 = sounds.AddComponent<AudioSource>();
+            mag.bgmAS = sounds.AddComponent<AudioSource>();
+            mag.quitImg = s.quitImg; mag.quitBtn = s.quitBtn; mag.cancelBtn = s.cancelBtn;
+            mag.modelCamera = s.modelCamera; mag.mcamPlane = mcamPlane; mag.bgPlane = bgPlane; mag.previewPlane = previewPlane;
+            mag.mainCamera = mainCamera; mag.targetPlane = s.targetPlane; mag.Quad = s.quad; mag.jdtModel = s.jdt;
+            mag.smkModel = make("smkModel", null, false); mag.loadingImg = s.loadingImg; mag.cameraLostImg = s.cameraLostImg;
+            mag.effect1 = make("effect1", s.effects, false); mag.effect2 = make("effect2", s.effects, false);
+            mag.effect3 = make("effect3", s.effects, false); mag.effect4 = make("effect4", s.effects, false);
+            s.manager.AddComponent<T>();
+            return s;
+        }
+
+        static void GameUIPrefab(GameObject ui)
+        {
+            Func<string, GameObject, GameObject> child = (name, parent) =>
+            {
+                var go = GameObject.CreateAsset(name);
+                go.transform.SetParent(parent.transform, false);
+                return go;
+            };
+            child("winImg", ui).SetActive(false);
+            child("timeSlider", ui).AddComponent<Slider>();
+            child("rightTopImg", ui);
+            foreach (var t in new[] { "pointText", "scoreText" }) child(t, ui).AddComponent<Text>();
+            foreach (var b in new[] { "win_quite", "win_again" }) child(b, ui).AddComponent<Button>();
+            foreach (var i in new[] { "objectImg", "objImg" }) child(i, ui).AddComponent<Image>();
+            var score = child("score", ui);
+            for (int i = 0; i < 5; i++) child("star" + i, score).SetActive(false);
+        }
+
+        /// <summary>A 160x120 webcam frame (bottom-up) of white paper with a 20x20 blob of the colour in its centre.</summary>
+        public static Color32[] Frame(Color32 blob)
+        {
+            var px = new Color32[160 * 120];
+            for (int i = 0; i < px.Length; i++) px[i] = Math.Abs(i % 160 - 80) < 10 && Math.Abs(i / 160 - 60) < 10 ? blob : new Color32(255, 255, 255, 255);
+            return px;
+        }
+
+        /// <summary>Loads the lesson, shows the coloured craft until the progress model is "found", then plays "over"
+        /// and the model's intro state as the missing controllers would; returns once the mini-game runs.</summary>
+        public void ScanAndIntro(Color32 colour, Func<GameObject> model, params string[] intro)
+        {
+            Host.SetWebCamFrame(Frame(new Color32(255, 255, 255, 255)), 160, 120);
+            Host.Step(80);
+            File.WriteAllLines("/tmp/sglog.txt", Host.Log.Concat(new[] { "loading " + loadingImg.activeSelf + " found " + Jdt.GetBool("found") }));
+            Assert.False(loadingImg.activeSelf);
+            Assert.False(Jdt.GetBool("found"));
+            Host.SetWebCamFrame(Frame(colour), 160, 120);
+            Host.Step(15);
+            Assert.True(Jdt.GetBool("found"));
+            Jdt.HostSetState("over");
+            Host.Step();
+            Assert.False(targetPlane.activeSelf);
+            Host.Run(1.1f);
+            Assert.True(model().activeInHierarchy);
+            foreach (var state in intro)
+            {
+                model().GetComponent<Animator>().HostSetState(state);
+                Host.Step(5);
+            }
+            Assert.True(GameUI.activeSelf);
+        }
+
+        /// <summary>Esc opens the quit page; its quit button goes back to the lesson list ("LevelSG").</summary>
+        public void QuitPage()
+        {
+            Host.Tap(KeyCode.Escape);
+            Assert.True(quitImg.activeSelf);
+            Assert.Equal(cancelBtn, EventSystem.current.currentSelectedGameObject);
+            quitBtn.GetComponent<Button>().onClick.Invoke();
+            Host.Step(3);
+            Assert.Equal("LevelSG", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        }
+    }
+
+    public class SGLessonTests : SceneTest
+    {
+        static readonly Color32 Orange = new Color32(255, 128, 0, 255);
+
+        // Lessons 001 and 1: the fish swims up/down to catch the small fish that come in from the right.
+        static void FishLesson<T>(int n, string model, string smallFish, Func<T, GameObject> modelOf) where T : MonoBehaviour
+        {
+            var s = SGScene.Build<T>(n, new[] { model, "BackGround", smallFish });
+            var sg = s.manager.GetComponent<T>();
+            s.ScanAndIntro(Orange, () => modelOf(sg), "bianshentiaoqi", "luoruhaiyang", "yidong");
+            Host.Run(3.1f);
+            var fish = GameObject.Find(smallFish + "(Clone)(Clone)");
+            var key = fish.transform.localPosition.y > 0 ? KeyCode.UpArrow : KeyCode.DownArrow;
+            Host.Press(key);
+            Host.Run(0.5f);
+            Host.Release(key);
+            Host.Run(5f);
+            Assert.Equal("1", s.Ui("pointText"));
+            s.QuitPage();
+        }
+
+        [Fact]
+        public void C001_Gongji() { FishLesson<SGGameManager001>(100, "gjgj_1115", "gjgj_x1", sg => sg.model); }
+
+        [Fact]
+        public void C01_BigFish() { FishLesson<SGGameManager1>(1, "BigFish", "SmallFish", sg => sg.model); }
+    }
+}
