@@ -163,7 +163,7 @@ namespace Game.Tests
 
     public class SGLessonTests : SceneTest
     {
-        static readonly Color32 Orange = new Color32(255, 128, 0, 255);
+        static readonly Color32 Orange = new Color32(255, 128, 0, 255), Green = new Color32(40, 220, 100, 255);
 
         // Lessons 001 and 1: the fish swims up/down to catch the small fish that come in from the right.
         static void FishLesson<T>(int n, string model, string smallFish, Func<T, GameObject> modelOf) where T : MonoBehaviour
@@ -187,5 +187,17 @@ namespace Game.Tests
 
         [Fact]
         public void C01_BigFish() { FishLesson<SGGameManager1>(1, "BigFish", "SmallFish", sg => sg.model); }
+
+        [Fact]
+        public void C02_Snake()
+        {
+            var s = SGScene.Build<SGGameManager2>(2, new[] { "she_0929", "she_x" });
+            var sg = s.manager.GetComponent<SGGameManager2>();
+            s.ScanAndIntro(Green, () => sg.model, "youdong");
+            Host.Tap(KeyCode.LeftArrow);   // the snake waits by the left thief, who is caught on his way down
+            Host.Run(13f);
+            Assert.Equal("1", s.Ui("pointText"));
+            s.QuitPage();
+        }
     }
 }
