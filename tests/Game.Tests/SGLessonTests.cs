@@ -21,7 +21,8 @@ namespace Game.Tests
         static readonly string[] audio = { "zhichulai", "greatending", "daojuchufa", "shibai", "bgm", "try", "xiahu", "yidong",
             "xtchenggong", "xttaopao", "dj_shibai", "chufa", "tiao", "xiao" };
 
-        /// <summary>Builds the scene for lesson n (bundle "AB"+n). Prefabs get an Animator, or what build puts in them;
+        /// <summary>Builds the scene for lesson n (bundle "AB"+n). Prefabs face the camera (turned 180 degrees, which
+        /// the scripts' Translate directions assume) and get an Animator, besides what build puts in them;
         /// textures are the bundle's images besides t1, t3 (the outline, transparent in its centre) and objImg.</summary>
         public static SGScene Build<T>(int n, string[] prefabs, string[] textures = null, Action<string, GameObject> build = null) where T : MonoBehaviour
         {
@@ -50,7 +51,12 @@ namespace Game.Tests
             PlayerPrefs.SetString("IsLetvCameraFound", "true");
             PlayerPrefs.SetString("BroadcastAddress", "127.0.0.1");
             foreach (var p in prefabs)
-                Host.PrefabBuilders[p] = go => { if (build != null) build(p, go); if (go.GetComponent<Animator>() == null) go.AddComponent<Animator>(); };
+                Host.PrefabBuilders[p] = go =>
+                {
+                    go.transform.localEulerAngles = new Vector3(0, 180, 0);
+                    if (build != null) build(p, go);
+                    if (go.GetComponent<Animator>() == null) go.AddComponent<Animator>();
+                };
             Host.PrefabBuilders["gameUI"] = GameUIPrefab;
 
             var s = new SGScene();
@@ -163,7 +169,7 @@ namespace Game.Tests
 
     public class SGLessonTests : SceneTest
     {
-        static readonly Color32 Orange = new Color32(255, 128, 0, 255), Green = new Color32(40, 220, 100, 255);
+        static readonly Color32 Orange = new Color32(255, 128, 0, 255), Green = new Color32(40, 220, 100, 255), Yellow = new Color32(255, 255, 100, 255);
 
         // Lessons 001 and 1: the fish swims up/down to catch the small fish that come in from the right.
         static void FishLesson<T>(int n, string model, string smallFish, Func<T, GameObject> modelOf) where T : MonoBehaviour
@@ -196,6 +202,19 @@ namespace Game.Tests
             s.ScanAndIntro(Green, () => sg.model, "youdong");
             Host.Tap(KeyCode.LeftArrow);   // the snake waits by the left thief, who is caught on his way down
             Host.Run(13f);
+            Assert.Equal("1", s.Ui("pointText"));
+            s.QuitPage();
+        }
+
+        [Fact]
+        public void C03_Thieves()
+        {
+            var s = SGScene.Build<SGGameManager3>(3, new[] { "zy_0929", "zy_x1" });
+            var sg = s.manager.GetComponent<SGGameManager3>();
+            s.ScanAndIntro(Yellow, () => sg.model, "youdong");
+            Host.Run(2.5f);                // the thieves walk in from both sides
+            Host.Tap(KeyCode.LeftArrow);   // the model turns to the left one, who flees
+            Host.Run(1f);
             Assert.Equal("1", s.Ui("pointText"));
             s.QuitPage();
         }
