@@ -218,5 +218,20 @@ namespace Game.Tests
             Assert.Equal("1", s.Ui("pointText"));
             s.QuitPage();
         }
+
+        [Fact]
+        public void C04_Thieves()
+        {
+            var s = SGScene.Build<SGGameManager4>(4, new[] { "ggj_1010", "ggj_x1" },
+                build: (name, go) => { if (name == "ggj_x1") go.transform.localEulerAngles = Vector3.zero; });   // thieves run sideways
+            var sg = s.manager.GetComponent<SGGameManager4>();
+            s.ScanAndIntro(Yellow, () => sg.model, "youdong");
+            var thief = s.manager.GetComponent<SGGameManager4.GameControl>().xtModel_l;
+            for (int i = 0; i < 600 && Mathf.Abs(thief.transform.localPosition.x) < 0.05f; i++) Host.Step();
+            Host.Tap(KeyCode.LeftArrow);   // the left thief runs out from the middle; the model goes after him
+            Host.Run(1f);
+            Assert.Equal("1", s.Ui("pointText"));
+            s.QuitPage();
+        }
     }
 }
