@@ -233,5 +233,26 @@ namespace Game.Tests
             Assert.Equal("1", s.Ui("pointText"));
             s.QuitPage();
         }
+
+        [Fact]
+        public void C05_CatBreakout()
+        {
+            var s = SGScene.Build<SGGameManager5>(5, new[] { "Cat", "Ball", "Mouse", "catBgtPlane", "M_Group" }, build: (name, go) =>
+            {
+                if (name == "Ball") { go.AddComponent<Rigidbody>(); go.AddComponent<SphereCollider>(); }
+                if (name == "Mouse") go.AddComponent<BoxCollider>();
+            });
+            var sg = s.manager.GetComponent<SGGameManager5>();
+            s.ScanAndIntro(Yellow, () => sg.model, "youdong");
+            Assert.Equal(32, sg.mouse_group.transform.childCount);
+            Host.Tap(KeyCode.LeftArrow);   // the first press kicks the ball off the cat paddle
+            Assert.True(sg.ball.GetComponent<Rigidbody>().velocity.y > 0);
+            // The stand-in simulates no physics: deliver the ball's hit on a mouse as the engine would.
+            sg.ball.SendMessage("OnTriggerEnter", sg.mouse_group.transform.GetChild(0).GetComponent<Collider>());
+            Host.Run(1.1f);
+            Assert.Equal("1", s.Ui("pointText"));
+            Assert.Equal(31, sg.mouse_group.transform.childCount);
+            s.QuitPage();
+        }
     }
 }
