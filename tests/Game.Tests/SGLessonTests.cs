@@ -169,7 +169,8 @@ namespace Game.Tests
 
     public class SGLessonTests : SceneTest
     {
-        static readonly Color32 Orange = new Color32(255, 128, 0, 255), Green = new Color32(40, 220, 100, 255), Yellow = new Color32(255, 255, 100, 255);
+        static readonly Color32 Orange = new Color32(255, 128, 0, 255), Green = new Color32(40, 220, 100, 255), Yellow = new Color32(255, 255, 100, 255),
+            Blue = new Color32(0, 80, 255, 255);
 
         // Lessons 001 and 1: the fish swims up/down to catch the small fish that come in from the right.
         static void FishLesson<T>(int n, string model, string smallFish, Func<T, GameObject> modelOf) where T : MonoBehaviour
@@ -252,6 +253,24 @@ namespace Game.Tests
             Host.Run(1.1f);
             Assert.Equal("1", s.Ui("pointText"));
             Assert.Equal(31, sg.mouse_group.transform.childCount);
+            s.QuitPage();
+        }
+
+        [Fact]
+        public void C06_ElephantSpray()
+        {
+            var s = SGScene.Build<SGGameManager6>(6, new[] { "dx_1020", "dandan" });
+            var sg = s.manager.GetComponent<SGGameManager6>();
+            s.ScanAndIntro(Blue, () => sg.model, "yidong");
+            Host.Run(2.5f);                // the dandans walk in from both edges
+            Assert.True(sg.dandan_Left.transform.localPosition.x > -0.43f);
+            sg.dandan_Left.GetComponent<Animator>().HostSetState("yidong0");
+            Host.Tap(KeyCode.LeftArrow);   // the elephant turns left and sprays
+            var elephant = sg.model.GetComponent<Animator>();
+            Assert.True(elephant.GetBool("chufa"));
+            elephant.HostSetState("chufa");
+            Host.Step(2);
+            Assert.Equal("1", s.Ui("pointText"));
             s.QuitPage();
         }
     }
