@@ -273,5 +273,19 @@ namespace Game.Tests
             Assert.Equal("1", s.Ui("pointText"));
             s.QuitPage();
         }
+
+        [Fact]
+        public void C07_ClimbingThieves()
+        {
+            var s = SGScene.Build<SGGameManager7>(7, new[] { "model1", "model2" });
+            var sg = s.manager.GetComponent<SGGameManager7>();
+            s.ScanAndIntro(Blue, () => sg.model, "youdong");
+            var thief = s.manager.GetComponent<SGGameManager7.GameControl>().xtModel_l;
+            for (int i = 0; i < 600 && thief.transform.localPosition.y < -0.75f; i++) Host.Step();
+            Host.Tap(KeyCode.LeftArrow);   // the left thief climbs up from his corner; the model turns to him
+            Host.Run(1f);
+            Assert.Equal("1", s.Ui("pointText"));
+            s.QuitPage();
+        }
     }
 }
