@@ -287,5 +287,35 @@ namespace Game.Tests
             Assert.Equal("1", s.Ui("pointText"));
             s.QuitPage();
         }
+
+        [Fact]
+        public void C08_MedalRunner()
+        {
+            const string foot = "feng1:dan2:di6ji_xyx1:dan1:dan1:p1:dgt";
+            var s = SGScene.Build<SGGameManager8>(8, new[] { "xz_1023", "dimian", "xz_group1", "xz_group2", "Background", "xunzhang" }, build: (name, go) =>
+            {
+                if (name != "xz_1023") return;
+                var node = go;
+                foreach (var n in new[] { "feng1", "dan2", "di6ji_xyx1", foot })
+                {
+                    var child = GameObject.CreateAsset(n);
+                    child.transform.SetParent(node.transform, false);
+                    node = child;
+                }
+                node.AddComponent<BoxCollider>();
+            });
+            var sg = s.manager.GetComponent<SGGameManager8>();
+            s.ScanAndIntro(Orange, () => sg.model, "yidong");
+            Host.Tap(KeyCode.Space);       // the hero jumps
+            Assert.True(sg.model.GetComponent<Animator>().GetBool("chufa"));
+            Host.Run(2f);                  // a medal drops onto the ground
+            var medal = sg.Ground.GetComponentsInChildren<Transform>().First(t => t.name.StartsWith("xunzhang")).gameObject;
+            // The stand-in simulates no physics: deliver the hero's touch of the medal as the engine would.
+            var heroFoot = sg.model.GetComponentsInChildren<Collider>().Single(c => c.name == foot);
+            medal.SendMessage("OnTriggerEnter", heroFoot);
+            Host.Step();
+            Assert.Equal("1", s.Ui("pointText"));
+            s.QuitPage();
+        }
     }
 }
