@@ -317,5 +317,32 @@ namespace Game.Tests
             Assert.Equal("1", s.Ui("pointText"));
             s.QuitPage();
         }
+
+        [Fact]
+        public void C09_WatchNumbers()
+        {
+            UnityEngine.Random.InitState(9);
+            PlayerPrefs.SetString("IsMelritraCameraFound", "true");   // the camera check lesson 9 reads (lesson 14 writes it)
+            var faces = Enumerable.Range(1, 12).Select(i => "shoub_s" + i).ToArray();
+            var s = SGScene.Build<SGGameManager9>(9, new[] { "Watch", "Born", "BackGround", "Number" }, faces, (name, go) =>
+            {
+                var face = GameObject.CreateAsset(name == "Watch" ? "pPlane184" : "pPlane186");
+                face.AddComponent<MeshRenderer>();
+                face.transform.SetParent(go.transform, false);
+            });
+            var sg = s.manager.GetComponent<SGGameManager9>();
+            s.ScanAndIntro(Yellow, () => sg.model, "tanshuzi");
+            Host.Run(2f);                  // the first number falls from one of the five columns
+            var number = sg.Born.GetComponentInChildren<SGGameManager9.NumberControl>();
+            Assert.Equal(sg.model.GetComponent<SGGameManager9.WatchControl>().render.material.mainTexture,
+                number.transform.Find("pPlane186").GetComponent<Renderer>().material.mainTexture);
+            var key = number.transform.position.x > sg.model.transform.position.x ? KeyCode.RightArrow : KeyCode.LeftArrow;
+            Host.Press(key);               // the watch goes under it
+            for (int i = 0; i < 200 && Mathf.Abs(number.transform.position.x - sg.model.transform.position.x) > 0.005f; i++) Host.Step();
+            Host.Release(key);
+            for (int i = 0; i < 400 && !number.is_chufa; i++) Host.Step();
+            Assert.Equal("1", s.Ui("pointText"));
+            s.QuitPage();
+        }
     }
 }
