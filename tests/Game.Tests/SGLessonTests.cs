@@ -344,5 +344,29 @@ namespace Game.Tests
             Assert.Equal("1", s.Ui("pointText"));
             s.QuitPage();
         }
+
+        [Fact]
+        public void C10_Necklace()
+        {
+            UnityEngine.Random.InitState(1);
+            var beads = new[] { "xl_zhuzi0", "xl_zhuzi1", "xl_zhuzi2", "xl_zhuzi3", "xl_zhuzi5" };
+            var s = SGScene.Build<SGGameManager10>(10, new[] { "Rope", "Born", "BackGround", "Bead" }, beads,
+                (name, go) => { if (name == "Bead") go.AddComponent<MeshRenderer>(); });
+            var sg = s.manager.GetComponent<SGGameManager10>();
+            // Lesson 10 converts with the _FULL hue scale (0-255), so its "orange" window takes in green.
+            s.ScanAndIntro(new Color32(60, 200, 60, 255), () => sg.model, "yidong");
+            Host.Run(2f);                  // the first bead comes in on one of three lanes
+            var bead = sg.Born.GetComponentInChildren<SGGameManager10.BeadControl>();
+            Assert.Equal(sg.randomMat.mainTexture, bead.GetComponent<MeshRenderer>().material.mainTexture);
+            float lane = bead.transform.position.y - 0.08f;
+            Assert.True(Mathf.Abs(lane - sg.model.transform.position.y) > 0.04f);   // not the necklace's own lane
+            var key = lane > sg.model.transform.position.y ? KeyCode.UpArrow : KeyCode.DownArrow;
+            Host.Press(key);               // the necklace goes to its lane
+            for (int i = 0; i < 100 && Mathf.Abs(lane - sg.model.transform.position.y) > 0.004f; i++) Host.Step();
+            Host.Release(key);
+            Host.Run(3f);
+            Assert.Equal("1", s.Ui("pointText"));
+            s.QuitPage();
+        }
     }
 }

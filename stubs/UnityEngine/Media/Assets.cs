@@ -126,6 +126,8 @@ namespace UnityEngine
                     sprite.name = name;
                     return sprite;
                 }
+                // A bundle's material stands as the image it shows.
+                if (type == typeof(Material)) return new Material(Shader.Find("Standard")) { name = name, mainTexture = Image(name, data) };
                 return type.IsAssignableFrom(typeof(Texture2D)) ? Image(name, data) : null;
             }
             if (ext == ".wav") return type.IsAssignableFrom(typeof(AudioClip)) ? AudioClip.FromWav(name, data) : null;
