@@ -336,6 +336,7 @@ namespace Game.Tests
             var number = sg.Born.GetComponentInChildren<SGGameManager9.NumberControl>();
             Assert.Equal(sg.model.GetComponent<SGGameManager9.WatchControl>().render.material.mainTexture,
                 number.transform.Find("pPlane186").GetComponent<Renderer>().material.mainTexture);
+            Assert.True(Mathf.Abs(number.transform.position.x - sg.model.transform.position.x) > 0.035f);   // not above the watch
             var key = number.transform.position.x > sg.model.transform.position.x ? KeyCode.RightArrow : KeyCode.LeftArrow;
             Host.Press(key);               // the watch goes under it
             for (int i = 0; i < 200 && Mathf.Abs(number.transform.position.x - sg.model.transform.position.x) > 0.005f; i++) Host.Step();
