@@ -369,5 +369,36 @@ namespace Game.Tests
             Assert.Equal("1", s.Ui("pointText"));
             s.QuitPage();
         }
+
+        [Fact]
+        public void C11_TigerStones()
+        {
+            var s = SGScene.Build<SGGameManager11>(11, new[] { "lhmj_1031", "lhmj_x1", "lhmj_x3", "Background", "CreatStoue" }, build: (name, go) =>
+            {
+                if (name == "lhmj_x1") go.AddComponent<BoxCollider>();
+                if (name != "lhmj_x3") return;
+                go.AddComponent<Animator>().HostSetState("fly");   // the skill's clip plays from the start
+                var hit = GameObject.CreateAsset("pPlane230");
+                hit.AddComponent<BoxCollider>();
+                hit.transform.SetParent(go.transform, false);
+            });
+            var sg = s.manager.GetComponent<SGGameManager11>();
+            s.ScanAndIntro(Orange, () => sg.model, "yidong");
+            Host.Press(KeyCode.LeftArrow);   // the tiger goes one column to the left
+            Host.Step(10);
+            Host.Release(KeyCode.LeftArrow);
+            float x = sg.model.transform.localPosition.x;
+            Assert.Equal(-0.1f, x, 3);
+            Func<string, float, Component> near = (prefix, dx) => sg.modelCamera.GetComponentsInChildren<Transform>()
+                .FirstOrDefault(t => t.name.StartsWith(prefix + "(Clone)(Clone)") && Mathf.Abs(t.localPosition.x - x) < dx);
+            Component stone = null;
+            for (int i = 0; i < 500 && stone == null; i++) { Host.Step(); stone = near("lhmj_x1", 0.01f); }
+            // The stand-in simulates no physics: deliver the hit of the tiger's skill on the stone as the engine would.
+            stone.SendMessage("OnTriggerEnter", near("lhmj_x3", 0.01f).transform.Find("pPlane230").GetComponent<Collider>());
+            Host.Step();
+            Assert.Equal("1", s.Ui("pointText"));
+            Assert.True(stone.GetComponent<Animator>().GetBool("stone_broken"));
+            s.QuitPage();
+        }
     }
 }
