@@ -400,5 +400,33 @@ namespace Game.Tests
             Assert.True(stone.GetComponent<Animator>().GetBool("stone_broken"));
             s.QuitPage();
         }
+
+        [Fact]
+        public void C12_WitchCandy()
+        {
+            UnityEngine.Random.InitState(12);
+            var candies = new[] { "nglz_tang1", "nglz_tang2", "nglz_tang3", "nglz_tang4", "nglz_tang5", "shi" };
+            var s = SGScene.Build<SGGameManager12>(12, new[] { "Model", "Witch", "BackGround", "Candy" }, candies, (name, go) =>
+            {
+                if (name != "Candy") return;
+                var face = GameObject.CreateAsset("pPlane240");
+                face.AddComponent<MeshRenderer>();
+                face.transform.SetParent(go.transform, false);
+            });
+            var sg = s.manager.GetComponent<SGGameManager12>();
+            s.ScanAndIntro(Blue, () => sg.model, "yidong");
+            Host.Run(2f);                  // the witch drops the first candy
+            var candy = sg.modelCamera.GetComponentInChildren<SGGameManager12.CandyControl>();
+            Assert.NotEqual("shi", candy.transform.Find("pPlane240").GetComponent<Renderer>().material.mainTexture.name);
+            float dx = candy.transform.localPosition.x - sg.model.transform.localPosition.x;
+            Assert.True(Mathf.Abs(dx) > 0.045f);   // not above the child
+            var key = dx > 0 ? KeyCode.RightArrow : KeyCode.LeftArrow;
+            Host.Press(key);
+            for (int i = 0; i < 100 && Mathf.Abs(candy.transform.localPosition.x - sg.model.transform.localPosition.x) > 0.01f; i++) Host.Step();
+            Host.Release(key);
+            for (int i = 0; i < 200 && !candy.is_chufa; i++) Host.Step();
+            Assert.Equal("1", s.Ui("pointText"));
+            s.QuitPage();
+        }
     }
 }
