@@ -428,5 +428,19 @@ namespace Game.Tests
             Assert.Equal("1", s.Ui("pointText"));
             s.QuitPage();
         }
+
+        [Fact]
+        public void C13_Thieves()
+        {
+            var s = SGScene.Build<SGGameManager13>(13, new[] { "xgj_0927", "xgj_x1" });
+            var sg = s.manager.GetComponent<SGGameManager13>();
+            s.ScanAndIntro(Orange, () => sg.model, "youdong");
+            var thief = s.manager.GetComponent<SGGameManager13.GameControl>().xtModel_r;
+            for (int i = 0; i < 600 && thief.transform.localPosition.x > -0.07f; i++) Host.Step();
+            Host.Tap(KeyCode.LeftArrow);   // the thief on the left runs off; the model turns to him
+            Host.Run(1f);
+            Assert.Equal("1", s.Ui("pointText"));
+            s.QuitPage();
+        }
     }
 }
