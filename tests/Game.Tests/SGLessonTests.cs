@@ -170,7 +170,7 @@ namespace Game.Tests
     public class SGLessonTests : SceneTest
     {
         static readonly Color32 Orange = new Color32(255, 128, 0, 255), Green = new Color32(40, 220, 100, 255), Yellow = new Color32(255, 255, 100, 255),
-            Blue = new Color32(0, 80, 255, 255);
+            Blue = new Color32(0, 80, 255, 255), Red = new Color32(220, 30, 40, 255);
 
         // Lessons 001 and 1: the fish swims up/down to catch the small fish that come in from the right.
         static void FishLesson<T>(int n, string model, string smallFish, Func<T, GameObject> modelOf) where T : MonoBehaviour
@@ -440,6 +440,27 @@ namespace Game.Tests
             Host.Tap(KeyCode.LeftArrow);   // the thief on the left runs off; the model turns to him
             Host.Run(1f);
             Assert.Equal("1", s.Ui("pointText"));
+            s.QuitPage();
+        }
+
+        [Fact]
+        public void C14_BearIceLollies()
+        {
+            UnityEngine.Random.InitState(14);
+            var s = SGScene.Build<SGGameManager14>(14, new[] { "bbang_1011", "bbang_x2", "BackGround", "bbang_x1" });
+            var sg = s.manager.GetComponent<SGGameManager14>();
+            s.ScanAndIntro(Red, () => sg.model, "yidong");
+            Host.Run(2f);                  // the first ice lolly falls
+            var ice = sg.modelCamera.GetComponentInChildren<SGGameManager14.IceController>();
+            float dx = ice.transform.localPosition.x - sg.model.transform.localPosition.x;
+            Assert.True(Mathf.Abs(dx) > 0.045f);   // not above the catcher
+            var key = dx > 0 ? KeyCode.RightArrow : KeyCode.LeftArrow;
+            Host.Press(key);
+            for (int i = 0; i < 100 && Mathf.Abs(ice.transform.localPosition.x - sg.model.transform.localPosition.x) > 0.01f; i++) Host.Step();
+            Host.Release(key);
+            for (int i = 0; i < 400 && s.Ui("pointText") == "0"; i++) Host.Step();
+            Assert.Equal("1", s.Ui("pointText"));
+            Assert.True(sg.Bear.GetComponent<Animator>().GetBool("eat"));
             s.QuitPage();
         }
     }
