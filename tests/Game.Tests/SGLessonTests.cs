@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -462,6 +465,59 @@ namespace Game.Tests
             Assert.Equal("1", s.Ui("pointText"));
             Assert.True(sg.Bear.GetComponent<Animator>().GetBool("eat"));
             s.QuitPage();
+        }
+
+        // The phone app's framing, both ways: int32 length, int32 type (0 image, 1 text), payload.
+        static void Send(NetworkStream net, int type, byte[] payload)
+        {
+            net.Write(BitConverter.GetBytes(payload.Length), 0, 4);
+            net.Write(BitConverter.GetBytes(type), 0, 4);
+            net.Write(payload, 0, payload.Length);
+        }
+
+        static string ReadText(NetworkStream net)
+        {
+            var head = new byte[8];
+            for (int n = 0; n < 8;) n += net.Read(head, n, 8 - n);
+            var data = new byte[BitConverter.ToInt32(head, 0)];
+            for (int n = 0; n < data.Length;) n += net.Read(data, n, data.Length - n);
+            Assert.Equal(1, BitConverter.ToInt32(head, 4));
+            return Encoding.ASCII.GetString(data);
+        }
+
+        [Fact]
+        public void C50_PhoneCamera()
+        {
+            using (var beacon = new UdpClient(new IPEndPoint(IPAddress.Loopback, 9050)))
+            {
+                var s = SGScene.Build<SGGameManager1>(1, new[] { "BigFish", "BackGround", "SmallFish" });
+                var sg = s.manager.GetComponent<SGGameManager1>();
+                Host.Step(80);                 // no TV camera: the lesson waits for the phone
+                Assert.True(s.cameraLostImg.activeSelf);
+                beacon.Client.ReceiveTimeout = 5000;
+                var from = new IPEndPoint(IPAddress.Any, 0);
+                Assert.Contains("*DeviceName:*", Encoding.UTF8.GetString(beacon.Receive(ref from)));
+                using (var phone = new TcpClient())
+                {
+                    phone.Connect(IPAddress.Loopback, 8885);
+                    var net = phone.GetStream();
+                    net.ReadTimeout = 5000;
+                    for (int i = 0; i < 50 && !sg.camServer.clientConnected; i++) { System.Threading.Thread.Sleep(10); Host.Step(); }
+                    Assert.Equal("ServerAccept", ReadText(net));
+                    Send(net, 1, Encoding.ASCII.GetBytes("ClientReady"));
+                    Host.Step(2);
+                    Assert.Equal("ServerReady", ReadText(net));
+                    Assert.Equal("get texture", ReadText(net));
+                    var frame = new Texture2D(160, 120);
+                    frame.SetPixels32(SGScene.Frame(Orange));
+                    for (int i = 0; i < 15; i++) { Send(net, 0, frame.EncodeToPNG()); Host.Step(); }
+                    Assert.False(s.cameraLostImg.activeSelf);
+                    var shown = s.quad.GetComponent<MeshRenderer>().material.mainTexture;
+                    Assert.Same(sg.camServer.texture, shown);
+                    Assert.Equal(160, shown.width);
+                    Assert.True(s.Jdt.GetBool("found"));   // the phone's picture is scanned like the TV camera's
+                }
+            }
         }
     }
 }
