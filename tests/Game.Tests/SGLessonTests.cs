@@ -139,7 +139,6 @@ namespace Game.Tests
         {
             Host.SetWebCamFrame(Frame(new Color32(255, 255, 255, 255)), 160, 120);
             Host.Step(80);
-            File.WriteAllLines("/tmp/sglog.txt", Host.Log.Concat(new[] { "loading " + loadingImg.activeSelf + " found " + Jdt.GetBool("found") }));
             Assert.False(loadingImg.activeSelf);
             Assert.False(Jdt.GetBool("found"));
             Host.SetWebCamFrame(Frame(colour), 160, 120);
@@ -518,6 +517,36 @@ namespace Game.Tests
                     Assert.True(s.Jdt.GetBool("found"));   // the phone's picture is scanned like the TV camera's
                 }
             }
+        }
+
+        [Fact]
+        public void J10_GameControl1()
+        {
+            var camera = Make("modelCamera");
+            Func<string, Vector3, GameObject> figure = (name, at) =>
+            {
+                var go = Make(name, camera);
+                go.AddComponent<Animator>();
+                go.transform.localPosition = at;
+                go.transform.localEulerAngles = new Vector3(0, 180, 0);   // facing the camera
+                return go;
+            };
+            var game = Make<GameControl1>("GameManager");
+            game.modelCamera = camera;
+            game.model = figure("model", new Vector3(0, -0.3f, 1.97f));
+            game.xtModel = figure("thief", new Vector3(-1, -0.3f, 1.97f));
+            Host.Run(5f);                  // both thieves sneak in towards the middle
+            Assert.InRange(game.xtModel_r.transform.localPosition.x, 0.7f, 0.8f);
+            Host.Tap(KeyCode.LeftArrow);   // the model runs left and finds the left thief
+            Host.Run(1.5f);
+            Assert.InRange(game.model.transform.localPosition.x, -0.31f, -0.29f);
+            Assert.True(game.model.GetComponent<Animator>().GetBool("fanyin"));
+            var thief = game.xtModel_l.GetComponent<Animator>();
+            Assert.True(thief.GetBool("taozou"));
+            Assert.False(game.xtModel_r.GetComponent<Animator>().GetBool("taozou"));
+            thief.HostSetState("taozou");  // he runs away, then starts again from his corner
+            Host.Run(1f);
+            Assert.Equal(-1f, game.xtModel_l.transform.localPosition.x, 3);
         }
     }
 }
