@@ -501,20 +501,24 @@ namespace Game.Tests
                     phone.Connect(IPAddress.Loopback, 8885);
                     var net = phone.GetStream();
                     net.ReadTimeout = 5000;
-                    for (int i = 0; i < 50 && !sg.camServer.clientConnected; i++) { System.Threading.Thread.Sleep(10); Host.Step(); }
+                    // The server reads what has arrived once a frame: give the loopback real time between frames.
+                    Action<Func<bool>> stepUntil = done => { for (int i = 0; i < 200 && !done(); i++) { System.Threading.Thread.Sleep(5); Host.Step(); } };
+                    stepUntil(() => net.DataAvailable);
                     Assert.Equal("ServerAccept", ReadText(net));
                     Send(net, 1, Encoding.ASCII.GetBytes("ClientReady"));
-                    Host.Step(2);
+                    stepUntil(() => net.DataAvailable);
                     Assert.Equal("ServerReady", ReadText(net));
                     Assert.Equal("get texture", ReadText(net));
                     var frame = new Texture2D(160, 120);
                     frame.SetPixels32(SGScene.Frame(Orange));
-                    for (int i = 0; i < 15; i++) { Send(net, 0, frame.EncodeToPNG()); Host.Step(); }
+                    var png = frame.EncodeToPNG();
+                    stepUntil(() => { Send(net, 0, png); return s.Jdt.GetBool("found"); });   // the phone streams its camera
                     Assert.False(s.cameraLostImg.activeSelf);
                     var shown = s.quad.GetComponent<MeshRenderer>().material.mainTexture;
                     Assert.Same(sg.camServer.texture, shown);
                     Assert.Equal(160, shown.width);
                     Assert.True(s.Jdt.GetBool("found"));   // the phone's picture is scanned like the TV camera's
+                    Assert.Equal("hide shutter button", ReadText(net));
                 }
             }
         }
