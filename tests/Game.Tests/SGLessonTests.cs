@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.SGScene;
 
 namespace Game.Tests
 {
@@ -16,7 +17,10 @@ namespace Game.Tests
     /// folder named by the saved bundle-URL JSON, and the TV webcam found by the menu.</summary>
     public class SGScene
     {
-        public GameObject manager, quitImg, quitBtn, cancelBtn, loadingImg, cameraLostImg, quad, targetPlane, modelCamera, jdt, effects;
+        /// <summary>Craft colours inside the lessons' HSV windows.</summary>
+        public static readonly Color32 Orange = new Color32(255, 128, 0, 255), Green = new Color32(40, 220, 100, 255),
+            Yellow = new Color32(255, 255, 100, 255), Blue = new Color32(0, 80, 255, 255), Red = new Color32(220, 30, 40, 255);
+        public GameObject manager, quitImg, quitBtn, cancelBtn, loadingImg, cameraLostImg, quad, targetPlane, modelCamera, jdt;
         public Animator Jdt => jdt.GetComponent<Animator>();
         public GameObject GameUI => GameObject.Find("gameUI(Clone)");
         public string Ui(string child) => GameUI.transform.Find(child).GetComponent<Text>().text;
@@ -88,7 +92,7 @@ namespace Game.Tests
             make("Water 2D Material 0", ocean, true); make("oceanbg", ocean, true);
             s.modelCamera = make("modelCamera", null, false); s.modelCamera.AddComponent<Camera>(); s.modelCamera.AddComponent<AudioSource>();
             s.jdt = make("jdtModel", null, true); s.jdt.AddComponent<Animator>(); s.jdt.AddComponent<AudioSource>();
-            s.effects = make("effects", null, true);
+            var effects = make("effects", null, true);
             var sounds = make("Audio", null, true);
 
             s.manager = make("GameManager", null, true);
@@ -101,8 +105,8 @@ namespace Game.Tests
             mag.modelCamera = s.modelCamera; mag.mcamPlane = mcamPlane; mag.bgPlane = bgPlane; mag.previewPlane = previewPlane;
             mag.mainCamera = mainCamera; mag.targetPlane = s.targetPlane; mag.Quad = s.quad; mag.jdtModel = s.jdt;
             mag.smkModel = make("smkModel", null, false); mag.loadingImg = s.loadingImg; mag.cameraLostImg = s.cameraLostImg;
-            mag.effect1 = make("effect1", s.effects, false); mag.effect2 = make("effect2", s.effects, false);
-            mag.effect3 = make("effect3", s.effects, false); mag.effect4 = make("effect4", s.effects, false);
+            mag.effect1 = make("effect1", effects, false); mag.effect2 = make("effect2", effects, false);
+            mag.effect3 = make("effect3", effects, false); mag.effect4 = make("effect4", effects, false);
             s.manager.AddComponent<T>();
             return s;
         }
@@ -171,8 +175,6 @@ namespace Game.Tests
 
     public class SGLessonTests : SceneTest
     {
-        static readonly Color32 Orange = new Color32(255, 128, 0, 255), Green = new Color32(40, 220, 100, 255), Yellow = new Color32(255, 255, 100, 255),
-            Blue = new Color32(0, 80, 255, 255), Red = new Color32(220, 30, 40, 255);
 
         // Lessons 001 and 1: the fish swims up/down to catch the small fish that come in from the right.
         static void FishLesson<T>(int n, string model, string smallFish, Func<T, GameObject> modelOf) where T : MonoBehaviour
