@@ -25,7 +25,9 @@ namespace UnityEngine
     {
         internal bool doneValue;
         public virtual bool isDone { get { return doneValue; } }
-        public virtual float progress { get { return isDone ? 1f : 0f; } }
+        /// <summary>A scene load reads no file, so it is at once where Unity's waits for activation (0.9).</summary>
+        internal float pendingProgress;
+        public virtual float progress { get { return isDone ? 1f : pendingProgress; } }
         public bool allowSceneActivation { get; set; } = true;
         public int priority { get; set; }
     }

@@ -231,7 +231,7 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string sceneName) { Host.RequestScene(Named(sceneName), null); }
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { LoadScene(sceneBuildIndex); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadScene(sceneName); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { var op = new AsyncOperation(); Host.RequestScene(Indexed(sceneBuildIndex), op); return op; }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { var op = new AsyncOperation(); Host.RequestScene(Named(sceneName), op); return op; }
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { var op = new AsyncOperation { pendingProgress = 0.9f }; Host.RequestScene(Indexed(sceneBuildIndex), op); return op; }
+        public static AsyncOperation LoadSceneAsync(string sceneName) { var op = new AsyncOperation { pendingProgress = 0.9f }; Host.RequestScene(Named(sceneName), op); return op; }
     }
 }
