@@ -23,6 +23,8 @@ namespace UnityEngine
         public static string[] SceneNames = { "MainMenu", "Game", "Dinosaur", "Register", "YolkPark", "LevelSG", "GAMETY", "SG" };
         /// <summary>Builds a scene's objects when it is loaded (scene files are not written): by scene name.</summary>
         public static readonly Dictionary<string, Action> SceneBuilders = new Dictionary<string, Action>();
+        /// <summary>Prefabs by asset name, made by the test (prefab files are not written either): a bundle's GameObject asset of that name.</summary>
+        public static readonly Dictionary<string, GameObject> Prefabs = new Dictionary<string, GameObject>(StringComparer.OrdinalIgnoreCase);
         public static bool QuitRequested;
         public static readonly List<string> OpenedUrls = new List<string>();
 
@@ -38,7 +40,7 @@ namespace UnityEngine
         {
             foreach (var mb in Behaviours()) Call(mb, "OnApplicationQuit");
             foreach (var go in roots.ToArray()) DestroyNow(go);
-            roots.Clear(); toDestroy.Clear(); Log.Clear(); OpenedUrls.Clear(); SceneBuilders.Clear();
+            roots.Clear(); toDestroy.Clear(); Log.Clear(); OpenedUrls.Clear(); SceneBuilders.Clear(); Prefabs.Clear();
             pendingScene = null; pendingLoad = null; QuitRequested = false;
             activeScene = new SceneManagement.Scene(0, SceneNames[0]);
             Time.Reset(); Input.Reset();
