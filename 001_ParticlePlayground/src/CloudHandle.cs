@@ -999,6 +999,9 @@ public class CloudHandle : MonoBehaviour
                 // CheckDeviceInforTabel runs, so a new row gets the cloud defaults.
                 defaultUnlockList_game = user[0].bmobDefaultUnlockList_game;
                 defaultUnlockList_les = user[0].bmobDefaultUnlockList_les;
+                // The menu (MainMenueHandle) reads its lesson titles and video list from these two files.
+                if (user[0].UIFile != null) PlayerPrefs.SetString(UIFileUrlStr, UIFileUrl = user[0].UIFile.url);
+                if (user[0].VideoJsonFile != null) PlayerPrefs.SetString(videoJsonFileUrlStr, videoJsonFileUrl = user[0].VideoJsonFile.url);
                 CheckDeviceInforTabel();
 
             }
