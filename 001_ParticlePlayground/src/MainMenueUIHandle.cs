@@ -859,3 +859,253 @@ public partial class MainMenueUIHandle : MonoBehaviour
     }
 
 }
+
+/// <summary>
+/// The other half of the home-menu handler: its fields, the start-up that builds the menu from the
+/// ABURL and pushed-video JSON, and the small page, tip and Android-player helpers its methods call.
+/// MainMenueObjManager sets aBURLJd, loadingCanvas and the sounds by reflection, then enables it.
+/// </summary>
+public partial class MainMenueUIHandle
+{
+    string gameOutedToSelectStr = "GameOutedToSelect";
+    string isGameOutedStr = "IsGameOuted";
+    string userAgeStr = "UserAge";
+    string videoPartBUrlStr = "VideoPartBUrl";
+    string openedLessonNumStr = "OpenedLessonNum";
+    // CloudHandle saves the pushed-video bundle's URL under this key from the settings row.
+    string pushVideoJsonUrlStr = "PushVideoJsonUrl";
+
+    public JsonData aBURLJd;
+    public GameObject loadingCanvas;
+    public AudioSource NextBtnAudio;
+    public AudioSource NextLevelAudio;
+    public AudioSource LevelPageOpenAudio;
+    public AudioSource BGMAudio;
+    public AudioSource BtnEffectAudio;
+    public AudioClip[] lessonMenueSelectSounds;
+
+    // Found by name under this object (SetValue), as for a page loaded from a bundle.
+    public GameObject agePage, topMainPage, mainPage, productsModules, updateModules, toolkitBtn, atyBtn,
+        videoPreviewBtn, yuerjingBtn, downArrowTip, panel_InAppPurchase, needActiveTips, developTips;
+
+    GameObject noticeBoard, noticeImg, noticeBtn, serverObject, tempSelectGo, tempSelectGoForTMpage;
+    EventSystem es;
+    FocusHandle focusHandle;
+    Button pushvdFirstSelectBtn, mainMenueFirstSelectBtn, productFirstSelectBtn;
+    Navigation productNavigation, pushvdNavigation;
+    JsonData PushVideoJd;
+    UnityEngine.Object modelPreb;
+    Sprite OnlineTempSprite;
+    Sprite[] vdPreSpriteArray;
+    bool isServerFirstInit, isObjGeted;
+    string disScene;
+
+    void Start()
+    {
+        es = EventSystem.current;
+        focusHandle = GetComponent<FocusHandle>();
+        GetUserAge();
+        StartCoroutine(InitialMenue());
+    }
+
+    void Update()
+    {
+        if (isObjGeted)
+        {
+            SelectObjCheck();
+        }
+    }
+
+    IEnumerator InitialMenue()
+    {
+        yield return StartCoroutine(SetValue(gameObject));
+
+        WWW pushVideoWWW = WWW.LoadFromCacheOrDownload(PlayerPrefs.GetString(pushVideoJsonUrlStr), 1);
+        yield return pushVideoWWW;
+        if (pushVideoWWW.error != null)
+        {
+            print(pushVideoWWW.error);
+            yield break;
+        }
+        PushVideoJd = JsonMapper.ToObject(pushVideoWWW.assetBundle.LoadAsset("PushVideo").ToString());
+        pushVideoWWW.assetBundle.Unload(false);
+        vdPreSpriteArray = new Sprite[PushVideoJd["PushedVideo"].Count];
+
+        SetBtnNavigation(productsModules.transform);
+        SetBtnNavigation(updateModules.transform);
+        foreach (Button btn in updateModules.GetComponentsInChildren<Button>())
+        {
+            string btnName = btn.name;
+            btn.onClick.AddListener(() => VideoPreviewPlay(btnName));
+            StartCoroutine(AddPushVideoSpriteFromJson(btn.gameObject));
+        }
+        foreach (Button btn in productsModules.GetComponentsInChildren<Button>())
+        {
+            if (PushVideoJd["ProductBtnImgURL"].ContainsKey(btn.name))
+            {
+                StartCoroutine(AddProductBtnSpriteFromJson(btn.gameObject, PushVideoJd["ProductBtnImgURL"][btn.name].ToString()));
+            }
+        }
+        videoPreviewBtn.GetComponent<Button>().onClick.AddListener(VideoPreviewBtn);
+        yuerjingBtn.GetComponent<Button>().onClick.AddListener(YuErJingBtn);
+        StartCoroutine(GetOnlineTempSprite());
+
+        // Only the first menu of a run keeps its server object across scene loads.
+        isServerFirstInit = GameObject.Find("serverObject(Clone)") == null;
+        StartCoroutine(LoadSeverObject());
+
+        // Focus starts on the preview button above the first pushed video; back from a game the
+        // saved button is selected again instead, and the notice board only pops up on a fresh start.
+        StartCoroutine(ChangeSelectNavigation(videoPreviewBtn, pushvdFirstSelectBtn, "down"));
+        StartCoroutine(ChangeSelectNavigation(yuerjingBtn, pushvdFirstSelectBtn, "down"));
+        es.SetSelectedGameObject(videoPreviewBtn);
+        if (PlayerPrefs.GetString(gameOutedToSelectStr) == string.Empty)
+        {
+            StartCoroutine(InitialNoticeBoard());
+        }
+        SetProductsModulesFirstSelect();
+
+        loadingCanvas.SetActive(false);
+        isObjGeted = true;
+    }
+
+    /// <summary>
+    /// Fills the public GameObject fields from the objects under go that carry their names (with or
+    /// without "(Clone)"), as the level pages do.
+    /// </summary>
+    IEnumerator SetValue(GameObject go)
+    {
+        foreach (Transform tf in go.GetComponentsInChildren<Transform>(true))
+        {
+            foreach (System.Reflection.FieldInfo field in GetType().GetFields())
+            {
+                if (field.FieldType == typeof(GameObject) && (tf.name == field.Name || tf.name == field.Name + "(Clone)"))
+                {
+                    field.SetValue(this, tf.gameObject);
+                }
+            }
+        }
+        yield return null;
+    }
+
+    /// <summary>Points the up or down navigation of every button under go at target.</summary>
+    IEnumerator ChangeSelectNavigation(GameObject go, Button target, string direction)
+    {
+        yield return null;
+        foreach (Button btn in go.GetComponentsInChildren<Button>())
+        {
+            Navigation nav = btn.navigation;
+            if (direction == "up")
+            {
+                nav.selectOnUp = target;
+            }
+            else
+            {
+                nav.selectOnDown = target;
+            }
+            btn.navigation = nav;
+        }
+    }
+
+    /// <summary>Slides the page to height posY over ten frames.</summary>
+    IEnumerator PageChangeMove(GameObject page, int posY)
+    {
+        RectTransform rt = page.GetComponent<RectTransform>();
+        for (int i = 0; i < 10; i++)
+        {
+            rt.anchoredPosition = new Vector2(rt.anchoredPosition.x, Mathf.Lerp(rt.anchoredPosition.y, posY, 0.5f));
+            yield return null;
+        }
+        rt.anchoredPosition = new Vector2(rt.anchoredPosition.x, posY);
+    }
+
+    /// <summary>
+    /// The preview button shows the preview image of the pushed video now selected (the online
+    /// placeholder until it has loaded); its slot is the one AddPushVideoSpriteFromJson fills.
+    /// </summary>
+    void updateModulesMove()
+    {
+        string btnName = es.currentSelectedGameObject.name;
+        int index = btnName == "vdwkfBtn" ? vdPreSpriteArray.Length - 1 : int.Parse(btnName.Remove(0, 6)) - 1;
+        videoPreviewBtn.GetComponent<Image>().sprite = vdPreSpriteArray[index] ?? OnlineTempSprite;
+    }
+
+    void SetFocusObj(GameObject setObj, bool currentFocusActive, int selectBtnNum)
+    {
+        focusHandle.SetFocusObj(setObj, currentFocusActive, selectBtnNum);
+    }
+
+    IEnumerator WaitForLoadingTip(int seconds)
+    {
+        loadingCanvas.SetActive(true);
+        yield return new WaitForSeconds(seconds);
+        loadingCanvas.SetActive(!isObjGeted);
+    }
+
+    void ShowNeedAciveTips()
+    {
+        SetFocusObj(needActiveTips, true, 0);
+    }
+
+    void ShowDevelopTips()
+    {
+        SetFocusObj(developTips, true, 0);
+    }
+
+    public void BuyCourses()
+    {
+        SetFocusObj(panel_InAppPurchase, true, 0);
+    }
+
+    IEnumerator ShowToolkitPageFromLevelOut()
+    {
+        while (panel_InAppPurchase == null || !isObjGeted)
+        {
+            yield return null;
+        }
+        BuyCourses();
+    }
+
+    // The native players; they call back on the object whose name they are given.
+    void PlayVideoInAndroid(string url, string name, int[] stepTime, string[] picUrl, string objName)
+    {
+        CallActivity("StartNewPlayer", url, name, stepTime, picUrl, objName);
+    }
+
+    void PlayVideoInAndroid(string url, string name, string objName)
+    {
+        CallActivity("StartNewPlayer", url, name, objName);
+    }
+
+    void PlayVideoInAndroid(string url, string name)
+    {
+        CallActivity("StartNewPlayer", url, name);
+    }
+
+    void BtnToAndroidVideoViwe(string Url)
+    {
+        CallActivity("StartActivity0", Url + "*objname*" + gameObject.name);
+    }
+
+    void BtnToAndroidVideoViwe2(string Url)
+    {
+        CallActivity("StartActivity2", Url + "*objname*" + gameObject.name);
+    }
+
+    void SetObjStringInAndroid(string objName)
+    {
+        CallActivity("SetObjString", objName);
+    }
+
+    void SetAutoPlayNextFunctionInAndroid(bool isAutoPlay)
+    {
+        CallActivity("SetAutoPlayNextFunction", isAutoPlay);
+    }
+
+    static void CallActivity(string method, params object[] args)
+    {
+        AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+        AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
+        jo.Call(method, args);
+    }
+}
