@@ -1892,7 +1892,8 @@ public class MainMenueHandle : MonoBehaviour {
 
     private void PlayNextLessonMovie()
     {
-        PlayerPrefs.SetInt("OpenedLessonNum", PlayerPrefs.GetInt("OpenedLessonNum") + 1);
+        openedLessonNum = PlayerPrefs.GetInt("OpenedLessonNum") + 1;
+        PlayerPrefs.SetInt("OpenedLessonNum", openedLessonNum);
         StartCoroutine("playMovie");
     }
 

@@ -231,7 +231,10 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string sceneName) { Host.RequestScene(Named(sceneName), null); }
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { LoadScene(sceneBuildIndex); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadScene(sceneName); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { var op = new AsyncOperation(); Host.RequestScene(Indexed(sceneBuildIndex), op); return op; }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { var op = new AsyncOperation(); Host.RequestScene(Named(sceneName), op); return op; }
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { var op = new SceneLoad(); Host.RequestScene(Indexed(sceneBuildIndex), op); return op; }
+        public static AsyncOperation LoadSceneAsync(string sceneName) { var op = new SceneLoad(); Host.RequestScene(Named(sceneName), op); return op; }
+
+        // As in Unity, a load waiting for allowSceneActivation reports 0.9 until the scene is activated.
+        class SceneLoad : AsyncOperation { public override float progress { get { return isDone ? 1f : 0.9f; } } }
     }
 }
