@@ -14,7 +14,6 @@ namespace Game.Tests
     /// <summary>The older TV menu (MainMenueHandle with ButtonListener on its buttons): jobs A03–A09.</summary>
     public class MenuAccountTests : SceneTest
     {
-        static void Dump(string n) { System.IO.File.WriteAllLines("/tmp/menu_" + n + ".log", Host.Log); } // DEBUG
         const KeyCode Ok = (KeyCode)10; // the remote's DPAD_CENTER
         EventSystem es;
         GameObject ui;
@@ -41,9 +40,10 @@ namespace Game.Tests
         }
         GameObject Find(string name) => ui.GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject;
         T Get<T>(string name) where T : Component => Find(name).GetComponent<T>();
-        static void StepUntil(Func<bool> done, int frames = 3000)
+        /// <summary>Runs frames until done; replies from the backend come on its own thread.</summary>
+        static void StepUntil(Func<bool> done)
         {
-            for (int i = 0; i < frames && !done(); i++) { Host.Step(); if (i % 10 == 9) System.Threading.Thread.Sleep(2); }
+            for (var until = DateTime.Now.AddSeconds(20); !done() && DateTime.Now < until; System.Threading.Thread.Sleep(1)) Host.Step();
             Assert.True(done());
         }
         void Click(string name) { es.SetSelectedGameObject(Find(name)); Host.Tap(Ok); }
@@ -156,7 +156,6 @@ namespace Game.Tests
             Assert.False(Find("agePage").activeSelf);
             Assert.True(Find("mainPage").activeSelf);
             Host.Step(3);
-            Dump("A03");
             Assert.Equal(3L, Convert.ToInt64(BmobStore.Rows("DeviceInforTable").Single()["userAge"]));
         }
 
@@ -189,7 +188,6 @@ namespace Game.Tests
             Assert.Equal("lesson6", es.currentSelectedGameObject.name);
             Assert.True(Get<Image>("lesson6").transform.GetChild(1).GetComponent<Image>().enabled);
             Host.Tap(Ok);
-            Dump("A04");
             Assert.True(Find("panal_UnlockCourse").activeSelf);
             Assert.Equal("btn_BuyCourses", es.currentSelectedGameObject.name);
             Assert.NotEqual(6, PlayerPrefs.GetInt("OpenedLessonNum"));
@@ -221,13 +219,179 @@ namespace Game.Tests
             Assert.True(Logged(player + "lesson5_a.mp4)"));
             gm.SendMessage("GetVideoViewState", "c");
             Host.Run(2);
-            Dump("A05");
             Assert.Equal("请到课程列表里解锁更多课程！", Get<Text>("countDownText").text);
             Host.Run(12);
             Assert.False(Logged(player + "lesson6_a.mp4)"));
             gm.SendMessage("GetVideoViewState", "g"); // the player's own "to the game" button
             Host.Step(3);
             Assert.Equal(1, UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex);
+        }
+
+        [Fact]
+        public void A06_LeaveTheMenu()
+        {
+            int Scene() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex;
+            void Build(bool dinosaurLocked)
+            {
+                Host.Reset();
+                PlayerPrefs.SetInt("UserAge", 3);
+                PlayerPrefs.SetInt("userRegistered", 1);
+                BuildMenu(dinosaurLocked);
+                OpenLevelPage();
+            }
+            void Leave(string button, int scene)
+            {
+                Click(button);
+                Host.Run(0.5f);
+                var slider = Get<Slider>("loadingSlider");
+                Assert.True(slider.gameObject.activeInHierarchy && slider.value > 0.3f && slider.value < 0.98f);
+                Assert.Equal(0, Scene());
+                Host.Run(2);
+                Assert.Equal(scene, Scene());
+            }
+            Build(dinosaurLocked: true);
+            Click("dinosaur");
+            Host.Run(1);
+            Assert.True(Find("levelPage").activeSelf);
+            Assert.False(Find("loadingImg").activeSelf);
+            Host.Tap(KeyCode.Escape);
+            Assert.True(Find("mainPage").activeSelf);
+            Find("yolkParkBtn").GetComponent<Button>().onClick.AddListener(menu.yolkParkOceanBtn); // wired in the inspector
+            Leave("yolkParkBtn", 4);
+
+            Build(dinosaurLocked: false);
+            Leave("dinosaur", 2);
+
+            Build(dinosaurLocked: true);
+            Click("lesson1");
+            Host.Step(2);
+            Click("creatBtn");
+            Assert.Equal(1, Scene());
+        }
+
+        [Fact]
+        public void A07_RegisterPhoneBySms()
+        {
+            PlayerPrefs.SetInt("UserAge", 3);
+            var server = StartBackend();
+            try
+            {
+                BuildMenu();
+                Assert.True(Find("loginPanel").activeSelf); // first visit of the main page
+                Text phone = Get<Text>("text_phoneNumber"), code = Get<Text>("text_verCode"), result = Get<Text>("text_phoneNumResult");
+                phone.text = "1381234123";
+                Click("GetVercode");
+                Assert.Equal("手机号码格式不正确", result.text);
+                phone.text = "13812341234";
+                Click("GetVercode");
+                StepUntil(() => Logged("verCodeOnServer received"));
+                code.text = "12345";
+                Click("login_Yes");
+                Assert.Equal("验证码错误", result.text);
+                Assert.False(Find("loginSucessPage").activeSelf);
+                code.text = server.LastCode("13812341234");
+                Click("login_Yes");
+                Assert.True(Find("loginSucessPage").activeSelf);
+                StepUntil(() => PlayerPrefs.GetInt("UserID") != 0);
+                Assert.Equal("13812341234", PlayerPrefs.GetString("phoneNum"));
+                Assert.Equal(0, PlayerPrefs.GetInt("curDeviceIsActived")); // the backend grants no activation days
+                Click("SucessContinue");
+                Assert.Equal(1, PlayerPrefs.GetInt("userRegistered"));
+                Assert.False(Find("loginPanel").activeSelf);
+                Assert.Equal(1, server.Requests.Count(r => r.Path == "/VerifyCode/Post"));
+            }
+            finally { server.Stop(); }
+        }
+
+        [Fact]
+        public void A08_BuyThePackage()
+        {
+            Application.platform = RuntimePlatform.Android;
+            PlayerPrefs.SetInt("UserAge", 3);
+            PlayerPrefs.SetInt("firstTimeOpenApp", 1);
+            var server = StartBackend();
+            try
+            {
+                BuildMenu();
+                OpenLevelPage();
+                Click("lesson6"); // locked: the unlock panel
+                Assert.Equal("btn_BuyCourses", es.currentSelectedGameObject.name);
+                Host.Tap(Ok);
+                Assert.True(Find("panal_PurchasePage").activeSelf);
+                Assert.Equal("btn_lift", es.currentSelectedGameObject.name);
+                Host.Tap(Ok);
+                Assert.True(Find("loginPanel").activeSelf); // buying needs a registered phone first
+                Get<Text>("text_phoneNumber").text = "13900001111";
+                Click("GetVercode");
+                StepUntil(() => Logged("verCodeOnServer received"));
+                Get<Text>("text_verCode").text = server.LastCode("13900001111");
+                Click("login_Yes");
+                StepUntil(() => PlayerPrefs.GetInt("UserID") != 0);
+                int uid = PlayerPrefs.GetInt("UserID");
+                Click("SucessContinue");
+                Assert.True(Find("panel_FillOrder").activeSelf);
+                Assert.True(Logged("QRString is : http://m.kidlessons.example/order/UserAddress?userId=" + uid + "&sign="));
+                var qr = (Texture2D)Get<RawImage>("QRCode_RawImage").texture;
+                Assert.Equal(222, qr.width);
+                Assert.Contains(qr.GetPixels(), c => c.r < 0.5f);
+                Assert.Contains(qr.GetPixels(), c => c.r > 0.5f);
+
+                StepUntil(() => Get<Text>("fillOrder_ConsigneeName").text != ""); // the user-info poll
+                Click("fillOrder_CreateOrder");
+                Assert.Equal("手机号码不能为空且必须为11位！请用手机扫描右侧二维码填写", Get<Text>("tip").text);
+                Assert.False(Find("panel_OrderInfo").activeSelf);
+
+                server.SetAddress(uid, "张三", "13900001111", "西湖路1号"); // typed on the phone through the QR link
+                StepUntil(() => Get<Text>("fillOrder_ConsigneeAddress").text == "西湖路1号");
+                Click("fillOrder_CreateOrder");
+                Assert.True(Find("panel_OrderInfo").activeSelf);
+                Assert.Equal("dsktbcdef000", Get<Text>("OrderInfo_OrderId").text);
+                StepUntil(() => server.Requests.Any(r => r.Path == "/OrderInfo/AddOrder"));
+                Assert.Contains("\"isPay\":\"0\"", server.Requests.Last(r => r.Path == "/OrderInfo/AddOrder").Body);
+
+                Click("OrderInfo_Pay");
+                Assert.True(Logged("AndroidJava: com.zenrotix.AndroidPluginManager.AndroidPlugin.SetProduct(handict_001, 测试产品一号, 0.01)"));
+                Assert.True(Logged("AndroidJava: com.zenrotix.AndroidPluginManager.AndroidPlugin.Pay()"));
+                Host.Run(3); // the native payment never reports success
+                Assert.True(Find("panel_OrderInfo").activeSelf);
+                Assert.Equal(0, PlayerPrefs.GetInt("curDeviceIsActived"));
+                Assert.True(Find("lesson6").transform.GetChild(1).GetComponent<Image>().enabled);
+            }
+            finally { server.Stop(); }
+        }
+
+        [Fact]
+        public void A09_PersonalCentreHelpMoreInfoQuit()
+        {
+            PlayerPrefs.SetInt("UserAge", 3);
+            PlayerPrefs.SetInt("userRegistered", 1);
+            PlayerPrefs.SetString("phoneNum", "13812341234");
+            BuildMenu();
+            Click("personalCenterBtn");
+            Assert.Equal("138****1234", Get<Text>("personalCenter_UserId").text);
+            foreach (var (button, page) in new[] { ("showHelpBtn", "helpPage"), ("moreInfoBtn", "moreInfoPage") })
+            {
+                Click(button);
+                Assert.True(Find(page).activeSelf);
+                Host.Tap(KeyCode.Escape);
+                Assert.False(Find(page).activeSelf);
+                Host.Run(2.5f); // Back presses further apart than AndroidQuit's 2 s
+            }
+            Host.Tap(KeyCode.Escape);
+            Host.Step();
+            Assert.True(Find("quitPage").activeSelf);
+            Assert.Equal("yesBtn", es.currentSelectedGameObject.name);
+            Assert.False(Host.QuitRequested);
+            Host.Tap(Ok);
+            Assert.True(Host.QuitRequested);
+
+            Host.QuitRequested = false;
+            Host.Run(2.5f);
+            Host.Tap(KeyCode.Escape);
+            Host.Tap(KeyCode.Escape);
+            Assert.False(Host.QuitRequested);
+            Host.Tap(KeyCode.Escape);
+            Assert.True(Host.QuitRequested);
         }
     }
 }
