@@ -70,7 +70,7 @@ namespace UnityEngine
         public Quaternion rotation
         {
             get { return parentValue == null ? localRotation : parentValue.rotation * localRotation; }
-            set { localRotation = parentValue == null ? value : Quaternion.Inverse(parentValue.rotation) * value; }
+            set { value = Quaternion.Normalize(value); localRotation = parentValue == null ? value : Quaternion.Inverse(parentValue.rotation) * value; } // Unity keeps rotations unit length
         }
         public Vector3 lossyScale
         {

@@ -182,7 +182,7 @@ namespace UnityEngine
             return Normalize(new Quaternion((float)qx, (float)qy, (float)qz, (float)qw));
         }
 
-        static Quaternion Normalize(Quaternion q)
+        public static Quaternion Normalize(Quaternion q)
         {
             float m = (float)Math.Sqrt(Dot(q, q));
             if (m < 1.17549435E-38f) return identity;
