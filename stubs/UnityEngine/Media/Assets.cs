@@ -40,7 +40,8 @@ namespace UnityEngine
         public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
         public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name, typeof(T)) as T; }
         /// <summary>Asset names are case-insensitive; the same name and type give the same object. A GameObject
-        /// (prefab) cannot be stored as a file, so it is the host's prefab of that name, else a blank placeholder prefab with the asked name.</summary>
+        /// (prefab) cannot be stored as a file, so it is the one the host gave for the name (Host.Prefabs) or a blank
+        /// placeholder prefab with the asked name.</summary>
         public Object LoadAsset(string name, Type type)
         {
             string key = name.ToLowerInvariant() + "|" + type.FullName;
