@@ -1451,7 +1451,7 @@ public class CheckRegister : MonoBehaviour
         void OnEnable()
         {
             sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);
+            iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
 
             string AddressIP = string.Empty;
             string accessDevice = string.Empty;

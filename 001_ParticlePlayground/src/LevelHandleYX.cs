@@ -310,6 +310,7 @@ public class LevelhandleYX : MonoBehaviour {
 			openedLessonNum = int.Parse(currentSelectObj.name.Remove(0,4));
 			print ("load lesson : " + openedLessonNum);
 			PlayerPrefs.SetString (gameOutedToSelectStr, "ayxBtn");
+			creatBtn ();
 		}
         //如果选中的是恐龙关
         else

@@ -26,6 +26,9 @@ namespace UnityEngine
         bool HasFrame { get { return isPlaying && Host.WebCamPixels != null; } }
         /// <summary>True on each frame while a camera frame is being delivered.</summary>
         public bool didUpdateThisFrame { get { return HasFrame; } }
+        /// <summary>The host's frames come upright and unmirrored.</summary>
+        public int videoRotationAngle { get { return 0; } }
+        public bool videoVerticallyMirrored { get { return false; } }
         /// <summary>16x16 until frames arrive, like Unity.</summary>
         public override int width { get { return HasFrame ? Host.WebCamWidth : 16; } }
         public override int height { get { return HasFrame ? Host.WebCamHeight : 16; } }

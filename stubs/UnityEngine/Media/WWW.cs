@@ -1,5 +1,5 @@
 // Stand-in for Unity's WWW and WWWForm: file:// reads files, http(s):// makes a real request with System.Net
-// on a background thread (HttpWebRequest honours the http_proxy variable on Mono).
+// on a background thread through the proxy the http_proxy variable names (read for each request: Mono reads it only once).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -108,6 +108,8 @@ namespace UnityEngine
             {
                 var req = (HttpWebRequest)WebRequest.Create(urlValue);
                 req.Method = postData != null ? "POST" : "GET";
+                string proxy = Environment.GetEnvironmentVariable("http_proxy");
+                if (!string.IsNullOrEmpty(proxy)) req.Proxy = new WebProxy(proxy);
                 if (headers != null)
                     foreach (var h in headers)
                     {
