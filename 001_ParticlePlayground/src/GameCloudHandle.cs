@@ -422,6 +422,14 @@ public class GameCloudHandle : MonoBehaviour
         });
     }
     /// <summary>
+    /// The form the lesson managers send by SendMessage: one object[] {lesson, TimeSpan played,
+    /// play count}; the time is reported in whole seconds.
+    /// </summary>
+    public void OutGameAndUpdateGamePlayTime(object[] gamePlayData)
+    {
+        OutGameAndUpdateGamePlayTime((int)gamePlayData[0], (int)((System.TimeSpan)gamePlayData[1]).TotalSeconds, (int)gamePlayData[2]);
+    }
+    /// <summary>
     /// Adds times plays and durationTimes to lesson les, then returns to scene 0 (the main menu).
     /// Every path loads scene 0, including a missing id, unfetched lists and a failed update.
     /// </summary>

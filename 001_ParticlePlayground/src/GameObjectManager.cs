@@ -5,7 +5,7 @@ using DG.Tweening;
 
 public class GameObjectManager : MonoBehaviour
 {
-    public Game1Manager game1Manager;
+    public Leeson1GameManager game1Manager;
     public GameObject canvas;
     public GameObject startBtn;
     public GameObject particleSys;

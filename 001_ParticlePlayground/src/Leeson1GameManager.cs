@@ -71,7 +71,7 @@ public class Leeson1GameManager : MonoBehaviour
 	public AudioSource NextBtnAudio;
 	public AudioSource SelectBtnAudio;
 
-	private CloudHandle gameCloudHandle;
+	private GameCloudHandle gameCloudHandle;
 	private AudioSource aniAudioPlayer;
 	KeyCode DPAD_CENTER = (KeyCode)10;
 	KeyCode SharpDPAD_CENTER = KeyCode.A;
@@ -135,7 +135,7 @@ public class Leeson1GameManager : MonoBehaviour
 		mode1 = true;
 
 		if (GameObject.Find ("GameCloudHandle") != null) {
-			gameCloudHandle = GameObject.Find ("GameCloudHandle").GetComponent<CloudHandle> ();
+			gameCloudHandle = GameObject.Find ("GameCloudHandle").GetComponent<GameCloudHandle> ();
 		}
 		StartCoroutine (BGMAudioSourcePlay ());
 
