@@ -1,0 +1,94 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The lesson game scene (scene 1) and its colour scanning: jobs B01–B13.</summary>
+    public class LessonSceneTests : SceneTest
+    {
+        const int W = 320, H = 240;
+
+        /// <summary>A camera frame (bottom-up) of white paper, with ink where the template's window falls.</summary>
+        static Color32[] Frame(Color32? ink)
+        {
+            var px = new Color32[W * H];
+            for (int y = 0; y < H; y++)
+                for (int x = 0; x < W; x++)
+                    px[y * W + x] = ink.HasValue && x >= 110 && x < 250 && y >= 80 && y < 180 ? ink.Value : new Color32(250, 250, 250, 255);
+            return px;
+        }
+
+        /// <summary>A 160x90 sheet template: opaque, with a transparent window where the child colours.</summary>
+        static Texture2D Template()
+        {
+            var px = new Color32[160 * 90];
+            for (int i = 0; i < 90; i++)
+                for (int j = 0; j < 160; j++)
+                    px[i * 160 + j] = j >= 40 && j < 120 && i >= 20 && i < 70 ? new Color32(0, 0, 0, 0) : new Color32(255, 255, 255, 255);
+            var t = new Texture2D(160, 90);
+            t.SetPixels32(px);
+            return t;
+        }
+
+        static string TextOf(GameObject go) { return go.GetComponent<Text>().text; }
+
+        /// <summary>The scan plane with its ScanPlaneObjManager filled in as the inspector would.</summary>
+        static ScanPlaneObjManager ScanPlane(GameObject gameManager, GameObject parent = null)
+        {
+            var m = Make<ScanPlaneObjManager>("ScanPlane", parent);
+            m.gameObject.AddComponent<MeshRenderer>();
+            m.gameManager = gameManager;
+            m.canvas = Make("Canvas");
+            m.checkPlane = Make("CheckPlane");
+            m.adjustText1 = Make<Text>("AdjustText1").gameObject;
+            m.adjustText2 = Make<Text>("AdjustText2").gameObject;
+            m.countdownText = Make<Text>("CountdownText").gameObject;
+            m.t1 = Make<Text>("T1");
+            m.camerLostImg = Make("CamerLostImg", active: false);
+            m.shotPlane = Make("ShotPlane", active: false);
+            m.targetPlane = Make<MeshRenderer>("TargetPlane").gameObject;
+            m.targetPlane.GetComponent<MeshRenderer>().material.mainTexture = Template();
+            m.focusUI = Make<Animator>("FocusUI").gameObject;
+            m.screenShotCam = Make<Camera>("ScreenShotCam").gameObject;
+            m.captrueAudioSource = Make<AudioSource>("CaptureAudio");
+            m.countDownClip = new AudioClip[3];
+            return m;
+        }
+
+        class DrawingReceiver : MonoBehaviour
+        {
+            public Texture2D drawing;
+            void GetTexture(Texture2D t) { drawing = t; }
+        }
+
+        [Theory]
+        [InlineData(3, typeof(Game3ColorRec), 40, 60, 200)]   // blue
+        [InlineData(4, typeof(Game4ColorRec), 40, 180, 60)]   // green
+        [InlineData(5, typeof(Game5ColorRec), 200, 40, 50)]   // red
+        [InlineData(7, typeof(Game7ColorRec), 150, 50, 200)]  // purple
+        public void B02_B05_ColourScan(int lesson, Type recogniser, byte r, byte g, byte b)
+        {
+            PlayerPrefs.SetInt("OpenedLessonNum", lesson);
+            PlayerPrefs.SetString("ScanMode", "Auto");
+            Host.SetWebCamFrame(Frame(null), W, H);
+            var manager = Make<DrawingReceiver>("GameManager");
+            var plane = ScanPlane(manager.gameObject);
+            plane.gameObject.AddComponent(recogniser);
+            Host.Step();
+            plane.SendMessage("TempletTextureChanged", "0");
+            Host.Run(4.5f);
+            Assert.True(plane.adjustText2.activeSelf);
+            Assert.EndsWith("画的不够多哦", TextOf(plane.adjustText2));
+            Assert.Null(manager.drawing);
+
+            Host.SetWebCamFrame(Frame(new Color32(r, g, b, 255)), W, H);
+            Host.Run(5f);
+            Assert.Equal("1", TextOf(plane.countdownText));
+            Host.Run(2f);
+            Assert.Equal(640, manager.drawing.width);
+            Assert.False(plane.targetPlane.activeSelf);
+        }
+    }
+}
