@@ -1,5 +1,7 @@
 using System;
+using cn.bmob.api;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -57,6 +59,51 @@ namespace Game.Tests
             return m;
         }
 
+        /// <summary>The lesson scene (scene 1) as Unity holds it: EventSystem, the cloud handler, the loader's object with
+        /// its GameObjectManager filled in as the inspector would, and the scan camera whose scan plane carries the
+        /// lesson's recogniser (as AssetBundleLoad adds it).</summary>
+        static GameObjectManager LessonScene(Type recogniser)
+        {
+            Make<EventSystem>("EventSystem");
+            Make<BmobUnity>("GameCloudHandle").gameObject.AddComponent<GameCloudHandle>();
+            Make<Text>("messageText");
+            var m = Make<AudioSource>("GameManager").gameObject.AddComponent<GameObjectManager>();
+            m.ResDownLoadPath = m.ddGuideModelPath = "";
+            m.canvas = Make("Canvas");
+            m.startBtn = Make<Button>("StartBtn", m.canvas).gameObject;
+            m.scanBtn = Make<Button>("ScanBtn", m.canvas).gameObject;
+            m.scanBtn.SetActive(false);
+            m.quitPage = Make("QuitPage", m.canvas, false);
+            m.quitBtn = Make<Button>("QuitBtn", m.quitPage).gameObject;
+            m.cancelBtn = Make<Button>("CancelBtn", m.quitPage).gameObject;
+            m.againPage = Make("AgainPage", m.canvas, false);
+            m.againBtn = Make<Button>("AgainBtn", m.againPage).gameObject;
+            m.againPage_BackBtn = Make<Button>("AgainBackBtn", m.againPage).gameObject;
+            m.camerLostImg = Make<Button>("CamerLostImg", m.canvas).gameObject;
+            m.camerLostImg.SetActive(false);
+            m.startImg = Make<Image>("StartImg", m.canvas).gameObject;
+            m.startImg.SetActive(false);
+            m.game1Logo = Make<Image>("Logo", m.canvas).gameObject;
+            m.loadingImg = Make("LoadingImg", m.canvas);
+            m.loadingSlider = Make<Slider>("LoadingSlider", m.loadingImg);
+            foreach (var name in new[] { "ParticleSys", "SelectImg", "ScanTechmode", "GuideImg" })
+                typeof(GameObjectManager).GetField(name.Substring(0, 1).ToLower() + name.Substring(1)).SetValue(m, Make(name, m.canvas));
+            m.bgmAudioSource = Make<AudioSource>("BGM");
+            m.gameStartAudioSource = Make<AudioSource>("StartAudio");
+            m.scanOutAudioSource = Make<AudioSource>("ScanOutAudio");
+            m.pastEffectAS = Make<AudioSource>("PastEffect");
+            m.NextBtnAudio = Make<AudioSource>("NextBtnAudio");
+            m.SelectBtnAudio = Make<AudioSource>("SelectBtnAudio");
+            m.targetColorMat = new Material(Shader.Find("Standard"));
+            m.t1 = Make<Text>("T1");
+            m.scanCamera = Make("ScanCamera", null, false);
+            var plane = ScanPlane(m.gameObject, m.scanCamera);
+            plane.gameObject.AddComponent(recogniser);
+            m.scanPlane = plane.gameObject;
+            m.targetPlane = plane.targetPlane;
+            return m;
+        }
+
         class DrawingReceiver : MonoBehaviour
         {
             public Texture2D drawing;
@@ -89,6 +136,54 @@ namespace Game.Tests
             Host.Run(2f);
             Assert.Equal(640, manager.drawing.width);
             Assert.False(plane.targetPlane.activeSelf);
+        }
+        [Theory]
+        [InlineData(3, typeof(Game3Manager), typeof(Game3ColorRec))]
+        [InlineData(4, typeof(Game4Manager), typeof(Game4ColorRec))]
+        public void B06_LessonStory(int lesson, Type manager, Type recogniser)
+        {
+            PlayerPrefs.SetInt("OpenedLessonNum", lesson);
+            PlayerPrefs.SetString("IsLetvCameraFound", "true");
+            Host.SetWebCamFrame(Frame(null), W, H);
+            var m = LessonScene(recogniser);
+            var game = m.gameObject.AddComponent(manager);
+            manager.GetField("test").SetValue(game, true);     // the manager's local test mode, set in the inspector
+            Host.Step(5);
+            Assert.True(m.startImg.activeSelf);
+            Assert.False(m.loadingImg.activeSelf);
+            EventSystem.current.SetSelectedGameObject(m.startBtn);   // the EventSystem's first selected button
+            Host.Run(1.1f);
+            Host.Tap(KeyCode.L);
+            Assert.False(m.startImg.activeSelf);
+            var model = GameObject.Find("game" + lesson + "model(Clone)").GetComponent<Animator>();
+            Assert.True(model.GetBool("startButtonEnter"));
+
+            model.HostSetState("jieshao");
+            Host.Run(1.1f);
+            Assert.Same(m.scanBtn, EventSystem.current.currentSelectedGameObject);
+            Host.Tap(KeyCode.L);
+            Assert.True(m.scanCamera.activeSelf);
+            model.HostSetState("out", 1.2f);
+            Host.Step();
+            Assert.False(model.gameObject.activeSelf);
+            Host.Tap(KeyCode.LeftArrow);
+            Assert.Equal("Manual", PlayerPrefs.GetString("ScanMode"));
+            GameObject.Find("scanTips(Clone)").SetActive(false);   // as the tips' own animation ends
+            Host.Run(1.1f);
+            Host.Tap(KeyCode.L);
+            Host.Run(0.5f);
+            Assert.Equal(640, ((Material)manager.GetField("modeMat1").GetValue(game)).mainTexture.width);
+            Assert.True(model.gameObject.activeSelf);
+            Assert.False(m.scanCamera.activeSelf);
+
+            Host.Tap(KeyCode.Escape);
+            Assert.True(m.quitPage.activeSelf);
+            EventSystem.current.SetSelectedGameObject(m.quitBtn);
+            Host.Run(1.1f);
+            Host.Tap(KeyCode.L);
+            Host.Run(1f);
+            Assert.True(Logged("Scene loaded: 0"));
+            Assert.Equal(1, PlayerPrefs.GetInt("IsGameOuted"));
         }
     }
 }

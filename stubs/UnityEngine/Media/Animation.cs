@@ -1,6 +1,7 @@
 // Stand-in for Unity's Animator and legacy Animation: no controllers or clips exist; the Animator keeps its
 // parameters and the state that Play or the host set, and the state's normalizedTime runs with game time.
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 
 namespace UnityEngine
@@ -64,9 +65,10 @@ namespace UnityEngine
             state = name; stateTime = normalizedTime; stateLength = length > 0f ? length : 1f;
         }
 
+        /// <summary>Blank while the Animator is not active and enabled, as in Unity.</summary>
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            if (state == null) return new AnimatorStateInfo();
+            if (state == null || !isActiveAndEnabled) return new AnimatorStateInfo();
             return new AnimatorStateInfo
             {
                 stateName = state,
@@ -95,11 +97,13 @@ namespace UnityEngine
             return (int)~crc;
         }
 
-        /// <summary>Each frame, active and enabled Animators move on by deltaTime * speed / length.</summary>
+        /// <summary>Each frame, active and enabled Animators move on by deltaTime * speed / length; a disabled or
+        /// inactive one drops its state, as Unity resets an Animator when it is disabled.</summary>
         static void Advance()
         {
-            foreach (Animator a in FindObjectsOfType(typeof(Animator)))
-                if (a.state != null) a.stateTime += Time.deltaTime * a.speed / a.stateLength;
+            foreach (var a in Host.SceneObjects().SelectMany(g => g.components.OfType<Animator>()).ToList())
+                if (!a.isActiveAndEnabled) a.state = null;
+                else if (a.state != null) a.stateTime += Time.deltaTime * a.speed / a.stateLength;
         }
     }
 

@@ -1,5 +1,6 @@
 // Stand-in for Unity's assets: TextAsset, AssetBundle (a bundle is a folder, each file an asset named by its
-// file name without extension), Resources (files under Application.dataPath/Resources) and Caching.
+// file name without extension; .mat files are blank materials, .prefab files list their objects' components),
+// Resources (files under Application.dataPath/Resources) and Caching.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -40,7 +41,7 @@ namespace UnityEngine
         public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
         public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name, typeof(T)) as T; }
         /// <summary>Asset names are case-insensitive; the same name and type give the same object. A GameObject
-        /// (prefab) cannot be stored as a file, so it is a blank placeholder prefab with the asked name.</summary>
+        /// (prefab) with no .prefab file is a blank placeholder prefab with the asked name.</summary>
         public Object LoadAsset(string name, Type type)
         {
             string key = name.ToLowerInvariant() + "|" + type.FullName;
@@ -129,7 +130,31 @@ namespace UnityEngine
                 return type.IsAssignableFrom(typeof(Texture2D)) ? Image(name, data) : null;
             }
             if (ext == ".wav") return type.IsAssignableFrom(typeof(AudioClip)) ? AudioClip.FromWav(name, data) : null;
+            if (ext == ".mat") return type.IsAssignableFrom(typeof(Material)) ? new Material(Shader.Find("Standard")) { name = name } : null;
+            if (ext == ".prefab") return type.IsAssignableFrom(typeof(GameObject)) ? Prefab(name, Decode(data)) : null;
             return type.IsAssignableFrom(typeof(TextAsset)) ? new TextAsset(name, data) : null;
+        }
+
+        /// <summary>A prefab file (the stand-in's plain form) names its objects' components, one object a line:
+        /// "path: Component, Component", the path starting with the prefab's name ("btn: Button", "btn/Label: Text").</summary>
+        static GameObject Prefab(string name, string text)
+        {
+            var root = GameObject.CreateAsset(name);
+            foreach (var line in text.Split('\n'))
+            {
+                int colon = line.IndexOf(':');
+                if (colon < 0) continue;
+                var go = root;
+                foreach (var part in line.Substring(0, colon).Trim().Split('/').Skip(1))
+                {
+                    var child = go.transform.Find(part);
+                    if (child == null) { child = GameObject.CreateAsset(part).transform; child.SetParent(go.transform, false); }
+                    go = child.gameObject;
+                }
+                foreach (var comp in line.Substring(colon + 1).Split(',').Select(c => c.Trim()).Where(c => c.Length > 0))
+                    go.AddComponent(typeof(Object).Assembly.GetTypes().First(t => t.Name == comp && typeof(Component).IsAssignableFrom(t)));
+            }
+            return root;
         }
 
         static Texture2D Image(string name, byte[] data)
