@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using cn.bmob.api;
+using cn.bmob.io;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -65,7 +67,9 @@ namespace Game.Tests
         static GameObjectManager LessonScene(Type recogniser)
         {
             Make<EventSystem>("EventSystem");
-            Make<BmobUnity>("GameCloudHandle").gameObject.AddComponent<GameCloudHandle>();
+            var cloud = Make<BmobUnity>("GameCloudHandle").gameObject;
+            cloud.AddComponent<GameCloudHandle>();
+            cloud.AddComponent<CloudHandle>();
             Make<Text>("messageText");
             var m = Make<AudioSource>("GameManager").gameObject.AddComponent<GameObjectManager>();
             m.ResDownLoadPath = m.ddGuideModelPath = "";
@@ -98,16 +102,62 @@ namespace Game.Tests
             m.t1 = Make<Text>("T1");
             m.scanCamera = Make("ScanCamera", null, false);
             var plane = ScanPlane(m.gameObject, m.scanCamera);
-            plane.gameObject.AddComponent(recogniser);
+            if (recogniser != null) plane.gameObject.AddComponent(recogniser);
             m.scanPlane = plane.gameObject;
             m.targetPlane = plane.targetPlane;
             return m;
+        }
+
+        /// <summary>The lesson loader on the scene's manager object, its fields set as the inspector would.</summary>
+        static void AddLoader(GameObjectManager m)
+        {
+            m.gameObject.SetActive(false);
+            var loader = m.gameObject.AddComponent<AssetBundleLoad>();
+            loader.cloudHandle = GameObject.Find("GameCloudHandle").GetComponent<CloudHandle>();
+            loader.scanPlane = m.scanPlane;
+            loader.loadingImg = m.loadingImg;
+            m.gameObject.SetActive(true);
         }
 
         class DrawingReceiver : MonoBehaviour
         {
             public Texture2D drawing;
             void GetTexture(Texture2D t) { drawing = t; }
+        }
+
+        [Fact]
+        public void B01_LessonStart()
+        {
+            PlayerPrefs.SetInt("OpenedLessonNum", 3);
+            BmobStore.Insert("NewGameTable", new Dictionary<string, object> {
+                { "lessonNum", 3 },
+                { "gameScriptBundleFile", new BmobFile { url = "http://bundles.example/gamescriptdll" } },
+                { "androidBundleFile", new BmobFile { url = "http://bundles.example/game3ab.unity3d" } },
+                { "ddGuideModelPath", "http://bundles.example/ddguidemodelab" } });
+            var m = LessonScene(null);
+            AddLoader(m);
+            Host.Run(1f);
+            Assert.NotNull(m.scanPlane.GetComponent("Game3ColorRec"));
+            var game = m.GetComponent("Game3Manager");
+            Assert.Equal("http://bundles.example/game3ab.unity3d", game.GetType().GetField("ResDownLoadPath").GetValue(game));
+            Assert.True(m.startImg.activeSelf);
+            Assert.False(m.loadingImg.activeSelf);
+            Assert.NotNull(GameObject.Find("game3model(Clone)"));
+            Host.Run(30f);
+            Assert.False(Logged("Scene loaded"));
+        }
+
+        [Fact]
+        public void B01_LessonStartTimesOut()
+        {
+            PlayerPrefs.SetInt("OpenedLessonNum", 3);
+            AddLoader(LessonScene(null));
+            Host.Run(27.1f);
+            Assert.Equal("网络连接超时，请稍后重试！", GameObject.Find("messageText").GetComponent<Text>().text);
+            Assert.False(Logged("Scene loaded"));
+            Host.Run(3f);
+            Assert.True(Logged("Scene loaded: 0"));
+            Assert.Equal(1, PlayerPrefs.GetInt("IsGameOuted"));
         }
 
         [Theory]
