@@ -235,5 +235,53 @@ namespace Game.Tests
             Assert.True(Logged("Scene loaded: 0"));
             Assert.Equal(1, PlayerPrefs.GetInt("IsGameOuted"));
         }
+        [Fact]
+        public void B07_Basketball()
+        {
+            PlayerPrefs.SetInt("OpenedLessonNum", 10);
+            var m = LessonScene(null);
+            m.gameObject.AddComponent<Game10Manager>().test = true;
+            Host.Step(5);
+            var model = GameObject.Find("game10model(Clone)").GetComponent<Animator>();
+            var stars = GameObject.Find("xingxing(Clone)").GetComponent<Animator>();
+            var court = GameObject.Find("game10bg(Clone)").transform;
+            model.HostSetState("shangban");
+            Host.Run(0.2f);
+            Host.Tap(KeyCode.L);
+            Assert.True(model.GetBool("selectButtonEnter"));
+            for (int round = 1; round <= 5; round++)
+            {
+                model.HostSetState("xiaban");
+                Host.Step(10);
+                model.HostSetState("shangban");
+                Host.Run(1.1f);
+                Assert.True(stars.GetBool(round.ToString()));
+            }
+            Assert.True(court.position.x < -0.4f);
+            Assert.True(model.GetBool("putongtoulan"));
+            Host.Run(1f);
+            Assert.True(stars.GetBool("kong"));
+        }
+
+        [Fact]
+        public void B09_PlayTimeReport()
+        {
+            PlayerPrefs.SetString("DeviceUID", "tv-1");
+            var counts = new List<object>();
+            for (int i = 1; i <= 6; i++) counts.Add(new List<object> { i, i == 3 ? 4 : 0 });
+            BmobStore.Insert("DeviceInforTable", new Dictionary<string, object> {
+                { "uniqueIdentifierID", "tv-1" }, { "gamePlayList", counts }, { "gameDurationList", counts } });
+            var cloud = Make<BmobUnity>("GameCloudHandle").gameObject;
+            cloud.AddComponent<GameCloudHandle>();
+            Host.Step();
+            cloud.SendMessage("GetGamePlayTimes");
+            Host.Step(2);
+            cloud.SendMessage("OutGameAndUpdateGamePlayTime", new object[] { 3, TimeSpan.FromSeconds(95), 2 });
+            Host.Step(2);
+            var row = BmobStore.Rows("DeviceInforTable")[0];
+            Assert.Equal(new List<object> { 3L, 6L }, ((List<object>)row["gamePlayList"])[2]);
+            Assert.Equal(new List<object> { 3L, 99L }, ((List<object>)row["gameDurationList"])[2]);
+            Assert.True(Logged("Scene loaded: 0"));
+        }
     }
 }
