@@ -283,5 +283,107 @@ namespace Game.Tests
             Assert.Equal(new List<object> { 3L, 99L }, ((List<object>)row["gameDurationList"])[2]);
             Assert.True(Logged("Scene loaded: 0"));
         }
+        [Fact]
+        public void B08_Lesson2PartChoice()
+        {
+            PlayerPrefs.SetInt("OpenedLessonNum", 2);
+            Host.SetWebCamFrame(Frame(null), W, H);
+            var m = LessonScene(typeof(Game3ColorRec));
+            m.gameObject.SetActive(false);
+            var game = m.gameObject.AddComponent<Leeson1GameManager>();
+            m.game1Manager = game;
+            foreach (var f in typeof(GameObjectManager).GetFields())      // the same scene objects, set in the inspector
+            {
+                var g = typeof(Leeson1GameManager).GetField(f.Name);
+                if (g != null && g.FieldType == f.FieldType) g.SetValue(game, f.GetValue(m));
+            }
+            game.aniMotions = new string[8];
+            game.aniSounds = new AudioClip[8];
+            game.selectImgSprite = new Sprite[6];
+            game.templetTexture = new Texture[] { Template(), Template(), Template(), Template() };
+            game.selectImg = Make<Image>("SelectImg", m.canvas).gameObject;
+            game.selectBtn = Make("SelectBtn", m.canvas, false);
+            for (int i = 1; i <= 4; i++)
+            {
+                int part = i + 1;
+                Make<Button>("Btn" + i, game.selectBtn).onClick.AddListener(() => game.Game2SelectBtn(part));
+            }
+            m.guideImg.AddComponent<Animator>();
+            m.startBtn.GetComponent<Button>().onClick.AddListener(game.StartButtonEnter);
+            m.quitBtn.GetComponent<Button>().onClick.AddListener(game.BackButtonEnter);
+            m.gameObject.SetActive(true);
+            Host.Step(3);
+            Assert.False(m.loadingImg.activeSelf);
+            EventSystem.current.SetSelectedGameObject(m.startBtn);
+            Host.Run(1.1f);
+            Host.Tap(KeyCode.L);
+            var model = GameObject.Find("game2model(Clone)").GetComponent<Animator>();
+            Assert.True(model.GetBool("startButtonEnter"));
+
+            model.HostSetState("dengdaisaomiao2");
+            Host.Step();
+            Assert.True(game.selectBtn.activeSelf);
+            Assert.Equal("Btn4", EventSystem.current.currentSelectedGameObject.name);
+            Host.Run(1.1f);
+            Host.Tap(KeyCode.L);
+            Assert.Same(game.templetTexture[3], m.targetPlane.GetComponent<MeshRenderer>().material.mainTexture);
+            Assert.True(m.scanCamera.activeSelf);
+            Assert.False(model.gameObject.activeSelf);
+
+            Host.Tap(KeyCode.Escape);
+            EventSystem.current.SetSelectedGameObject(m.quitBtn);
+            Host.Run(1.1f);
+            Host.Tap(KeyCode.L);
+            Host.Step(2);
+            Assert.True(Logged("Scene loaded: 0"));
+        }
+
+        [Fact]
+        public void B08_Lesson5Manager()
+        {
+            Host.SetWebCamFrame(Frame(null), W, H);
+            Make<EventSystem>("EventSystem");
+            Make<BmobUnity>("GameCloudHandle").gameObject.AddComponent<GameCloudHandle>();
+            var game = Make<AudioSource>("GameManager").gameObject.AddComponent<Leeson5GameManager>();
+            var canvas = Make("Canvas");
+            game.model = Make<Animator>("game5model").gameObject;
+            game.startBtn = Make<Button>("StartBtn", canvas).gameObject;
+            game.scanBtn = Make<Button>("ScanBtn", canvas).gameObject;
+            game.scanBtn.SetActive(false);
+            game.quitImg = Make("QuitImg", canvas, false);
+            game.backBtn = Make<Button>("BackBtn", game.quitImg).gameObject;
+            game.cancelBtn = Make<Button>("CancelBtn", game.quitImg).gameObject;
+            game.againBtn = Make<Button>("AgainBtn", canvas).gameObject;
+            game.scanCamera = Make("ScanCamera", null, false);
+            game.scanPlane = Make<MeshRenderer>("ScanPlane", game.scanCamera).gameObject;
+            game.scanPlane.GetComponent<MeshRenderer>().material.mainTexture = new WebCamTexture();
+            foreach (var name in new[] { "game1Logo", "startImg", "loadingImg", "camerLostImg" })
+                typeof(Leeson5GameManager).GetField(name).SetValue(game, Make(name, canvas));
+            game.bgmAudioSource = game.pastEffectAS = game.NextBtnAudio = Make<AudioSource>("Audio");
+            game.aniMotions = new string[0];
+            game.startBtn.GetComponent<Button>().onClick.AddListener(game.StartButtonEnter);
+            game.scanBtn.GetComponent<Button>().onClick.AddListener(game.ScanButtonEnter);
+            game.backBtn.GetComponent<Button>().onClick.AddListener(game.BackButtonEnter);
+            EventSystem.current.SetSelectedGameObject(game.startBtn);
+            Host.Run(1.1f);
+            Host.Tap(KeyCode.JoystickButton0);
+            Assert.False(game.startImg.activeSelf);
+
+            var model = game.model.GetComponent<Animator>();
+            model.HostSetState("jieshao");
+            Host.Run(1.1f);
+            Host.Tap(KeyCode.JoystickButton0);
+            Assert.True(model.GetBool("out"));
+            model.HostSetState("out", 1.2f);
+            Host.Step();
+            Assert.True(game.scanCamera.activeSelf);
+
+            Host.Tap(KeyCode.Escape);
+            Assert.True(game.quitImg.activeSelf);
+            EventSystem.current.SetSelectedGameObject(game.backBtn);
+            Host.Tap(KeyCode.JoystickButton0);
+            Host.Step(2);
+            Assert.True(Logged("Scene loaded: 0"));
+        }
     }
 }
