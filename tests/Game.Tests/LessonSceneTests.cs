@@ -24,6 +24,13 @@ namespace Game.Tests
             return px;
         }
 
+        static Color32[] Fill(Color32 c)
+        {
+            var px = new Color32[W * H];
+            for (int i = 0; i < px.Length; i++) px[i] = c;
+            return px;
+        }
+
         /// <summary>A 160x90 sheet template: opaque, with a transparent window where the child colours.</summary>
         static Texture2D Template()
         {
@@ -384,6 +391,94 @@ namespace Game.Tests
             Host.Tap(KeyCode.JoystickButton0);
             Host.Step(2);
             Assert.True(Logged("Scene loaded: 0"));
+        }
+        [Fact]
+        public void B10_HsvTest()
+        {
+            Host.SetWebCamFrame(Fill(new Color32(250, 250, 250, 255)), W, H);
+            var hsv = Make<MeshRenderer>("CameraPlane").gameObject.AddComponent<HsvTest>();
+            hsv.pixelSetPlane = Make<MeshRenderer>("PixelSetPlane").gameObject;
+            hsv.pixelSetPlane.GetComponent<MeshRenderer>().material.mainTexture = new Texture2D(W, H);
+            hsv.findIcon = Make("FindIcon");
+            hsv.canvas = Make("Canvas");
+            hsv.checkPlane = Make("CheckPlane", null, false);
+            hsv.adjustText1 = Make<Text>("AdjustText1").gameObject;
+            Host.Step();
+            Assert.Equal("为了提升您的体验感，请稍微调整一下摄像头方位", TextOf(hsv.adjustText1));
+            Host.SetWebCamFrame(Fill(new Color32(40, 60, 200, 255)), W, H);
+            Host.Step();
+            Assert.Equal("请保持这个位置，然后进行扫描", TextOf(hsv.adjustText1));
+            Host.Run(2f);
+            Assert.False(hsv.adjustText1.activeSelf);
+            Host.SetWebCamFrame(Fill(new Color32(250, 250, 250, 255)), W, H);
+            Host.Step();
+            Assert.True(hsv.checkPlane.activeSelf);
+            Assert.False(hsv.adjustText1.activeSelf);
+        }
+
+        [Fact]
+        public void B11_NewRecTest()
+        {
+            Host.SetWebCamFrame(Frame(null), W, H);
+            Make<EventSystem>("EventSystem");
+            var plane = ScanPlane(Make("GameManager"));
+            plane.pixelSetPlane2 = Make<MeshRenderer>("PixelSetPlane2").gameObject;
+            plane.rt = new RenderTexture(64, 36, 24);
+            plane.gameObject.AddComponent<newRecTest>();
+            Host.Step();
+            Assert.Equal(1, PlayerPrefs.GetInt("OpenedLessonNum"));
+            Assert.Equal("false", PlayerPrefs.GetString("CameraFound"));
+            Assert.IsType<WebCamTexture>(plane.GetComponent<MeshRenderer>().material.mainTexture);
+            Assert.Same(plane.rt, plane.pixelSetPlane2.GetComponent<MeshRenderer>().material.mainTexture);
+            Assert.Same(plane.rt, plane.screenShotCam.GetComponent<Camera>().targetTexture);
+            Host.Step(1010);
+            Assert.InRange(int.Parse(plane.t1.text), 0, 6);   // the camera image is read back every sixth frame
+        }
+
+        [Fact]
+        public void B12_WebCamTest()
+        {
+            Host.SetWebCamFrame(Frame(null), W, H);
+            var go = Make("WebCam", null, false);
+            var fitter = go.AddComponent<WebCamTest>();
+            fitter.rawimage = Make<RawImage>("RawImage");
+            go.SetActive(true);
+            Host.Step();
+            Assert.Same(fitter.webcamTexture, fitter.rawimage.texture);
+            Assert.Equal(new Vector3(1, 1.5f, 1), fitter.rawimage.transform.localScale);
+            Assert.Equal(0.75f, PlayerPrefs.GetFloat("WebCamFitter"));
+        }
+
+        [Fact]
+        public void B13_AndroidVideoBridge()
+        {
+            var es = Make<EventSystem>("EventSystem");
+            var canvas = Make("Canvas");
+            var video = Make<videotest>("VideoTest");
+            video.text = Make<Text>("IdText");
+            var playBtn = Make<Button>("PlayBtn", canvas);
+            playBtn.onClick.AddListener(video.StartActivity3);
+            var android = Make("AndroidTest", null, false).AddComponent<AndroidTest>();
+            android.es = es;
+            android.btn1 = Make<Button>("Btn1", canvas);
+            android.btn1.onClick.AddListener(android.BtnShwMessage);
+            android.gameObject.SetActive(true);
+            var into = Make<intogametest>("IntoGame");
+            var gameBtn = Make<Button>("GameBtn", canvas);
+            gameBtn.onClick.AddListener(into.loading);
+            Host.Step();
+            Assert.True(Logged("currentActivity.getAndroidId()"));
+            Assert.Same(android.btn1.gameObject, es.currentSelectedGameObject);
+            Host.Tap(KeyCode.A);
+            Assert.True(Logged("currentActivity.StartActivity0(第一个Activity)"));
+            es.SetSelectedGameObject(playBtn.gameObject);
+            Host.Tap(KeyCode.A);
+            Assert.True(Logged("currentActivity.StartNewPlayer(http://course.example/ASGVIDEO/SG_dazuiyu.mp4, 大嘴鱼鱼鱼鱼, [88000, 288008, 567000]"));
+            video.GetVideoViewState("finished");
+            Assert.Equal("finished", video.text.text);
+            es.SetSelectedGameObject(gameBtn.gameObject);
+            Host.Tap(KeyCode.JoystickButton0);
+            Assert.True(Logged("Scene loaded: 1 Game"));
         }
     }
 }

@@ -148,7 +148,7 @@ namespace UnityEngine
         // ---- messages ----
         internal static MethodInfo FindMethod(Type type, string name, int argc)
         {
-            string key = type.FullName + ":" + name + ":" + argc;
+            string key = type.AssemblyQualifiedName + ":" + name + ":" + argc;   // a lesson DLL may hold a type of the same name
             if (methods.TryGetValue(key, out var cached)) return cached;
             MethodInfo found = null;
             for (var t = type; t != null && found == null; t = t.BaseType)
