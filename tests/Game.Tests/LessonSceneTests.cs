@@ -97,8 +97,10 @@ namespace Game.Tests
             m.game1Logo = Make<Image>("Logo", m.canvas).gameObject;
             m.loadingImg = Make("LoadingImg", m.canvas);
             m.loadingSlider = Make<Slider>("LoadingSlider", m.loadingImg);
-            foreach (var name in new[] { "ParticleSys", "SelectImg", "ScanTechmode", "GuideImg" })
-                typeof(GameObjectManager).GetField(name.Substring(0, 1).ToLower() + name.Substring(1)).SetValue(m, Make(name, m.canvas));
+            m.particleSys = Make("ParticleSys", m.canvas);
+            m.selectImg = Make<Image>("SelectImg", m.canvas).gameObject;
+            m.scanTechmode = Make("ScanTechmode", m.canvas);
+            m.guideImg = Make("GuideImg", m.canvas);
             m.bgmAudioSource = Make<AudioSource>("BGM");
             m.gameStartAudioSource = Make<AudioSource>("StartAudio");
             m.scanOutAudioSource = Make<AudioSource>("ScanOutAudio");
@@ -308,7 +310,6 @@ namespace Game.Tests
             game.aniSounds = new AudioClip[8];
             game.selectImgSprite = new Sprite[6];
             game.templetTexture = new Texture[] { Template(), Template(), Template(), Template() };
-            game.selectImg = Make<Image>("SelectImg", m.canvas).gameObject;
             game.selectBtn = Make("SelectBtn", m.canvas, false);
             for (int i = 1; i <= 4; i++)
             {
@@ -364,8 +365,10 @@ namespace Game.Tests
             game.scanCamera = Make("ScanCamera", null, false);
             game.scanPlane = Make<MeshRenderer>("ScanPlane", game.scanCamera).gameObject;
             game.scanPlane.GetComponent<MeshRenderer>().material.mainTexture = new WebCamTexture();
-            foreach (var name in new[] { "game1Logo", "startImg", "loadingImg", "camerLostImg" })
-                typeof(Leeson5GameManager).GetField(name).SetValue(game, Make(name, canvas));
+            game.game1Logo = Make("Logo", canvas);
+            game.startImg = Make("StartImg", canvas);
+            game.loadingImg = Make("LoadingImg", canvas);
+            game.camerLostImg = Make("CamerLostImg", canvas, false);
             game.bgmAudioSource = game.pastEffectAS = game.NextBtnAudio = Make<AudioSource>("Audio");
             game.aniMotions = new string[0];
             game.startBtn.GetComponent<Button>().onClick.AddListener(game.StartButtonEnter);
