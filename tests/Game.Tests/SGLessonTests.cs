@@ -57,14 +57,14 @@ namespace Game.Tests
             PlayerPrefs.SetInt("OpenedLessonNum", n);
             PlayerPrefs.SetString("IsLetvCameraFound", "true");
             PlayerPrefs.SetString("BroadcastAddress", "127.0.0.1");
-            foreach (var p in prefabs)
-                Host.PrefabBuilders[p] = go =>
-                {
-                    go.transform.localEulerAngles = new Vector3(0, 180, 0);
-                    if (build != null) build(p, go);
-                    if (go.GetComponent<Animator>() == null) go.AddComponent<Animator>();
-                };
-            Host.PrefabBuilders["gameUI"] = GameUIPrefab;
+            foreach (var p in prefabs.Concat(new[] { "gameUI" }))
+            {
+                var go = Host.Prefabs[p] = GameObject.CreateAsset(p);
+                if (p == "gameUI") { GameUIPrefab(go); continue; }
+                go.transform.localEulerAngles = new Vector3(0, 180, 0);
+                if (build != null) build(p, go);
+                if (go.GetComponent<Animator>() == null) go.AddComponent<Animator>();
+            }
 
             var s = new SGScene();
             new GameObject("EventSystem").AddComponent<EventSystem>();

@@ -1,23 +1,15 @@
-// Stand-in only (the engine's part): what a bundle's prefab holds, since a prefab is not stored as a file.
-using System;
+// Stand-in only (the engine's part): the prefabs that asset bundles hold, which cannot be stored as files.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public static partial class Host
     {
-        /// <summary>Prefab name (any case) → fills the blank prefab asset with the components and children the
-        /// real prefab has (children made with GameObject.CreateAsset and parented to it). Cleared by Reset.</summary>
-        public static readonly Dictionary<string, Action<GameObject>> PrefabBuilders = new Dictionary<string, Action<GameObject>>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>By asset name: the prefab (made with GameObject.CreateAsset) a bundle gives for that name;
+        /// names not here give a blank placeholder prefab.</summary>
+        public static readonly Dictionary<string, GameObject> Prefabs = new Dictionary<string, GameObject>();
 
-        static readonly bool prefabResetHooked = HookPrefabReset();
-        static bool HookPrefabReset() { OnReset += PrefabBuilders.Clear; return true; }
-
-        internal static GameObject Prefab(string name)
-        {
-            var go = GameObject.CreateAsset(name);
-            if (PrefabBuilders.TryGetValue(name, out var build)) build(go);
-            return go;
-        }
+        static readonly bool prefabsResetHooked = HookPrefabsReset();
+        static bool HookPrefabsReset() { OnReset += Prefabs.Clear; return true; }
     }
 }
