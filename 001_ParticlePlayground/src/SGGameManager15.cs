@@ -2013,7 +2013,7 @@ public class SGGameManager15 : MonoBehaviour
         void OnEnable()
         {
             sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);
+            iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
 
             string hostname = Dns.GetHostName();
             IPAddress[] localhost = Dns.GetHostAddresses(hostname);

@@ -1962,7 +1962,7 @@ public class SGGameManager16 : MonoBehaviour
         void OnEnable()
         {
             sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);
+            iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
             string hostName = Dns.GetHostName();
             IPAddress[] ips = Dns.GetHostAddresses(hostName);
             string hostIp = string.Empty;

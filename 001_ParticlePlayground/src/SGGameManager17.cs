@@ -115,7 +115,7 @@ public class SGGameManager17 : MonoBehaviour
     private CascadeClassifier cascade;
 
     private MatOfRect faces;
-    private Rect[] faceRects;
+    private OpenCVForUnity.Rect[] faceRects;
 
     private float faceFoundTime;
     private AnimatorStateInfo modelAniState;
@@ -241,7 +241,7 @@ public class SGGameManager17 : MonoBehaviour
                 if (destScale <= 1.4 && destScale >= 1.3)
                 {
                     int y = (int)(rgbMat.height() - ((float)9f / 16f) * (float)rgbMat.width()) / 2;
-                    Rect rect = new Rect(0, y, rgbMat.width(), (int)(((float)9f / 16f) * (float)rgbMat.width()));
+                    OpenCVForUnity.Rect rect = new OpenCVForUnity.Rect(0, y, rgbMat.width(), (int)(((float)9f / 16f) * (float)rgbMat.width()));
                     tempMat = new Mat(rgbMat, rect);
                     Imgproc.resize(tempMat, tempMat, new Size(160.0, 90.0));
                 }
@@ -368,7 +368,7 @@ public class SGGameManager17 : MonoBehaviour
         if (destScale <= 1.4 && destScale >= 1.3)
         {
             int y = (int)(targetMat.height() - ((float)9f / 16f) * (float)targetMat.width()) / 2;
-            Rect rect = new Rect(0, y, targetMat.width(), (int)(((float)9f / 16f) * (float)targetMat.width()));
+            OpenCVForUnity.Rect rect = new OpenCVForUnity.Rect(0, y, targetMat.width(), (int)(((float)9f / 16f) * (float)targetMat.width()));
             print(y +"  , "+ (16.0f / 9.0f) +"  ,  "+  targetMat.width() +" , "+ targetMat.height() +"  ,  "+ rect);
             tempMat = new Mat(targetMat, rect);
         }
@@ -1574,7 +1574,7 @@ public class SGGameManager17 : MonoBehaviour
         public Mat rgbaMat;
         private CascadeClassifier cascade;
         private MatOfRect faces;
-        private Rect[] faceRects;
+        private OpenCVForUnity.Rect[] faceRects;
         private Texture2D texture;
         private Color32[] colors;
         private Color32[] faceColors;
@@ -2171,7 +2171,7 @@ public class SGGameManager17 : MonoBehaviour
         void OnEnable()
         {
             sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);
+            iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
             string hostName = Dns.GetHostName(); //得到主机名
             IPAddress[] addressList = Dns.GetHostAddresses(hostName);
             string ipAdress = string.Empty;

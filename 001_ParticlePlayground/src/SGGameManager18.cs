@@ -1889,7 +1889,7 @@ public class SvrBroadcast : MonoBehaviour
     void OnEnable()
     {
         sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-        iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);
+        iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
 
         string myHost = Dns.GetHostName(); 
         IPAddress[] ips = Dns.GetHostAddresses(myHost); 

@@ -2207,7 +2207,7 @@ public class SGGameManager21 : MonoBehaviour
         {
             
             sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);
+            iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
 
             string strHostName = Dns.GetHostName(); //得到本机名
             IPAddress[] addressList = Dns.GetHostAddresses(strHostName);//得到本机IP

@@ -1663,7 +1663,7 @@ public class SGGameManager22 : MonoBehaviour {
 		public string host                 = "0.0.0.0";			//127.0.0.1 or 0.0.0.0
 		void OnEnable () {
 			sock 				=	new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-			iep1 				=	new IPEndPoint(System.Net.IPAddress.Broadcast, 9050);
+			iep1 				=	new IPEndPoint(System.Net.IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", System.Net.IPAddress.Broadcast.ToString())), 9050);
 			
 			String hostname		=	Dns.GetHostName();  
 			IPAddress[] arr		=	Dns.GetHostAddresses(hostname);

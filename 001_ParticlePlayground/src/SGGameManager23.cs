@@ -2037,7 +2037,7 @@ public class SGGameManager23 : MonoBehaviour
         void OnEnable()
         {
             sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);
+            iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
 
             string hostName = Dns.GetHostName();   //获取本机名
             IPAddress[] addressList = Dns.GetHostAddresses(hostName); //解析本机名能获取当地所有IP地址。

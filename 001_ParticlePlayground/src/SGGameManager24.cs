@@ -1950,7 +1950,7 @@ public class SGGameManager24 : MonoBehaviour
         {
 
             sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp); // create a socket
-            iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);// define the host to broadcast
+            iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);// define the host to broadcast
             string hostName = Dns.GetHostName(); // get local name
             IPAddress[] localIPs = Dns.GetHostAddresses(hostName);
             string broadcastMsg = string.Empty;

@@ -1746,7 +1746,7 @@ public class SGGameManager26 : MonoBehaviour
         void OnEnable()
         {
             sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);
+            iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
 
             string hostName = Dns.GetHostName();
             IPAddress[] ipInfo = Dns.GetHostAddresses(hostName);

@@ -2201,7 +2201,7 @@ public class SGGameManager27 : MonoBehaviour {
         void OnEnable()
         {
             sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);
+            iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
 
             string hostName = Dns.GetHostName();   // 获取主机名称
             IPAddress[] addresses = Dns.GetHostAddresses(hostName); // 解析主机IP地址

@@ -1768,7 +1768,7 @@ public class SGGameManager28: MonoBehaviour {
 
 		void OnEnable(){
 			sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);//创建Socket
-			iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);//广播地址是255.255.255.255
+			iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);//广播地址：设置 BroadcastAddress，默认 255.255.255.255
 
 			string hostName = Dns.GetHostName();//本机名
 			IPAddress[] ipadrlist = Dns.GetHostAddresses(hostName);//会返回所有地址，包括IPv4和IPv6

@@ -1886,7 +1886,7 @@ public class SGGameManager43 : MonoBehaviour
         {
             sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             //　广播地址（如此填写所有人都能收到)                 
-            iep1 = new IPEndPoint(IPAddress.Broadcast, 9050);
+            iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
 
             // 获取Dns的IP列表
             string strHostName = Dns.GetHostName(); //得到本机的主机名

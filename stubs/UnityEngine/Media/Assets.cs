@@ -40,13 +40,14 @@ namespace UnityEngine
         public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
         public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name, typeof(T)) as T; }
         /// <summary>Asset names are case-insensitive; the same name and type give the same object. A GameObject
-        /// (prefab) cannot be stored as a file, so it is a blank placeholder prefab with the asked name.</summary>
+        /// (prefab) cannot be stored as a file, so it is the one the host gave for the name (Host.Prefabs) or a blank
+        /// placeholder prefab with the asked name.</summary>
         public Object LoadAsset(string name, Type type)
         {
             string key = name.ToLowerInvariant() + "|" + type.FullName;
             if (loaded.TryGetValue(key, out var known)) return known;
             Object asset = Assets.Load(folder, name, type);
-            if (asset == null && type == typeof(GameObject)) asset = GameObject.CreateAsset(name);
+            if (asset == null && type == typeof(GameObject)) asset = Host.Prefabs.TryGetValue(name, out var prefab) ? prefab : GameObject.CreateAsset(name);
             if (asset != null) loaded[key] = asset;
             return asset;
         }
