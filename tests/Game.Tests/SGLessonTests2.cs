@@ -1,0 +1,201 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The SG lesson scene (GameObjMagSG + SGGameManagerN, in the project's test mode with the script added)
+    /// and the webcam frame: white paper holding a craft of the lesson colour inside the outline's window.</summary>
+    class SGScene2
+    {
+        public GameObject manager, quitImg, quitBtn, cancelBtn, loadingImg, modelCamera;
+        public Animator jdt;
+        public MonoBehaviour lesson;
+
+        public static Color32 Orange = new Color32(255, 140, 0, 255), Red = new Color32(230, 20, 20, 255),
+            Blue = new Color32(0, 0, 255, 255), Yellow = new Color32(255, 255, 100, 255), Green = new Color32(0, 200, 100, 255);
+
+        /// <summary>A 4:3 camera frame of white paper with a block of the colour in the middle.</summary>
+        public static void Frame(Color32 craft)
+        {
+            int w = 320, h = 240;
+            var px = new Color32[w * h];
+            for (int y = 0; y < h; y++)
+                for (int x = 0; x < w; x++)
+                    px[y * w + x] = x > 130 && x < 190 && y > 95 && y < 145 ? craft : new Color32(250, 250, 250, 255);
+            Host.SetWebCamFrame(px, w, h);
+        }
+
+        /// <summary>A prefab of the lesson bundle: an Animator and a renderer, with the named children (each with a renderer).</summary>
+        public static GameObject Prefab(string name, params string[] children)
+        {
+            var p = GameObject.CreateAsset(name);
+            p.AddComponent<Animator>();
+            p.AddComponent<MeshRenderer>();
+            foreach (var c in children) Child(p, c).AddComponent<MeshRenderer>();
+            Host.Prefabs[name] = p;
+            return p;
+        }
+
+        public static GameObject Child(GameObject parent, string name)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        /// <summary>The shared game UI prefab: time slider, score texts, stars and the end panel.</summary>
+        static void GameUI()
+        {
+            var ui = GameObject.CreateAsset("gameUI");
+            Host.Prefabs["gameUI"] = ui;
+            foreach (var n in new[] { "rightTopImg", "winImg", "score" }) Child(ui, n);
+            for (int i = 0; i < 5; i++) Child(ui.transform.Find("score").gameObject, "star" + i);
+            Child(ui, "timeSlider").AddComponent<Slider>();
+            foreach (var n in new[] { "pointText", "scoreText" }) Child(ui, n).AddComponent<Text>();
+            foreach (var n in new[] { "objectImg", "objImg" }) Child(ui, n).AddComponent<Image>();
+            foreach (var n in new[] { "win_quite", "win_again" }) Child(ui.transform.Find("winImg").gameObject, n).AddComponent<Button>();
+            foreach (Transform t in ui.GetComponentsInChildren<Transform>(true)) t.localPosition = new Vector3(0, 500, 0);
+        }
+
+        /// <summary>Builds the scene's objects as the SG scene holds them, with the lesson script added (isAddedSptToTest).</summary>
+        public SGScene2(int lesson, Type lessonType, string cameraKey = "IsLetvCameraFound")
+        {
+            string ab = "file://" + Application.dataPath + "/ABs/AndroidBundle/";
+            PlayerPrefs.SetString("ABJdOfStr", "{\"GAMESG\":{\"GAMEUI\":\"" + ab + "sggameui\",\"AB" + lesson + "\":\"" + ab + "sggame" + lesson +
+                "ab\",\"GameManagerScriptURL" + lesson + "\":\"" + ab + "sggamemagdll" + lesson + "\"}}");
+            PlayerPrefs.SetString(cameraKey, "true");
+            PlayerPrefs.SetString("BroadcastAddress", "127.0.0.1");
+            GameUI();
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+
+            var canvas = new GameObject("Canvas");
+            quitImg = Child(canvas, "quitImg");
+            quitBtn = Child(quitImg, "quitBtn");
+            quitBtn.AddComponent<Button>();
+            quitBtn.transform.localPosition = new Vector3(-100, 0, 0);
+            cancelBtn = Child(quitImg, "cancelBtn");
+            cancelBtn.AddComponent<Button>();
+            cancelBtn.transform.localPosition = new Vector3(100, 0, 0);
+            quitImg.SetActive(false);
+            loadingImg = Child(canvas, "loadingImg");
+            var lost = Child(canvas, "cameraLostImg");
+            Child(lost, "noticeText").AddComponent<Text>();
+            lost.SetActive(false);
+
+            manager = new GameObject("GameManager");
+            manager.SetActive(false);
+            var mag = manager.AddComponent<GameObjMagSG>();
+            mag.isAddedSptToTest = true;
+            mag.setLesson = lesson;
+            mag.quitImg = quitImg; mag.quitBtn = quitBtn; mag.cancelBtn = cancelBtn;
+            mag.loadingImg = loadingImg; mag.cameraLostImg = lost;
+            mag.effectAS1 = Child(manager, "effectAS1").AddComponent<AudioSource>();
+            mag.effectAS2 = Child(manager, "effectAS2").AddComponent<AudioSource>();
+            mag.effectAS3 = Child(manager, "effectAS3").AddComponent<AudioSource>();
+            mag.effectAS4 = Child(manager, "effectAS4").AddComponent<AudioSource>();
+            mag.bgmAS = Child(manager, "bgm").AddComponent<AudioSource>();
+            modelCamera = mag.modelCamera = new GameObject("modelCamera");
+            modelCamera.AddComponent<Camera>();
+            modelCamera.AddComponent<AudioSource>();
+            modelCamera.SetActive(false);
+            mag.mainCamera = new GameObject("Main Camera");
+            mag.mainCamera.AddComponent<Camera>();
+            foreach (var n in new[] { "mcamPlane", "bgPlane", "previewPlane", "targetPlane", "Quad" })
+                typeof(GameObjMagSG).GetField(n).SetValue(mag, new GameObject(n, typeof(MeshRenderer)));
+            mag.jdtModel = new GameObject("jdtModel", typeof(Animator), typeof(AudioSource));
+            jdt = mag.jdtModel.GetComponent<Animator>();
+            mag.smkModel = new GameObject("smkModel");
+            for (int i = 1; i <= 4; i++)
+            {
+                var effect = new GameObject("effect" + i);
+                effect.SetActive(false);
+                typeof(GameObjMagSG).GetField("effect" + i).SetValue(mag, effect);
+            }
+            this.lesson = (MonoBehaviour)manager.AddComponent(lessonType);
+            manager.SetActive(true);
+        }
+
+        public T Field<T>(string name)
+        {
+            return (T)lesson.GetType().GetField(name).GetValue(lesson);
+        }
+
+        public GameObject Model { get { return Field<GameObject>("model"); } }
+        public GameObject UI(string name) { return Field<GameObject>("gameUI").GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject; }
+        public string Points { get { return UI("pointText").GetComponent<Text>().text; } }
+
+        /// <summary>Loads, shows the craft, and plays the portal ("over") and the model's intro state up to the game.</summary>
+        public void FindCraft(Color32 craft, string introState = "yidong")
+        {
+            Frame(craft);
+            Host.Run(2f);
+            Assert.False(loadingImg.activeSelf);
+            Assert.True(jdt.GetBool("found"));
+            jdt.HostSetState("over");
+            Host.Run(1.2f);
+            Assert.True(Model.activeInHierarchy);
+            Model.GetComponent<Animator>().HostSetState(introState);
+            Host.Run(0.2f);
+            Assert.True(UI("timeSlider").activeInHierarchy);
+            Assert.Equal("0", Points);
+        }
+
+        /// <summary>Esc opens the quit page; the remote moves to Quit and presses OK: back to the lesson menu.</summary>
+        public void Quit()
+        {
+            if (Environment.GetEnvironmentVariable("I7DUMP") != null) System.IO.File.WriteAllLines("/tmp/i7/log.txt", Host.Log);
+            Host.Tap(KeyCode.Escape);
+            Assert.True(quitImg.activeSelf);
+            Host.Tap(KeyCode.LeftArrow);
+            Host.Tap((KeyCode)10);
+            Host.Step(3);
+            Assert.Equal("LevelSG", SceneManager.GetActiveScene().name);
+            Assert.Equal("true", PlayerPrefs.GetString("IsGameBackToLevel"));
+        }
+
+        /// <summary>Runs frames; each frame the player may press a key; stops once the shown points are over zero.</summary>
+        public void PlayUntilScored(Func<KeyCode?> player, float seconds = 30f)
+        {
+            for (int i = 0; i < seconds / Host.DeltaTime && Points == "0"; i++)
+            {
+                var key = player();
+                if (key.HasValue) Host.Tap(key.Value); else Host.Step();
+            }
+            Assert.NotEqual("0", Points);
+        }
+    }
+
+    public class SGLessonTests2 : SceneTest
+    {
+        [Fact]
+        public void C15_LaneCar()
+        {
+            UnityEngine.Random.InitState(15);
+            SGScene2.Prefab("xqc_1103");
+            SGScene2.Prefab("BackGround", "far", "near");
+            SGScene2.Prefab("xqc_x1");
+            SGScene2.Prefab("xqc_x2", "body", "paint");
+            var s = new SGScene2(15, typeof(SGGameManager15));
+            s.FindCraft(SGScene2.Orange);
+            bool pressed = false;
+            s.PlayUntilScored(() =>
+            {
+                var car = s.Model.transform;
+                var coin = SGGameManager15.FindObjectsOfType<SGGameManager15.EnemyCar>()
+                    .FirstOrDefault(c => c.IsCoin && c.enabled && c.transform.localPosition.x > 0.05f);
+                if (coin == null || !new[] { 0f, -0.075f, -0.15f }.Contains(car.localPosition.y)) return null;
+                float dy = coin.transform.localPosition.y - car.localPosition.y;
+                if (Mathf.Abs(dy) < 0.01f) return null;
+                pressed = true;
+                return dy > 0 ? KeyCode.UpArrow : KeyCode.DownArrow;
+            });
+            Assert.True(pressed);
+            s.Quit();
+        }
+    }
+}
