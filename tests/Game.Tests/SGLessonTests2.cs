@@ -69,6 +69,7 @@ namespace Game.Tests
             PlayerPrefs.SetString("ABJdOfStr", "{\"GAMESG\":{\"GAMEUI\":\"" + ab + "sggameui\",\"AB" + lesson + "\":\"" + ab + "sggame" + lesson +
                 "ab\",\"GameManagerScriptURL" + lesson + "\":\"" + ab + "sggamemagdll" + lesson + "\"}}");
             PlayerPrefs.SetString(cameraKey, "true");
+            UnityEngine.Random.InitState(lesson);
             PlayerPrefs.SetString("BroadcastAddress", "127.0.0.1");
             GameUI();
             new GameObject("EventSystem").AddComponent<EventSystem>();
@@ -158,14 +159,20 @@ namespace Game.Tests
             Assert.Equal("true", PlayerPrefs.GetString("IsGameBackToLevel"));
         }
 
-        /// <summary>Runs frames; each frame the player may press a key; stops once the shown points are over zero.</summary>
+        /// <summary>Runs frames; each frame the player holds the key it names (or none) on the remote; stops once the
+        /// shown points are over zero.</summary>
         public void PlayUntilScored(Func<KeyCode?> player, float seconds = 30f)
         {
+            KeyCode? held = null;
             for (int i = 0; i < seconds / Host.DeltaTime && Points == "0"; i++)
             {
                 var key = player();
-                if (key.HasValue) Host.Tap(key.Value); else Host.Step();
+                if (held.HasValue && held != key) Host.Release(held.Value);
+                if (key.HasValue && held != key) Host.Press(key.Value);
+                held = key;
+                Host.Step();
             }
+            if (held.HasValue) { Host.Release(held.Value); Host.Step(); }
             Assert.NotEqual("0", Points);
         }
     }
@@ -175,7 +182,6 @@ namespace Game.Tests
         [Fact]
         public void C15_LaneCar()
         {
-            UnityEngine.Random.InitState(15);
             SGScene2.Prefab("xqc_1103");
             SGScene2.Prefab("BackGround", "far", "near");
             SGScene2.Prefab("xqc_x1");
@@ -193,6 +199,31 @@ namespace Game.Tests
                 if (Mathf.Abs(dy) < 0.01f) return null;
                 pressed = true;
                 return dy > 0 ? KeyCode.UpArrow : KeyCode.DownArrow;
+            });
+            Assert.True(pressed);
+            s.Quit();
+        }
+
+        [Fact]
+        public void C16_PeacockHearts()
+        {
+            SGScene2.Prefab("kq_1107", "c0", "c1", "c2", "c3", "c4", "number");
+            SGScene2.Prefab("BackGround");
+            SGScene2.Prefab("kq_x1");
+            SGScene2.Prefab("kq_x3");
+            var s = new SGScene2(16, typeof(SGGameManager16), "IsMelritraCameraFound");
+            s.FindCraft(SGScene2.Green);
+            bool pressed = false;
+            s.PlayUntilScored(() =>
+            {
+                var heart = SGGameManager16.FindObjectsOfType<SGGameManager16.LoveCtrl>()
+                    .Where(l => l.GetComponentInChildren<Renderer>().material.mainTexture.name != "kq_hx1")
+                    .OrderBy(l => l.transform.localPosition.y).FirstOrDefault();
+                if (heart == null) return null;
+                float dx = heart.transform.localPosition.x - s.Model.transform.localPosition.x;
+                if (Mathf.Abs(dx) < 0.02f) return null;
+                pressed = true;
+                return dx < 0 ? KeyCode.LeftArrow : KeyCode.RightArrow;
             });
             Assert.True(pressed);
             s.Quit();
