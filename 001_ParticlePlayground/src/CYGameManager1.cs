@@ -574,13 +574,13 @@ public class CYGameManager1 : MonoBehaviour
     {
         foreach (Component comp in GetComponents<Component>())
         {
-            if (comp.GetType().Name == "GameObjMagSG")
+            if (comp.GetType().Name == "GameObjMagCY")
             {
                 gameObjectManagerComp = comp;
             }
         }
 
-        // Copies every public field whose name matches a public field of GameObjMagSG, by
+        // Copies every public field whose name matches a public field of GameObjMagCY, by
         // reflection. Types must match or SetValue throws. The component must be on this same
         // GameObject, because a missing one leaves gameObjectManagerComp null.
         FieldInfo[] targetFieldInfo = gameObjectManagerComp.GetType().GetFields();

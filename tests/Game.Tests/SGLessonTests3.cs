@@ -1,0 +1,65 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class SGLessonTests3 : SceneTest
+    {
+        /// <summary>The CY lesson scene (GameObjMagCY with CYGameManager1 added for the test), the bundle URLs as the
+        /// menu stored them, and a card of the colour on the left of white paper, away from the fish in the middle.</summary>
+        [Fact]
+        public void C60_CYFishCard()
+        {
+            PlayerPrefs.SetString("ABJdOfStr", Resources.Load("ABURLJson/ABURL").ToString());
+            PlayerPrefs.SetInt("OpenedLessonNum", 1);
+            PlayerPrefs.SetString("IsLetvCameraFound", "true");
+            var px = new Color32[320 * 240];
+            for (int i = 0; i < px.Length; i++)
+                px[i] = i % 320 > 10 && i % 320 < 60 && i / 320 > 90 && i / 320 < 150 ? SGScene2.Orange : new Color32(250, 250, 250, 255);
+            Host.SetWebCamFrame(px, 320, 240);
+            SGScene2.Prefab("cygame1model");
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            var manager = Make("GameManager", null, false);
+            var mag = manager.AddComponent<GameObjMagCY>();
+            mag.isAddedSptToTest = true;
+            mag.setLesson = 1;
+            mag.modelAudioClip = new AudioClip[1];
+            foreach (var n in new[] { "mcamPlane", "bgPlane", "previewPlane", "targetPlane", "Quad", "loadingImg", "quitImg" })
+                typeof(GameObjMagCY).GetField(n).SetValue(mag, new GameObject(n, typeof(MeshRenderer)));
+            mag.quitBtn = Make<Button>("quitBtn", mag.quitImg).gameObject;
+            mag.quitBtn.transform.localPosition = new Vector3(-100, 0, 0);
+            mag.cancelBtn = Make<Button>("cancelBtn", mag.quitImg).gameObject;
+            mag.quitImg.SetActive(false);
+            mag.cameraLostImg = Make("cameraLostImg", null, false);
+            mag.modelCamera = new GameObject("modelCamera", typeof(Camera), typeof(AudioSource));
+            mag.modelCamera.SetActive(false);
+            mag.jdtModel = new GameObject("jdtModel", typeof(Animator), typeof(AudioSource));
+            var lesson = manager.AddComponent<CYGameManager1>();
+            manager.SetActive(true);
+
+            Host.Run(2f);
+            Assert.False(mag.loadingImg.activeSelf);
+            Assert.False(mag.cameraLostImg.activeSelf);
+            Assert.True(mag.jdtModel.GetComponent<Animator>().GetBool("found"));
+            mag.jdtModel.GetComponent<Animator>().HostSetState("over");
+            Host.Run(0.5f);
+            Assert.True(lesson.model.activeInHierarchy);
+            Assert.False(mag.targetPlane.activeSelf);
+            Assert.True(Logged("cascade file is not loaded"));
+            Assert.False(lesson.model.GetComponent<Animator>().GetBool("chufa"));
+            // The face phase shows the camera image on mcamPlane (no face found, so nothing is drawn on it).
+            var shown = (Texture2D)mag.mcamPlane.GetComponent<Renderer>().material.mainTexture;
+            Assert.Equal(250, shown.GetPixels32()[0].r);
+
+            Host.Tap(KeyCode.Escape);
+            Host.Tap(KeyCode.LeftArrow);
+            Host.Tap(KeyCode.Return);
+            Host.Step(3);
+            Assert.Equal("LevelSG", SceneManager.GetActiveScene().name);
+        }
+    }
+}
