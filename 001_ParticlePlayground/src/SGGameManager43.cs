@@ -277,6 +277,7 @@ public class SGGameManager43 : MonoBehaviour
         yield return null;
         // 按钮功能赋值
         SetBtnFunc();
+        loadingImg.SetActive(false);
     }
     void initServerCamera()
     {

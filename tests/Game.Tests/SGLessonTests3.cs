@@ -61,5 +61,32 @@ namespace Game.Tests
             Host.Step(3);
             Assert.Equal("LevelSG", SceneManager.GetActiveScene().name);
         }
+
+        /// <summary>Lesson 43 is a "not started yet" screen: its background with looping music and a voice prompt
+        /// that is switched off after 8 s and on again at 13 s; Esc quits.</summary>
+        [Fact]
+        public void C43_NotStartedScreen()
+        {
+            var bg = GameObject.CreateAsset("BackGround_NoBegin");
+            bg.AddComponent<MeshRenderer>();
+            bg.AddComponent<AudioSource>();
+            bg.AddComponent<AudioSource>();
+            Host.Prefabs["BackGround_NoBegin"] = bg;
+            var s = new SGScene2(43, typeof(SGGameManager43));
+            var main = GameObject.Find("Main Camera");
+            main.tag = "MainCamera";
+            Host.Run(1f);
+            Assert.False(main.activeSelf);
+            Assert.False(s.loadingImg.activeSelf);
+            var shown = s.modelCamera.transform.Find("BackGround_NoBegin(Clone)");
+            Assert.True(shown.gameObject.activeInHierarchy);
+            var sources = shown.GetComponents<AudioSource>();
+            Assert.True(sources[0].loop);
+            Host.Run(7.5f);
+            Assert.False(sources[1].enabled);
+            Host.Run(5f);
+            Assert.True(sources[1].enabled);
+            s.Quit();
+        }
     }
 }
