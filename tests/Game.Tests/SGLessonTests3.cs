@@ -88,5 +88,38 @@ namespace Game.Tests
             Assert.True(sources[1].enabled);
             s.Quit();
         }
+
+        /// <summary>The engine's part for a trigger collider (physics is not simulated): when the two objects are
+        /// within reach of each other, the one's scripts get OnTriggerEnter with the other's collider.</summary>
+        static void TriggerIfNear(Component a, Component b, float reach)
+        {
+            if (b != null && b.GetComponent<Collider>().enabled && Vector3.Distance(a.transform.localPosition, b.transform.localPosition) < reach)
+                a.SendMessage("OnTriggerEnter", b.GetComponent<Collider>());
+        }
+
+        [Fact]
+        public void C28_PinwheelWind()
+        {
+            var prefab = SGScene2.Prefab("fengc_1108", "blades");
+            prefab.AddComponent<Rigidbody>();
+            prefab.AddComponent<SphereCollider>();
+            SGScene2.Prefab("BackGround");
+            SGScene2.Prefab("fengc_x1").AddComponent<BoxCollider>();
+            SGScene2.Prefab("fengc_x2");
+            var s = new SGScene2(28, typeof(SGGameManager28));
+            s.FindCraft(SGScene2.Yellow);
+            var mill = s.Model.transform;
+            mill.localPosition = new Vector3(0, -0.123f, 0.8f); // gravity has set it down on the ground
+            bool jumped = false;
+            s.PlayUntilScored(() =>
+            {
+                TriggerIfNear(mill, Object.FindObjectsOfType<SGGameManager28.WindMove>().FirstOrDefault(), 0.03f);
+                if (jumped) return null;
+                jumped = true;
+                return KeyCode.Space;
+            });
+            Assert.True(mill.localPosition.y > 0f);
+            s.Quit();
+        }
     }
 }
