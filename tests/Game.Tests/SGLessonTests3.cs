@@ -89,6 +89,23 @@ namespace Game.Tests
             s.Quit();
         }
 
+        /// <summary>A prefab of the lesson bundle (SGScene2.Prefab) that also holds the given components.</summary>
+        static GameObject Prefab(string name, params System.Type[] components)
+        {
+            var p = SGScene2.Prefab(name);
+            foreach (var c in components) if (p.GetComponent(c) == null) p.AddComponent(c);
+            return p;
+        }
+
+        /// <summary>The engine's part for two solid colliders that meet (physics is not simulated): a's scripts get
+        /// OnCollisionEnter with b's collider.</summary>
+        static void Collide(GameObject a, GameObject b)
+        {
+            var hit = new Collision();
+            typeof(Collision).GetProperty("collider").SetValue(hit, b.GetComponent<Collider>());
+            a.SendMessage("OnCollisionEnter", hit);
+        }
+
         /// <summary>The engine's part for a trigger collider (physics is not simulated): when the two objects are
         /// within reach of each other, the one's scripts get OnTriggerEnter with the other's collider.</summary>
         static void TriggerIfNear(Component a, Component b, float reach)
@@ -100,12 +117,10 @@ namespace Game.Tests
         [Fact]
         public void C28_PinwheelWind()
         {
-            var prefab = SGScene2.Prefab("fengc_1108", "blades");
-            prefab.AddComponent<Rigidbody>();
-            prefab.AddComponent<SphereCollider>();
-            SGScene2.Prefab("BackGround");
-            SGScene2.Prefab("fengc_x1").AddComponent<BoxCollider>();
-            SGScene2.Prefab("fengc_x2");
+            Prefab("fengc_1108", typeof(Rigidbody), typeof(SphereCollider));
+            Prefab("BackGround");
+            Prefab("fengc_x1", typeof(BoxCollider));
+            Prefab("fengc_x2");
             var s = new SGScene2(28, typeof(SGGameManager28));
             s.FindCraft(SGScene2.Yellow);
             var mill = s.Model.transform;
@@ -119,6 +134,38 @@ namespace Game.Tests
                 return KeyCode.Space;
             });
             Assert.True(mill.localPosition.y > 0f);
+            s.Quit();
+        }
+
+        [Fact]
+        public void C27_ParrotClouds()
+        {
+            Prefab("yw_1106");
+            Prefab("BackGround");
+            Prefab("yw_x1", typeof(BoxCollider));
+            Prefab("yw_x2", typeof(BoxCollider));
+            var s = new SGScene2(27, typeof(SGGameManager27));
+            s.FindCraft(SGScene2.Red);
+            bool pressed = false;
+            float flewAt = -1f;
+            s.PlayUntilScored(() =>
+            {
+                // Physics is the engine's part: under gravity (with the body's drag of 30) the parrot sinks slowly.
+                var parrot = s.Model.transform;
+                var body = s.Model.GetComponent<Rigidbody>();
+                if (body != null && body.useGravity) parrot.localPosition += Vector3.down * 0.1f * Time.deltaTime;
+                var cloud = Object.FindObjectsOfType<SGGameManager27.FruitCtrl>().Where(c => c.name.Contains("yw_x2") && c.transform.localPosition.x > parrot.localPosition.x - 0.03f)
+                    .OrderBy(c => c.transform.localPosition.x).FirstOrDefault();
+                if (cloud == null) return null;
+                var d = cloud.transform.localPosition - parrot.localPosition;
+                if (Mathf.Abs(d.x) < 0.03f && Mathf.Abs(d.y) < 0.04f) Collide(s.Model, cloud.gameObject);
+                // The player flies up (OK let go) whenever the parrot is below the next cloud.
+                if (d.y < 0.04f || Time.time - flewAt < 0.6f) return null;
+                pressed = true;
+                flewAt = Time.time;
+                return (KeyCode)10;
+            });
+            Assert.True(pressed);
             s.Quit();
         }
     }
