@@ -30,13 +30,20 @@ namespace Game.Tests
             Host.SetWebCamFrame(px, w, h);
         }
 
-        /// <summary>A prefab of the lesson bundle: an Animator and a renderer, with the named children (each with a renderer).</summary>
+        /// <summary>A prefab of the lesson bundle: an Animator, a renderer and a collider, with the named children
+        /// ("a/b" under "a"), each with a renderer.</summary>
         public static GameObject Prefab(string name, params string[] children)
         {
             var p = GameObject.CreateAsset(name);
             p.AddComponent<Animator>();
             p.AddComponent<MeshRenderer>();
-            foreach (var c in children) Child(p, c).AddComponent<MeshRenderer>();
+            p.AddComponent<BoxCollider>();
+            foreach (var path in children)
+            {
+                var at = p.transform;
+                foreach (var n in path.Split('/'))
+                    at = at.Find(n) ?? Child(at.gameObject, n).AddComponent<MeshRenderer>().transform;
+            }
             Host.Prefabs[name] = p;
             return p;
         }
@@ -69,7 +76,7 @@ namespace Game.Tests
             PlayerPrefs.SetString("ABJdOfStr", "{\"GAMESG\":{\"GAMEUI\":\"" + ab + "sggameui\",\"AB" + lesson + "\":\"" + ab + "sggame" + lesson +
                 "ab\",\"GameManagerScriptURL" + lesson + "\":\"" + ab + "sggamemagdll" + lesson + "\"}}");
             PlayerPrefs.SetString(cameraKey, "true");
-            UnityEngine.Random.InitState(lesson);
+            UnityEngine.Random.InitState(lesson + int.Parse(Environment.GetEnvironmentVariable("I7SEED") ?? "0"));
             PlayerPrefs.SetString("BroadcastAddress", "127.0.0.1");
             GameUI();
             new GameObject("EventSystem").AddComponent<EventSystem>();
@@ -173,6 +180,7 @@ namespace Game.Tests
                 Host.Step();
             }
             if (held.HasValue) { Host.Release(held.Value); Host.Step(); }
+            if (Environment.GetEnvironmentVariable("I7DUMP") != null) System.IO.File.WriteAllLines("/tmp/i7/log.txt", Host.Log);
             Assert.NotEqual("0", Points);
         }
     }
@@ -226,6 +234,30 @@ namespace Game.Tests
                 return dx < 0 ? KeyCode.LeftArrow : KeyCode.RightArrow;
             });
             Assert.True(pressed);
+            s.Quit();
+        }
+
+        [Fact]
+        public void C17_ParrotFruit()
+        {
+            SGScene2.Prefab("yw_1106", "body", "head/eye", "head/number");
+            SGScene2.Prefab("BackGround");
+            SGScene2.Prefab("yw_x1");
+            SGScene2.Prefab("yw_x2");
+            var s = new SGScene2(17, typeof(SGGameManager17), "IsMelritraCameraFound");
+            s.FindCraft(SGScene2.Red);
+            // The stand-in simulates no gravity, so the parrot only rises: a fruit meets it while it drifts up.
+            s.PlayUntilScored(() =>
+            {
+                var parrot = s.Model.transform.localPosition;
+                foreach (var fruit in SGGameManager17.FindObjectsOfType<SGGameManager17.FruitCtrl>())
+                {
+                    var at = fruit.transform.localPosition;
+                    if (Mathf.Abs(at.x - parrot.x) < 0.03f && Mathf.Abs(at.y - parrot.y) < 0.05f) Host.Collide(s.Model, fruit.gameObject);
+                    else if (at.x - parrot.x > 0.03f && at.x - parrot.x < 0.07f && at.y - parrot.y > 0.09f && at.y - parrot.y < 0.16f) return KeyCode.UpArrow;
+                }
+                return null;
+            });
             s.Quit();
         }
     }
