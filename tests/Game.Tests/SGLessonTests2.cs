@@ -31,7 +31,7 @@ namespace Game.Tests
         }
 
         /// <summary>A prefab of the lesson bundle: an Animator, a renderer and a collider, with the named children
-        /// ("a/b" under "a"), each with a renderer.</summary>
+        /// ("a/b" under "a"), each with a renderer and a collider.</summary>
         public static GameObject Prefab(string name, params string[] children)
         {
             var p = GameObject.CreateAsset(name);
@@ -42,15 +42,15 @@ namespace Game.Tests
             {
                 var at = p.transform;
                 foreach (var n in path.Split('/'))
-                    at = at.Find(n) ?? Child(at.gameObject, n).AddComponent<MeshRenderer>().transform;
+                    at = at.Find(n) ?? Child(at.gameObject, n, typeof(MeshRenderer), typeof(BoxCollider)).transform;
             }
             Host.Prefabs[name] = p;
             return p;
         }
 
-        public static GameObject Child(GameObject parent, string name)
+        public static GameObject Child(GameObject parent, string name, params Type[] components)
         {
-            var go = new GameObject(name);
+            var go = new GameObject(name, components);
             go.transform.SetParent(parent.transform, false);
             return go;
         }
@@ -156,7 +156,7 @@ namespace Game.Tests
         /// <summary>Esc opens the quit page; the remote moves to Quit and presses OK: back to the lesson menu.</summary>
         public void Quit()
         {
-            if (Environment.GetEnvironmentVariable("I7DUMP") != null) System.IO.File.WriteAllLines("/tmp/i7/log.txt", Host.Log);
+            if (Environment.GetEnvironmentVariable("I7DUMP") != null) System.IO.File.WriteAllLines("/tmp/i7/a-log.txt", Host.Log);
             Host.Tap(KeyCode.Escape);
             Assert.True(quitImg.activeSelf);
             Host.Tap(KeyCode.LeftArrow);
@@ -180,7 +180,7 @@ namespace Game.Tests
                 Host.Step();
             }
             if (held.HasValue) { Host.Release(held.Value); Host.Step(); }
-            if (Environment.GetEnvironmentVariable("I7DUMP") != null) System.IO.File.WriteAllLines("/tmp/i7/log.txt", Host.Log);
+            if (Environment.GetEnvironmentVariable("I7DUMP") != null) System.IO.File.WriteAllLines("/tmp/i7/a-log.txt", Host.Log);
             Assert.NotEqual("0", Points);
         }
     }
@@ -257,6 +257,31 @@ namespace Game.Tests
                     else if (at.x - parrot.x > 0.03f && at.x - parrot.x < 0.07f && at.y - parrot.y > 0.09f && at.y - parrot.y < 0.16f) return KeyCode.UpArrow;
                 }
                 return null;
+            });
+            s.Quit();
+        }
+
+        [Fact]
+        public void C18_LionHunters()
+        {
+            SGScene2.Prefab("sz_1113", "polySurface799");
+            SGScene2.Prefab("BackGround");
+            SGScene2.Prefab("sz_x1");
+            SGScene2.Prefab("sz_x2");
+            var s = new SGScene2(18, typeof(SGGameManager18));
+            s.FindCraft(SGScene2.Orange);
+            s.PlayUntilScored(() =>
+            {
+                var lion = s.Model.transform;
+                var hunter = SGGameManager18.FindObjectsOfType<SGGameManager18.HunterCtrl>().FirstOrDefault(h => Mathf.Abs(h.transform.localPosition.x) <= 0.16f);
+                if (hunter == null) return null;
+                float side = hunter.transform.localPosition.x;
+                if (lion.localScale.x * side > 0 && lion.GetComponent<Animator>().GetBool("left"))
+                {
+                    Host.Trigger(lion.Find("polySurface799").gameObject, hunter.gameObject);
+                    return null;
+                }
+                return side < 0 ? KeyCode.LeftArrow : KeyCode.RightArrow;
             });
             s.Quit();
         }
