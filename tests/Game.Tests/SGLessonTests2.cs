@@ -285,5 +285,31 @@ namespace Game.Tests
             });
             s.Quit();
         }
+
+        [Fact]
+        public void C19_PinwheelWind()
+        {
+            var mill = SGScene2.Prefab("fengc_1108");
+            mill.AddComponent<Rigidbody>();
+            mill.AddComponent<SphereCollider>();
+            SGScene2.Prefab("BackGround");
+            SGScene2.Prefab("fengc_x1");
+            SGScene2.Prefab("fengc_x2");
+            var s = new SGScene2(19, typeof(SGGameManager19), "IsMelritraCameraFound");
+            s.FindCraft(SGScene2.Blue);
+            var at = s.Model.transform;
+            at.localPosition = new Vector3(0, -0.123f, 0.8f); // gravity sets it down on the ground (the stand-in simulates none)
+            bool jumped = false;
+            s.PlayUntilScored(() =>
+            {
+                var wind = SGGameManager19.FindObjectsOfType<SGGameManager19.WindMove>().FirstOrDefault(w => Vector3.Distance(w.transform.localPosition, at.localPosition) < 0.03f);
+                if (wind != null && wind.GetComponent<Collider>().enabled) Host.Trigger(s.Model, wind.gameObject);
+                if (jumped) return null;
+                jumped = true;
+                return (KeyCode)10;
+            });
+            Assert.True(at.localPosition.y > 0f);
+            s.Quit();
+        }
     }
 }
