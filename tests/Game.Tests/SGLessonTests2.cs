@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -196,20 +197,22 @@ namespace Game.Tests
             SGScene2.Prefab("xqc_x2", "body", "paint");
             var s = new SGScene2(15, typeof(SGGameManager15));
             s.FindCraft(SGScene2.Orange);
-            bool pressed = false;
-            s.PlayUntilScored(() =>
-            {
-                var car = s.Model.transform;
-                var coin = SGGameManager15.FindObjectsOfType<SGGameManager15.EnemyCar>()
-                    .FirstOrDefault(c => c.IsCoin && c.enabled && c.transform.localPosition.x > 0.05f);
-                if (coin == null || !new[] { 0f, -0.075f, -0.15f }.Contains(car.localPosition.y)) return null;
-                float dy = coin.transform.localPosition.y - car.localPosition.y;
-                if (Mathf.Abs(dy) < 0.01f) return null;
-                pressed = true;
-                return dy > 0 ? KeyCode.UpArrow : KeyCode.DownArrow;
-            });
-            Assert.True(pressed);
+            int presses = 0;
+            s.PlayUntilScored(() => ChangeLane(s.Model.transform, SGGameManager15.FindObjectsOfType<SGGameManager15.EnemyCar>()
+                .Where(c => c.IsCoin && c.enabled).Select(c => c.transform), ref presses));
+            Assert.True(presses > 0);
             s.Quit();
+        }
+
+        /// <summary>The car game's player: changes lane (Up/Down) towards the next coin coming.</summary>
+        static KeyCode? ChangeLane(Transform car, IEnumerable<Transform> coins, ref int presses)
+        {
+            var coin = coins.FirstOrDefault(c => c.localPosition.x > 0.05f);
+            if (coin == null || !new[] { 0f, -0.075f, -0.15f }.Contains(car.localPosition.y)) return null;
+            float dy = coin.localPosition.y - car.localPosition.y;
+            if (Mathf.Abs(dy) < 0.01f) return null;
+            presses++;
+            return dy > 0 ? KeyCode.UpArrow : KeyCode.DownArrow;
         }
 
         [Fact]
@@ -309,6 +312,22 @@ namespace Game.Tests
                 return (KeyCode)10;
             });
             Assert.True(at.localPosition.y > 0f);
+            s.Quit();
+        }
+
+        [Fact]
+        public void C20_LaneCarTurning()
+        {
+            SGScene2.Prefab("xqc_1103");
+            SGScene2.Prefab("BackGround", "far", "near");
+            SGScene2.Prefab("xqc_x1");
+            SGScene2.Prefab("xqc_x2", "body", "paint");
+            var s = new SGScene2(20, typeof(SGGameManager20), "IsMelritraCameraFound");
+            s.FindCraft(SGScene2.Red);
+            int presses = 0;
+            s.PlayUntilScored(() => ChangeLane(s.Model.transform, SGGameManager20.FindObjectsOfType<SGGameManager20.EnemyCar>()
+                .Where(c => c.IsCoin && c.enabled).Select(c => c.transform), ref presses));
+            Assert.True(presses > 0);
             s.Quit();
         }
     }
