@@ -330,5 +330,37 @@ namespace Game.Tests
             Assert.True(presses > 0);
             s.Quit();
         }
+
+        [Fact]
+        public void C21_DartsThieves()
+        {
+            SGScene2.Prefab("fb_1110");
+            SGScene2.Prefab("Background");
+            var thief = SGScene2.Prefab("fb_x1");
+            thief.AddComponent<SphereCollider>();
+            thief.AddComponent<Rigidbody>();
+            SGScene2.Prefab("fb_x3", "polySurface769").GetComponent<Animator>().HostSetState("fly"); // the dart's flight up
+            var s = new SGScene2(21, typeof(SGGameManager21), "IsMelritraCameraFound");
+            s.FindCraft(SGScene2.Blue);
+            var thrower = s.Model.transform;
+            float leftGoes = (thrower.localRotation * Vector3.right).x; // Left moves the thrower this way along x
+            int moves = 0;
+            s.PlayUntilScored(() =>
+            {
+                var target = SGGameManager21.FindObjectsOfType<SGGameManager21.ThiefMove>().FirstOrDefault();
+                if (target == null) return null;
+                float dx = target.transform.localPosition.x - thrower.localPosition.x;
+                var dart = UnityEngine.Object.FindObjectsOfType<Transform>().FirstOrDefault(t => t.name == "fb_x3(Clone)(Clone)");
+                if (Mathf.Abs(dx) < 0.03f)
+                {
+                    if (dart != null) Host.Trigger(dart.Find("polySurface769").gameObject, target.gameObject);
+                    return null;
+                }
+                moves++;
+                return dx * leftGoes > 0 ? KeyCode.LeftArrow : KeyCode.RightArrow;
+            });
+            Assert.True(moves > 0);
+            s.Quit();
+        }
     }
 }
