@@ -139,7 +139,7 @@ namespace Game.Tests
         public string Points { get { return UI("pointText").GetComponent<Text>().text; } }
 
         /// <summary>Loads, shows the craft, and plays the portal ("over") and the model's intro state up to the game.</summary>
-        public void FindCraft(Color32 craft, string introState = "yidong")
+        public void FindCraft(Color32 craft, string introState = "yidong", bool gameUI = true)
         {
             Frame(craft);
             Host.Run(2f);
@@ -150,6 +150,7 @@ namespace Game.Tests
             Assert.True(Model.activeInHierarchy);
             Model.GetComponent<Animator>().HostSetState(introState);
             Host.Run(0.2f);
+            if (!gameUI) return;
             Assert.True(UI("timeSlider").activeInHierarchy);
             Assert.Equal("0", Points);
         }
@@ -360,6 +361,23 @@ namespace Game.Tests
                 return dx * leftGoes > 0 ? KeyCode.LeftArrow : KeyCode.RightArrow;
             });
             Assert.True(moves > 0);
+            s.Quit();
+        }
+
+        [Fact]
+        public void C22_GuardScaresThief()
+        {
+            SGScene2.Prefab("dyg_0929").transform.localEulerAngles = new Vector3(0, 180, 0);
+            SGScene2.Prefab("dyg_x1").transform.localEulerAngles = new Vector3(0, 180, 0);
+            var s = new SGScene2(22, typeof(SGGameManager22));
+            s.FindCraft(SGScene2.Yellow, "youdong", gameUI: false);
+            var thief = s.Field<GameObject>("xtModel").transform;
+            for (int i = 0; i < 500 && thief.localPosition.x < -0.7f; i++) Host.Step();
+            Host.Tap(KeyCode.LeftArrow);
+            Host.Run(0.6f);
+            Assert.True(s.Model.transform.localPosition.x < -0.15f);
+            Assert.True(thief.GetComponent<Animator>().GetBool("taozou")); // the thief runs away
+            Assert.False(thief.GetComponent<Animator>().GetBool("chenggong"));
             s.Quit();
         }
     }
