@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -30,20 +31,27 @@ namespace Game.Tests
             Host.SetWebCamFrame(px, w, h);
         }
 
-        /// <summary>A prefab of the lesson bundle: an Animator and a renderer, with the named children (each with a renderer).</summary>
+        /// <summary>A prefab of the lesson bundle: an Animator, a renderer and a collider, with the named children
+        /// ("a/b" under "a"), each with a renderer and a collider.</summary>
         public static GameObject Prefab(string name, params string[] children)
         {
             var p = GameObject.CreateAsset(name);
             p.AddComponent<Animator>();
             p.AddComponent<MeshRenderer>();
-            foreach (var c in children) Child(p, c).AddComponent<MeshRenderer>();
+            p.AddComponent<BoxCollider>();
+            foreach (var path in children)
+            {
+                var at = p.transform;
+                foreach (var n in path.Split('/'))
+                    at = at.Find(n) ?? Child(at.gameObject, n, typeof(MeshRenderer), typeof(BoxCollider)).transform;
+            }
             Host.Prefabs[name] = p;
             return p;
         }
 
-        public static GameObject Child(GameObject parent, string name)
+        public static GameObject Child(GameObject parent, string name, params Type[] components)
         {
-            var go = new GameObject(name);
+            var go = new GameObject(name, components);
             go.transform.SetParent(parent.transform, false);
             return go;
         }
@@ -69,7 +77,7 @@ namespace Game.Tests
             PlayerPrefs.SetString("ABJdOfStr", "{\"GAMESG\":{\"GAMEUI\":\"" + ab + "sggameui\",\"AB" + lesson + "\":\"" + ab + "sggame" + lesson +
                 "ab\",\"GameManagerScriptURL" + lesson + "\":\"" + ab + "sggamemagdll" + lesson + "\"}}");
             PlayerPrefs.SetString(cameraKey, "true");
-            UnityEngine.Random.InitState(lesson);
+            UnityEngine.Random.InitState(lesson + int.Parse(Environment.GetEnvironmentVariable("I7SEED") ?? "0"));
             PlayerPrefs.SetString("BroadcastAddress", "127.0.0.1");
             GameUI();
             new GameObject("EventSystem").AddComponent<EventSystem>();
@@ -131,7 +139,7 @@ namespace Game.Tests
         public string Points { get { return UI("pointText").GetComponent<Text>().text; } }
 
         /// <summary>Loads, shows the craft, and plays the portal ("over") and the model's intro state up to the game.</summary>
-        public void FindCraft(Color32 craft, string introState = "yidong")
+        public void FindCraft(Color32 craft, string introState = "yidong", bool gameUI = true)
         {
             Frame(craft);
             Host.Run(2f);
@@ -142,6 +150,7 @@ namespace Game.Tests
             Assert.True(Model.activeInHierarchy);
             Model.GetComponent<Animator>().HostSetState(introState);
             Host.Run(0.2f);
+            if (!gameUI) return;
             Assert.True(UI("timeSlider").activeInHierarchy);
             Assert.Equal("0", Points);
         }
@@ -149,7 +158,7 @@ namespace Game.Tests
         /// <summary>Esc opens the quit page; the remote moves to Quit and presses OK: back to the lesson menu.</summary>
         public void Quit()
         {
-            if (Environment.GetEnvironmentVariable("I7DUMP") != null) System.IO.File.WriteAllLines("/tmp/i7/log.txt", Host.Log);
+            if (Environment.GetEnvironmentVariable("I7DUMP") != null) System.IO.File.WriteAllLines("/tmp/i7/a-log.txt", Host.Log);
             Host.Tap(KeyCode.Escape);
             Assert.True(quitImg.activeSelf);
             Host.Tap(KeyCode.LeftArrow);
@@ -173,6 +182,7 @@ namespace Game.Tests
                 Host.Step();
             }
             if (held.HasValue) { Host.Release(held.Value); Host.Step(); }
+            if (Environment.GetEnvironmentVariable("I7DUMP") != null) System.IO.File.WriteAllLines("/tmp/i7/a-log.txt", Host.Log);
             Assert.NotEqual("0", Points);
         }
     }
@@ -188,20 +198,22 @@ namespace Game.Tests
             SGScene2.Prefab("xqc_x2", "body", "paint");
             var s = new SGScene2(15, typeof(SGGameManager15));
             s.FindCraft(SGScene2.Orange);
-            bool pressed = false;
-            s.PlayUntilScored(() =>
-            {
-                var car = s.Model.transform;
-                var coin = SGGameManager15.FindObjectsOfType<SGGameManager15.EnemyCar>()
-                    .FirstOrDefault(c => c.IsCoin && c.enabled && c.transform.localPosition.x > 0.05f);
-                if (coin == null || !new[] { 0f, -0.075f, -0.15f }.Contains(car.localPosition.y)) return null;
-                float dy = coin.transform.localPosition.y - car.localPosition.y;
-                if (Mathf.Abs(dy) < 0.01f) return null;
-                pressed = true;
-                return dy > 0 ? KeyCode.UpArrow : KeyCode.DownArrow;
-            });
-            Assert.True(pressed);
+            int presses = 0;
+            s.PlayUntilScored(() => ChangeLane(s.Model.transform, SGGameManager15.FindObjectsOfType<SGGameManager15.EnemyCar>()
+                .Where(c => c.IsCoin && c.enabled).Select(c => c.transform), ref presses));
+            Assert.True(presses > 0);
             s.Quit();
+        }
+
+        /// <summary>The car game's player: changes lane (Up/Down) towards the next coin coming.</summary>
+        static KeyCode? ChangeLane(Transform car, IEnumerable<Transform> coins, ref int presses)
+        {
+            var coin = coins.FirstOrDefault(c => c.localPosition.x > 0.05f);
+            if (coin == null || !new[] { 0f, -0.075f, -0.15f }.Contains(car.localPosition.y)) return null;
+            float dy = coin.localPosition.y - car.localPosition.y;
+            if (Mathf.Abs(dy) < 0.01f) return null;
+            presses++;
+            return dy > 0 ? KeyCode.UpArrow : KeyCode.DownArrow;
         }
 
         [Fact]
@@ -226,6 +238,146 @@ namespace Game.Tests
                 return dx < 0 ? KeyCode.LeftArrow : KeyCode.RightArrow;
             });
             Assert.True(pressed);
+            s.Quit();
+        }
+
+        [Fact]
+        public void C17_ParrotFruit()
+        {
+            SGScene2.Prefab("yw_1106", "body", "head/eye", "head/number");
+            SGScene2.Prefab("BackGround");
+            SGScene2.Prefab("yw_x1");
+            SGScene2.Prefab("yw_x2");
+            var s = new SGScene2(17, typeof(SGGameManager17), "IsMelritraCameraFound");
+            s.FindCraft(SGScene2.Red);
+            // The stand-in simulates no gravity, so the parrot only rises: a fruit meets it while it drifts up.
+            s.PlayUntilScored(() =>
+            {
+                var parrot = s.Model.transform.localPosition;
+                foreach (var fruit in SGGameManager17.FindObjectsOfType<SGGameManager17.FruitCtrl>())
+                {
+                    var at = fruit.transform.localPosition;
+                    if (Mathf.Abs(at.x - parrot.x) < 0.03f && Mathf.Abs(at.y - parrot.y) < 0.05f) Host.Collide(s.Model, fruit.gameObject);
+                    else if (at.x - parrot.x > 0.03f && at.x - parrot.x < 0.07f && at.y - parrot.y > 0.09f && at.y - parrot.y < 0.16f) return KeyCode.UpArrow;
+                }
+                return null;
+            });
+            s.Quit();
+        }
+
+        [Fact]
+        public void C18_LionHunters()
+        {
+            SGScene2.Prefab("sz_1113", "polySurface799");
+            SGScene2.Prefab("BackGround");
+            SGScene2.Prefab("sz_x1");
+            SGScene2.Prefab("sz_x2");
+            var s = new SGScene2(18, typeof(SGGameManager18));
+            s.FindCraft(SGScene2.Orange);
+            s.PlayUntilScored(() =>
+            {
+                var lion = s.Model.transform;
+                var hunter = SGGameManager18.FindObjectsOfType<SGGameManager18.HunterCtrl>().FirstOrDefault(h => Mathf.Abs(h.transform.localPosition.x) <= 0.16f);
+                if (hunter == null) return null;
+                float side = hunter.transform.localPosition.x;
+                if (lion.localScale.x * side > 0 && lion.GetComponent<Animator>().GetBool("left"))
+                {
+                    Host.Trigger(lion.Find("polySurface799").gameObject, hunter.gameObject);
+                    return null;
+                }
+                return side < 0 ? KeyCode.LeftArrow : KeyCode.RightArrow;
+            });
+            s.Quit();
+        }
+
+        [Fact]
+        public void C19_PinwheelWind()
+        {
+            var mill = SGScene2.Prefab("fengc_1108");
+            mill.AddComponent<Rigidbody>();
+            mill.AddComponent<SphereCollider>();
+            SGScene2.Prefab("BackGround");
+            SGScene2.Prefab("fengc_x1");
+            SGScene2.Prefab("fengc_x2");
+            var s = new SGScene2(19, typeof(SGGameManager19), "IsMelritraCameraFound");
+            s.FindCraft(SGScene2.Blue);
+            var at = s.Model.transform;
+            at.localPosition = new Vector3(0, -0.123f, 0.8f); // gravity sets it down on the ground (the stand-in simulates none)
+            bool jumped = false;
+            s.PlayUntilScored(() =>
+            {
+                var wind = SGGameManager19.FindObjectsOfType<SGGameManager19.WindMove>().FirstOrDefault(w => Vector3.Distance(w.transform.localPosition, at.localPosition) < 0.03f);
+                if (wind != null && wind.GetComponent<Collider>().enabled) Host.Trigger(s.Model, wind.gameObject);
+                if (jumped) return null;
+                jumped = true;
+                return (KeyCode)10;
+            });
+            Assert.True(at.localPosition.y > 0f);
+            s.Quit();
+        }
+
+        [Fact]
+        public void C20_LaneCarTurning()
+        {
+            SGScene2.Prefab("xqc_1103");
+            SGScene2.Prefab("BackGround", "far", "near");
+            SGScene2.Prefab("xqc_x1");
+            SGScene2.Prefab("xqc_x2", "body", "paint");
+            var s = new SGScene2(20, typeof(SGGameManager20), "IsMelritraCameraFound");
+            s.FindCraft(SGScene2.Red);
+            int presses = 0;
+            s.PlayUntilScored(() => ChangeLane(s.Model.transform, SGGameManager20.FindObjectsOfType<SGGameManager20.EnemyCar>()
+                .Where(c => c.IsCoin && c.enabled).Select(c => c.transform), ref presses));
+            Assert.True(presses > 0);
+            s.Quit();
+        }
+
+        [Fact]
+        public void C21_DartsThieves()
+        {
+            SGScene2.Prefab("fb_1110");
+            SGScene2.Prefab("Background");
+            var thief = SGScene2.Prefab("fb_x1");
+            thief.AddComponent<SphereCollider>();
+            thief.AddComponent<Rigidbody>();
+            SGScene2.Prefab("fb_x3", "polySurface769").GetComponent<Animator>().HostSetState("fly"); // the dart's flight up
+            var s = new SGScene2(21, typeof(SGGameManager21), "IsMelritraCameraFound");
+            s.FindCraft(SGScene2.Blue);
+            var thrower = s.Model.transform;
+            float leftGoes = (thrower.localRotation * Vector3.right).x; // Left moves the thrower this way along x
+            int moves = 0;
+            s.PlayUntilScored(() =>
+            {
+                var target = SGGameManager21.FindObjectsOfType<SGGameManager21.ThiefMove>().FirstOrDefault();
+                if (target == null) return null;
+                float dx = target.transform.localPosition.x - thrower.localPosition.x;
+                var dart = UnityEngine.Object.FindObjectsOfType<Transform>().FirstOrDefault(t => t.name == "fb_x3(Clone)(Clone)");
+                if (Mathf.Abs(dx) < 0.03f)
+                {
+                    if (dart != null) Host.Trigger(dart.Find("polySurface769").gameObject, target.gameObject);
+                    return null;
+                }
+                moves++;
+                return dx * leftGoes > 0 ? KeyCode.LeftArrow : KeyCode.RightArrow;
+            });
+            Assert.True(moves > 0);
+            s.Quit();
+        }
+
+        [Fact]
+        public void C22_GuardScaresThief()
+        {
+            SGScene2.Prefab("dyg_0929").transform.localEulerAngles = new Vector3(0, 180, 0);
+            SGScene2.Prefab("dyg_x1").transform.localEulerAngles = new Vector3(0, 180, 0);
+            var s = new SGScene2(22, typeof(SGGameManager22));
+            s.FindCraft(SGScene2.Yellow, "youdong", gameUI: false);
+            var thief = s.Field<GameObject>("xtModel").transform;
+            for (int i = 0; i < 500 && thief.localPosition.x < -0.7f; i++) Host.Step();
+            Host.Tap(KeyCode.LeftArrow);
+            Host.Run(0.6f);
+            Assert.True(s.Model.transform.localPosition.x < -0.15f);
+            Assert.True(thief.GetComponent<Animator>().GetBool("taozou")); // the thief runs away
+            Assert.False(thief.GetComponent<Animator>().GetBool("chenggong"));
             s.Quit();
         }
     }
