@@ -89,38 +89,15 @@ namespace Game.Tests
             s.Quit();
         }
 
-        /// <summary>A prefab of the lesson bundle (SGScene2.Prefab) that also holds the given components.</summary>
-        static GameObject Prefab(string name, params System.Type[] components)
-        {
-            var p = SGScene2.Prefab(name);
-            foreach (var c in components) if (p.GetComponent(c) == null) p.AddComponent(c);
-            return p;
-        }
-
-        /// <summary>The engine's part for two solid colliders that meet (physics is not simulated): a's scripts get
-        /// OnCollisionEnter with b's collider.</summary>
-        static void Collide(GameObject a, GameObject b)
-        {
-            var hit = new Collision();
-            typeof(Collision).GetProperty("collider").SetValue(hit, b.GetComponent<Collider>());
-            a.SendMessage("OnCollisionEnter", hit);
-        }
-
-        /// <summary>The engine's part for a trigger collider (physics is not simulated): when the two objects are
-        /// within reach of each other, the one's scripts get OnTriggerEnter with the other's collider.</summary>
-        static void TriggerIfNear(Component a, Component b, float reach)
-        {
-            if (b != null && b.GetComponent<Collider>().enabled && Vector3.Distance(a.transform.localPosition, b.transform.localPosition) < reach)
-                a.SendMessage("OnTriggerEnter", b.GetComponent<Collider>());
-        }
-
         [Fact]
         public void C28_PinwheelWind()
         {
-            Prefab("fengc_1108", typeof(Rigidbody), typeof(SphereCollider));
-            Prefab("BackGround");
-            Prefab("fengc_x1", typeof(BoxCollider));
-            Prefab("fengc_x2");
+            var prefab = SGScene2.Prefab("fengc_1108");
+            prefab.AddComponent<Rigidbody>();
+            prefab.AddComponent<SphereCollider>();
+            SGScene2.Prefab("BackGround");
+            SGScene2.Prefab("fengc_x1");
+            SGScene2.Prefab("fengc_x2");
             var s = new SGScene2(28, typeof(SGGameManager28));
             s.FindCraft(SGScene2.Yellow);
             var mill = s.Model.transform;
@@ -128,7 +105,9 @@ namespace Game.Tests
             bool jumped = false;
             s.PlayUntilScored(() =>
             {
-                TriggerIfNear(mill, Object.FindObjectsOfType<SGGameManager28.WindMove>().FirstOrDefault(), 0.03f);
+                var puff = Object.FindObjectsOfType<SGGameManager28.WindMove>().FirstOrDefault();
+                if (puff != null && puff.GetComponent<Collider>().enabled && Vector3.Distance(mill.localPosition, puff.transform.localPosition) < 0.03f)
+                    Host.Trigger(s.Model, puff.gameObject);
                 if (jumped) return null;
                 jumped = true;
                 return KeyCode.Space;
@@ -140,10 +119,10 @@ namespace Game.Tests
         [Fact]
         public void C27_ParrotClouds()
         {
-            Prefab("yw_1106");
-            Prefab("BackGround");
-            Prefab("yw_x1", typeof(BoxCollider));
-            Prefab("yw_x2", typeof(BoxCollider));
+            SGScene2.Prefab("yw_1106");
+            SGScene2.Prefab("BackGround");
+            SGScene2.Prefab("yw_x1");
+            SGScene2.Prefab("yw_x2");
             var s = new SGScene2(27, typeof(SGGameManager27));
             s.FindCraft(SGScene2.Red);
             bool pressed = false;
@@ -158,7 +137,7 @@ namespace Game.Tests
                     .OrderBy(c => c.transform.localPosition.x).FirstOrDefault();
                 if (cloud == null) return null;
                 var d = cloud.transform.localPosition - parrot.localPosition;
-                if (Mathf.Abs(d.x) < 0.03f && Mathf.Abs(d.y) < 0.04f) Collide(s.Model, cloud.gameObject);
+                if (Mathf.Abs(d.x) < 0.03f && Mathf.Abs(d.y) < 0.04f) Host.Collide(s.Model, cloud.gameObject);
                 // The player flies up (OK let go) whenever the parrot is below the next cloud.
                 if (d.y < 0.04f || Time.time - flewAt < 0.6f) return null;
                 pressed = true;
