@@ -147,5 +147,37 @@ namespace Game.Tests
             Assert.True(pressed);
             s.Quit();
         }
+
+        [Fact]
+        public void C26_RoosterBugs()
+        {
+            SGScene2.Prefab("gjgj_1115", "head");
+            SGScene2.Prefab("BackGround", "wall1", "wall2");
+            SGScene2.Prefab("gjgj_x1", "body/wing").transform.Find("body/wing").gameObject.AddComponent<BoxCollider>();
+            var s = new SGScene2(26, typeof(SGGameManager26));
+            s.FindCraft(SGScene2.Red, "zoulu1");
+            var rooster = s.Model.GetComponent<Animator>();
+            bool pressed = false;
+            Component met = null;
+            s.PlayUntilScored(() =>
+            {
+                var bug = Object.FindObjectsOfType<SGGameManager26.Chongzi>().Where(b => b.transform.localPosition.x > -0.03f)
+                    .OrderBy(b => b.transform.localPosition.x).FirstOrDefault();
+                if (bug == null) return null;
+                float lane = bug.transform.localPosition.y;
+                // The animator's part: holding up/down stretches the head into the top/bottom lane; it meets the bug there.
+                bool reaches = lane > 0.05f ? rooster.GetBool("up") : lane < -0.05f ? rooster.GetBool("down") : !rooster.GetBool("up") && !rooster.GetBool("down");
+                if (reaches && bug != met && Mathf.Abs(bug.transform.localPosition.x) < 0.03f)
+                {
+                    met = bug;
+                    Host.Collide(s.Model.transform.GetChild(0).gameObject, bug.transform.Find("body/wing").gameObject);
+                }
+                if (lane > -0.05f && lane < 0.05f) return null;
+                pressed = true;
+                return lane > 0 ? KeyCode.UpArrow : KeyCode.DownArrow;
+            });
+            Assert.True(pressed);
+            s.Quit();
+        }
     }
 }
