@@ -380,5 +380,34 @@ namespace Game.Tests
             Assert.False(thief.GetComponent<Animator>().GetBool("chenggong"));
             s.Quit();
         }
+
+        [Fact]
+        public void C23_PirateCannon()
+        {
+            SGScene2.Prefab("hd_1114");
+            SGScene2.Prefab("BackGround");
+            SGScene2.Prefab("coin");
+            SGScene2.Prefab("hd_x3", "pSphere2");
+            var ship = SGScene2.Prefab("enemy");
+            ship.transform.localEulerAngles = new Vector3(0, 180, 0);
+            ship.AddComponent<SphereCollider>();
+            SGScene2.Prefab("hd_x2", "swing/cannon");
+            var s = new SGScene2(23, typeof(SGGameManager23));
+            s.FindCraft(SGScene2.Red);
+            int shots = 0;
+            s.PlayUntilScored(() =>
+            {
+                var balls = SGGameManager23.FindObjectsOfType<SGGameManager23.Bullet>();
+                foreach (var enemy in SGGameManager23.FindObjectsOfType<SGGameManager23.EnemyShip>())
+                    foreach (var ball in balls)
+                        if (Vector2.Distance(ball.transform.localPosition, enemy.transform.localPosition) < 0.04f && enemy.GetComponent<Collider>().enabled)
+                            Host.Trigger(ball.transform.Find("pSphere2").gameObject, enemy.gameObject);
+                if (Time.frameCount % 10 != 0) return null;
+                shots++;
+                return (KeyCode)10;
+            });
+            Assert.True(shots > 0);
+            s.Quit();
+        }
     }
 }
