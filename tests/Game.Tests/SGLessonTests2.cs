@@ -409,5 +409,32 @@ namespace Game.Tests
             Assert.True(shots > 0);
             s.Quit();
         }
+
+        [Fact]
+        public void C24_GoalkeeperCatches()
+        {
+            SGScene2.Prefab("zq_1114");
+            SGScene2.Prefab("BackGround");
+            SGScene2.Prefab("zq_x1");
+            var s = new SGScene2(24, typeof(SGGameManager24));
+            s.FindCraft(SGScene2.Red);
+            var keeper = s.Model.transform;
+            float leftGoes = (keeper.localRotation * Vector3.right).x;
+            int moves = 0;
+            s.PlayUntilScored(() =>
+            {
+                var ball = SGGameManager24.FindObjectsOfType<SGGameManager24.BallMove>().Select(b => b.transform)
+                    .Where(b => b.localPosition.y < 0.04f).OrderByDescending(b => b.localPosition.y).FirstOrDefault();
+                if (ball == null) return null;
+                var p = ball.localPosition;
+                float speed = Mathf.Abs(p.x) < 0.05f ? p.x * 2.5f : p.x; // roughly where it will cross the keeper's line
+                float dx = p.x + (0.05f - p.y) / 0.2f * speed / 4f - keeper.localPosition.x;
+                if (Mathf.Abs(dx) < 0.02f) return null;
+                moves++;
+                return dx * leftGoes > 0 ? KeyCode.LeftArrow : KeyCode.RightArrow;
+            });
+            Assert.True(moves > 0);
+            s.Quit();
+        }
     }
 }
