@@ -436,5 +436,26 @@ namespace Game.Tests
             Assert.True(moves > 0);
             s.Quit();
         }
+
+        [Fact]
+        public void C25_CatchFlowers()
+        {
+            SGScene2.Prefab("hua_0929").transform.localEulerAngles = new Vector3(0, 180, 0);
+            SGScene2.Prefab("hua_x", "group152/flower");
+            var s = new SGScene2(25, typeof(SGGameManager25));
+            s.FindCraft(SGScene2.Red, "youdong");
+            var rabbit = s.Model.transform;
+            int presses = 0;
+            s.PlayUntilScored(() =>
+            {
+                var flower = SGGameManager25.FindObjectsOfType<SGGameManager25.GameControl.xiaotou>().Select(x => x.transform)
+                    .Where(f => f.localPosition.y < 0.45f && f.localPosition.y > rabbit.localPosition.y).OrderBy(f => f.localPosition.y).FirstOrDefault();
+                if (flower == null || Mathf.Abs(flower.localPosition.x - rabbit.localPosition.x) < 0.1f) return null;
+                presses++;
+                return flower.localPosition.x < 0 ? KeyCode.LeftArrow : KeyCode.RightArrow;
+            });
+            Assert.True(presses > 0);
+            s.Quit();
+        }
     }
 }
