@@ -77,8 +77,8 @@ namespace Game.Tests
             PlayerPrefs.SetString("ABJdOfStr", "{\"GAMESG\":{\"GAMEUI\":\"" + ab + "sggameui\",\"AB" + lesson + "\":\"" + ab + "sggame" + lesson +
                 "ab\",\"GameManagerScriptURL" + lesson + "\":\"" + ab + "sggamemagdll" + lesson + "\"}}");
             PlayerPrefs.SetString(cameraKey, "true");
-            UnityEngine.Random.InitState(lesson + int.Parse(Environment.GetEnvironmentVariable("I7SEED") ?? "0"));
             PlayerPrefs.SetString("BroadcastAddress", "127.0.0.1");
+            UnityEngine.Random.InitState(lesson); // the same spawns each run
             GameUI();
             new GameObject("EventSystem").AddComponent<EventSystem>();
 
@@ -158,7 +158,6 @@ namespace Game.Tests
         /// <summary>Esc opens the quit page; the remote moves to Quit and presses OK: back to the lesson menu.</summary>
         public void Quit()
         {
-            if (Environment.GetEnvironmentVariable("I7DUMP") != null) System.IO.File.WriteAllLines("/tmp/i7/a-log.txt", Host.Log);
             Host.Tap(KeyCode.Escape);
             Assert.True(quitImg.activeSelf);
             Host.Tap(KeyCode.LeftArrow);
@@ -182,7 +181,6 @@ namespace Game.Tests
                 Host.Step();
             }
             if (held.HasValue) { Host.Release(held.Value); Host.Step(); }
-            if (Environment.GetEnvironmentVariable("I7DUMP") != null) System.IO.File.WriteAllLines("/tmp/i7/a-log.txt", Host.Log);
             Assert.NotEqual("0", Points);
         }
     }
