@@ -1,5 +1,5 @@
 // Stand-in for Unity's physics: colliders and rigidbodies keep their settings; nothing is simulated,
-// so no collision or trigger message is ever sent; raycasts hit box colliders.
+// so collision and trigger messages come only when the host says colliders meet (Host.Collide/Trigger); raycasts hit box colliders.
 namespace UnityEngine
 {
     public class Collider : Component
