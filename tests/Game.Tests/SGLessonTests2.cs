@@ -77,8 +77,8 @@ namespace Game.Tests
             PlayerPrefs.SetString("ABJdOfStr", "{\"GAMESG\":{\"GAMEUI\":\"" + ab + "sggameui\",\"AB" + lesson + "\":\"" + ab + "sggame" + lesson +
                 "ab\",\"GameManagerScriptURL" + lesson + "\":\"" + ab + "sggamemagdll" + lesson + "\"}}");
             PlayerPrefs.SetString(cameraKey, "true");
-            UnityEngine.Random.InitState(lesson + int.Parse(Environment.GetEnvironmentVariable("I7SEED") ?? "0"));
             PlayerPrefs.SetString("BroadcastAddress", "127.0.0.1");
+            UnityEngine.Random.InitState(lesson); // the same spawns each run
             GameUI();
             new GameObject("EventSystem").AddComponent<EventSystem>();
 
@@ -158,7 +158,6 @@ namespace Game.Tests
         /// <summary>Esc opens the quit page; the remote moves to Quit and presses OK: back to the lesson menu.</summary>
         public void Quit()
         {
-            if (Environment.GetEnvironmentVariable("I7DUMP") != null) System.IO.File.WriteAllLines("/tmp/i7/a-log.txt", Host.Log);
             Host.Tap(KeyCode.Escape);
             Assert.True(quitImg.activeSelf);
             Host.Tap(KeyCode.LeftArrow);
@@ -182,7 +181,6 @@ namespace Game.Tests
                 Host.Step();
             }
             if (held.HasValue) { Host.Release(held.Value); Host.Step(); }
-            if (Environment.GetEnvironmentVariable("I7DUMP") != null) System.IO.File.WriteAllLines("/tmp/i7/a-log.txt", Host.Log);
             Assert.NotEqual("0", Points);
         }
     }
@@ -378,6 +376,83 @@ namespace Game.Tests
             Assert.True(s.Model.transform.localPosition.x < -0.15f);
             Assert.True(thief.GetComponent<Animator>().GetBool("taozou")); // the thief runs away
             Assert.False(thief.GetComponent<Animator>().GetBool("chenggong"));
+            s.Quit();
+        }
+
+        [Fact]
+        public void C23_PirateCannon()
+        {
+            SGScene2.Prefab("hd_1114");
+            SGScene2.Prefab("BackGround");
+            SGScene2.Prefab("coin");
+            SGScene2.Prefab("hd_x3", "pSphere2");
+            var ship = SGScene2.Prefab("enemy");
+            ship.transform.localEulerAngles = new Vector3(0, 180, 0);
+            ship.AddComponent<SphereCollider>();
+            SGScene2.Prefab("hd_x2", "swing/cannon");
+            var s = new SGScene2(23, typeof(SGGameManager23));
+            s.FindCraft(SGScene2.Red);
+            int shots = 0;
+            s.PlayUntilScored(() =>
+            {
+                var balls = SGGameManager23.FindObjectsOfType<SGGameManager23.Bullet>();
+                foreach (var enemy in SGGameManager23.FindObjectsOfType<SGGameManager23.EnemyShip>())
+                    foreach (var ball in balls)
+                        if (Vector2.Distance(ball.transform.localPosition, enemy.transform.localPosition) < 0.04f && enemy.GetComponent<Collider>().enabled)
+                            Host.Trigger(ball.transform.Find("pSphere2").gameObject, enemy.gameObject);
+                if (Time.frameCount % 10 != 0) return null;
+                shots++;
+                return (KeyCode)10;
+            });
+            Assert.True(shots > 0);
+            s.Quit();
+        }
+
+        [Fact]
+        public void C24_GoalkeeperCatches()
+        {
+            SGScene2.Prefab("zq_1114");
+            SGScene2.Prefab("BackGround");
+            SGScene2.Prefab("zq_x1");
+            var s = new SGScene2(24, typeof(SGGameManager24));
+            s.FindCraft(SGScene2.Red);
+            var keeper = s.Model.transform;
+            float leftGoes = (keeper.localRotation * Vector3.right).x;
+            int moves = 0;
+            s.PlayUntilScored(() =>
+            {
+                var ball = SGGameManager24.FindObjectsOfType<SGGameManager24.BallMove>().Select(b => b.transform)
+                    .Where(b => b.localPosition.y < 0.04f).OrderByDescending(b => b.localPosition.y).FirstOrDefault();
+                if (ball == null) return null;
+                var p = ball.localPosition;
+                float speed = Mathf.Abs(p.x) < 0.05f ? p.x * 2.5f : p.x; // roughly where it will cross the keeper's line
+                float dx = p.x + (0.05f - p.y) / 0.2f * speed / 4f - keeper.localPosition.x;
+                if (Mathf.Abs(dx) < 0.02f) return null;
+                moves++;
+                return dx * leftGoes > 0 ? KeyCode.LeftArrow : KeyCode.RightArrow;
+            });
+            Assert.True(moves > 0);
+            s.Quit();
+        }
+
+        [Fact]
+        public void C25_CatchFlowers()
+        {
+            SGScene2.Prefab("hua_0929").transform.localEulerAngles = new Vector3(0, 180, 0);
+            SGScene2.Prefab("hua_x", "group152/flower");
+            var s = new SGScene2(25, typeof(SGGameManager25));
+            s.FindCraft(SGScene2.Red, "youdong");
+            var rabbit = s.Model.transform;
+            int presses = 0;
+            s.PlayUntilScored(() =>
+            {
+                var flower = SGGameManager25.FindObjectsOfType<SGGameManager25.GameControl.xiaotou>().Select(x => x.transform)
+                    .Where(f => f.localPosition.y < 0.45f && f.localPosition.y > rabbit.localPosition.y).OrderBy(f => f.localPosition.y).FirstOrDefault();
+                if (flower == null || Mathf.Abs(flower.localPosition.x - rabbit.localPosition.x) < 0.1f) return null;
+                presses++;
+                return flower.localPosition.x < 0 ? KeyCode.LeftArrow : KeyCode.RightArrow;
+            });
+            Assert.True(presses > 0);
             s.Quit();
         }
     }
