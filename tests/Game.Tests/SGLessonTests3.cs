@@ -4,6 +4,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.SGScene;
 
 namespace Game.Tests
 {
@@ -19,9 +20,9 @@ namespace Game.Tests
             PlayerPrefs.SetString("IsLetvCameraFound", "true");
             var px = new Color32[320 * 240];
             for (int i = 0; i < px.Length; i++)
-                px[i] = i % 320 > 10 && i % 320 < 60 && i / 320 > 90 && i / 320 < 150 ? SGScene2.Orange : new Color32(250, 250, 250, 255);
+                px[i] = i % 320 > 10 && i % 320 < 60 && i / 320 > 90 && i / 320 < 150 ? Orange : White;
             Host.SetWebCamFrame(px, 320, 240);
-            SGScene2.Prefab("cygame1model");
+            Prefab("cygame1model");
             new GameObject("EventSystem").AddComponent<EventSystem>();
             var manager = Make("GameManager", null, false);
             var mag = manager.AddComponent<GameObjMagCY>();
@@ -72,7 +73,7 @@ namespace Game.Tests
             bg.AddComponent<AudioSource>();
             bg.AddComponent<AudioSource>();
             Host.Prefabs["BackGround_NoBegin"] = bg;
-            var s = new SGScene2(43, typeof(SGGameManager43));
+            var s = new SGScene(43, typeof(SGGameManager43));
             var main = GameObject.Find("Main Camera");
             main.tag = "MainCamera";
             Host.Run(1f);
@@ -92,14 +93,14 @@ namespace Game.Tests
         [Fact]
         public void C28_PinwheelWind()
         {
-            var prefab = SGScene2.Prefab("fengc_1108");
+            var prefab = Prefab("fengc_1108");
             prefab.AddComponent<Rigidbody>();
             prefab.AddComponent<SphereCollider>();
-            SGScene2.Prefab("BackGround");
-            SGScene2.Prefab("fengc_x1");
-            SGScene2.Prefab("fengc_x2");
-            var s = new SGScene2(28, typeof(SGGameManager28));
-            s.FindCraft(SGScene2.Yellow);
+            Prefab("BackGround");
+            Prefab("fengc_x1");
+            Prefab("fengc_x2");
+            var s = new SGScene(28, typeof(SGGameManager28));
+            s.FindCraft(Yellow, "yidong");
             var mill = s.Model.transform;
             mill.localPosition = new Vector3(0, -0.123f, 0.8f); // gravity has set it down on the ground
             bool jumped = false;
@@ -119,12 +120,12 @@ namespace Game.Tests
         [Fact]
         public void C27_ParrotClouds()
         {
-            SGScene2.Prefab("yw_1106");
-            SGScene2.Prefab("BackGround");
-            SGScene2.Prefab("yw_x1");
-            SGScene2.Prefab("yw_x2");
-            var s = new SGScene2(27, typeof(SGGameManager27));
-            s.FindCraft(SGScene2.Red);
+            Prefab("yw_1106");
+            Prefab("BackGround");
+            Prefab("yw_x1");
+            Prefab("yw_x2");
+            var s = new SGScene(27, typeof(SGGameManager27));
+            s.FindCraft(Red, "yidong");
             bool pressed = false;
             float flewAt = -1f;
             s.PlayUntilScored(() =>
@@ -151,11 +152,11 @@ namespace Game.Tests
         [Fact]
         public void C26_RoosterBugs()
         {
-            SGScene2.Prefab("gjgj_1115", "head");
-            SGScene2.Prefab("BackGround", "wall1", "wall2");
-            SGScene2.Prefab("gjgj_x1", "body/wing").transform.Find("body/wing").gameObject.AddComponent<BoxCollider>();
-            var s = new SGScene2(26, typeof(SGGameManager26));
-            s.FindCraft(SGScene2.Red, "zoulu1");
+            Prefab("gjgj_1115", "head");
+            Prefab("BackGround", "wall1", "wall2");
+            Prefab("gjgj_x1", "body/wing").transform.Find("body/wing").gameObject.AddComponent<BoxCollider>();
+            var s = new SGScene(26, typeof(SGGameManager26));
+            s.FindCraft(Red, "zoulu1");
             var rooster = s.Model.GetComponent<Animator>();
             bool pressed = false;
             Component met = null;
