@@ -18,27 +18,15 @@ namespace UnityEngine
         public bool CompareTag(string t) { return owner.CompareTag(t); }
 
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return owner.GetComponent(type); }
         public Component GetComponent(string type) { return owner.GetComponent(type); }
         public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
         public Component[] GetComponents(Type type) { return owner.GetComponents(type); }
         public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return owner.GetComponentInChildren<T>(includeInactive); }
-        public Component GetComponentInChildren(Type type) { return owner.GetComponentInChildren(type); }
         public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return owner.GetComponentsInChildren(type, includeInactive); }
-        public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) { return owner.GetComponentsInParent<T>(includeInactive); }
 
         public void SendMessage(string methodName) { owner.SendMessage(methodName); }
         public void SendMessage(string methodName, object value) { owner.SendMessage(methodName, value); }
-        public void SendMessage(string methodName, SendMessageOptions options) { owner.SendMessage(methodName, options); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { owner.SendMessage(methodName, value, options); }
-        public void BroadcastMessage(string methodName) { owner.BroadcastMessage(methodName); }
-        public void BroadcastMessage(string methodName, object parameter) { owner.BroadcastMessage(methodName, parameter); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { owner.BroadcastMessage(methodName, parameter, options); }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { owner.SendMessageUpwards(methodName, value, options); }
     }
 
     public partial class Behaviour : Component
@@ -70,7 +58,6 @@ namespace UnityEngine
             invokes = new List<Host.Invocation>();
         }
 
-        public bool useGUILayout { get; set; }
         public static void print(object message) { Debug.Log(message); }
 
         public Coroutine StartCoroutine(IEnumerator routine) { return Host.StartCoroutine(this, routine, null); }
@@ -83,15 +70,12 @@ namespace UnityEngine
             return Host.StartCoroutine(this, routine, methodName);
         }
         public void StopCoroutine(string methodName) { coroutines.RemoveAll(c => { if (c.methodName == methodName) { c.done = true; return true; } return false; }); }
-        public void StopCoroutine(IEnumerator routine) { coroutines.RemoveAll(c => { if (c.root == routine) { c.done = true; return true; } return false; }); }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) { routine.done = true; coroutines.Remove(routine); } }
         public void StopAllCoroutines() { foreach (var c in coroutines) c.done = true; coroutines.Clear(); }
 
         public void Invoke(string methodName, float time) { invokes.Add(new Host.Invocation { method = methodName, at = Time.time + time, repeat = -1 }); }
         public void InvokeRepeating(string methodName, float time, float repeatRate) { invokes.Add(new Host.Invocation { method = methodName, at = Time.time + time, repeat = repeatRate }); }
         public void CancelInvoke() { invokes.Clear(); }
         public void CancelInvoke(string methodName) { invokes.RemoveAll(i => i.method == methodName); }
-        public bool IsInvoking() { return invokes.Count > 0; }
         public bool IsInvoking(string methodName) { return invokes.Exists(i => i.method == methodName); }
     }
 }

@@ -12,7 +12,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator root;
         internal string methodName;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;
@@ -27,7 +26,6 @@ namespace UnityEngine
         public virtual bool isDone { get { return doneValue; } }
         public virtual float progress { get { return isDone ? 1f : 0f; } }
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
     }
 
     public abstract class CustomYieldInstruction : IEnumerator
@@ -36,12 +34,5 @@ namespace UnityEngine
         public object Current { get { return null; } }
         public bool MoveNext() { return keepWaiting; }
         public virtual void Reset() { }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly System.Func<bool> predicate;
-        public WaitUntil(System.Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return !predicate(); } }
     }
 }

@@ -57,7 +57,6 @@ namespace UnityEngine
         /// <summary>Presses a key for one frame and releases it on the next (GetKeyDown, then GetKeyUp).</summary>
         public static void Tap(KeyCode key) { Press(key); Step(); Release(key); Step(); }
         public static void SetAxis(string name, float value) { Input.axes[name] = value; }
-        public static void SetMouse(Vector3 position) { Input.mousePosition = position; }
         public static void SetAcceleration(Vector3 value) { Input.acceleration = value; }
 
         internal static void Write(string line)
@@ -186,7 +185,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            var co = new Coroutine { owner = owner, root = routine, methodName = name };
+            var co = new Coroutine { owner = owner, methodName = name };
             co.stack.Push(routine);
             owner.coroutines.Add(co);
             Advance(co);

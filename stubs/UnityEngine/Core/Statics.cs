@@ -13,7 +13,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float timeSinceLevelLoad { get { return time; } }
         public static float realtimeSinceStartup { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
@@ -33,11 +32,9 @@ namespace UnityEngine
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public static class Input
@@ -61,32 +58,13 @@ namespace UnityEngine
             pendingDown.Clear(); pendingUp.Clear();
         }
 
-        static KeyCode Parse(string name)
-        {
-            switch (name)
-            {
-                case "up": return KeyCode.UpArrow;
-                case "down": return KeyCode.DownArrow;
-                case "left": return KeyCode.LeftArrow;
-                case "right": return KeyCode.RightArrow;
-                case "enter": return KeyCode.Return;
-            }
-            return (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
-        }
-
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
-        public static bool GetKey(string name) { return GetKey(Parse(name)); }
-        public static bool GetKeyDown(string name) { return GetKeyDown(Parse(name)); }
-        public static bool GetKeyUp(string name) { return GetKeyUp(Parse(name)); }
-        public static bool anyKey { get { return held.Count > 0; } }
-        public static bool anyKeyDown { get { return down.Count > 0; } }
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
         public static float GetAxis(string axisName) { return axes.TryGetValue(axisName, out var v) ? v : 0f; }
-        public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
         public static Vector3 mousePosition { get; internal set; }
         public static Vector3 acceleration { get; internal set; }
         public static int touchCount { get { return touches.Count; } }
@@ -105,19 +83,10 @@ namespace UnityEngine
             Application.Raise(text, type);
         }
         public static void Log(object message) { Emit(LogType.Log, message); }
-        public static void Log(object message, Object context) { Emit(LogType.Log, message); }
-        public static void LogFormat(string format, params object[] args) { Emit(LogType.Log, string.Format(format, args)); }
         public static void LogWarning(object message) { Emit(LogType.Warning, message); }
-        public static void LogWarning(object message, Object context) { Emit(LogType.Warning, message); }
         public static void LogError(object message) { Emit(LogType.Error, message); }
-        public static void LogError(object message, Object context) { Emit(LogType.Error, message); }
-        public static void LogErrorFormat(string format, params object[] args) { Emit(LogType.Error, string.Format(format, args)); }
         public static void LogException(Exception exception) { Emit(LogType.Exception, exception); }
-        public static void LogException(Exception exception, Object context) { Emit(LogType.Exception, exception); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
     }
 
     /// <summary>Keys and values kept in a file under Application.persistentDataPath.</summary>
@@ -159,11 +128,9 @@ namespace UnityEngine
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
     }
 
-    public enum UserAuthorization { WebCam = 1, Microphone = 2 }
+    public enum UserAuthorization { WebCam = 1 }
 
     public static class Application
     {
@@ -183,14 +150,8 @@ namespace UnityEngine
         }
         public static string streamingAssetsPath { get { return dataPath + "/StreamingAssets"; } }
         public static string persistentDataPath { get; internal set; } = Path.Combine(Path.GetTempPath(), "standin-prefs");
-        public static string temporaryCachePath { get { return persistentDataPath; } }
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.WindowsEditor;
-        public static bool isEditor { get { return platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor || platform == RuntimePlatform.LinuxEditor; } }
-        public static bool isPlaying { get { return true; } }
         public static string version { get; set; } = "1.0";
-        public static int targetFrameRate { get; set; }
-        public static bool runInBackground { get; set; }
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
         public static event LogCallback logMessageReceived;
         internal static void Raise(string text, LogType type) { logMessageReceived?.Invoke(text, "", type); }
@@ -198,27 +159,21 @@ namespace UnityEngine
         public static void Quit() { Host.QuitRequested = true; Host.Write("Application.Quit"); }
         public static void OpenURL(string url) { Host.OpenedUrls.Add(url); Host.Write("Application.OpenURL " + url); }
         public static AsyncOperation RequestUserAuthorization(UserAuthorization mode) { return new AsyncOperation { doneValue = true }; }
-        public static bool HasUserAuthorization(UserAuthorization mode) { return true; }
 
         public static bool isLoadingLevel { get { return Host.pendingScene.HasValue; } }
-        public static int loadedLevel { get { return Host.activeScene.buildIndex; } }
-        public static string loadedLevelName { get { return Host.activeScene.name; } }
         public static void LoadLevel(int index) { SceneManagement.SceneManager.LoadScene(index); }
-        public static void LoadLevel(string name) { SceneManagement.SceneManager.LoadScene(name); }
     }
 }
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
+    public enum LoadSceneMode { Single = 0 }
 
     public struct Scene
     {
         internal Scene(int index, string name) { buildIndex = index; this.name = name; }
         public int buildIndex { get; }
         public string name { get; }
-        public bool isLoaded { get { return true; } }
-        public bool IsValid() { return true; }
     }
 
     public static class SceneManager
@@ -226,13 +181,10 @@ namespace UnityEngine.SceneManagement
         static Scene Named(string name) { return new Scene(Array.IndexOf(Host.SceneNames, name), name); }
         static Scene Indexed(int index) { return new Scene(index, index >= 0 && index < Host.SceneNames.Length ? Host.SceneNames[index] : "Scene" + index); }
         public static Scene GetActiveScene() { return Host.activeScene; }
-        public static int sceneCountInBuildSettings { get { return Host.SceneNames.Length; } }
         public static void LoadScene(int sceneBuildIndex) { Host.RequestScene(Indexed(sceneBuildIndex), null); }
         public static void LoadScene(string sceneName) { Host.RequestScene(Named(sceneName), null); }
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { LoadScene(sceneBuildIndex); }
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadScene(sceneName); }
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { var op = new SceneLoad(); Host.RequestScene(Indexed(sceneBuildIndex), op); return op; }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { var op = new SceneLoad(); Host.RequestScene(Named(sceneName), op); return op; }
 
         // As in Unity, a load waiting for allowSceneActivation reports 0.9 until the scene is activated.
         class SceneLoad : AsyncOperation { public override float progress { get { return isDone ? 1f : 0.9f; } } }
