@@ -23,13 +23,5 @@ namespace UnityEngine
             if (px != null && px.Length != w * h) throw new ArgumentException("px must hold w*h pixels");
             WebCamPixels = px; WebCamWidth = px == null ? 0 : w; WebCamHeight = px == null ? 0 : h;
         }
-
-        /// <summary>Sets the camera frame from a PNG or JPG file.</summary>
-        public static void SetWebCamFrame(string pngPath)
-        {
-            var tex = new Texture2D(1, 1);
-            if (!tex.LoadImage(File.ReadAllBytes(pngPath))) throw new ArgumentException("not a PNG/JPG image: " + pngPath);
-            SetWebCamFrame(tex.GetPixels32(), tex.width, tex.height);
-        }
     }
 }

@@ -47,13 +47,5 @@ namespace UnityEngine
             else System.Array.Clear(colors, 0, n);
             return colors;
         }
-
-        public Color[] GetPixels()
-        {
-            var c32 = GetPixels32();
-            var result = new Color[c32.Length];
-            for (int i = 0; i < c32.Length; i++) result[i] = c32[i];
-            return result;
-        }
     }
 }

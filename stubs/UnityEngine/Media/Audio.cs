@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public enum FFTWindow { Rectangular = 0, Triangle = 1, Hamming = 2, Hanning = 3, Blackman = 4, BlackmanHarris = 5 }
+    public enum FFTWindow { Rectangular = 0, BlackmanHarris = 5 }
 
     public sealed class AudioClip : Object
     {

@@ -6,9 +6,9 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
-    public enum FullScreenMovieControlMode { Full = 0, Minimal = 1, CancelOnInput = 2, Hidden = 3 }
-    public enum FullScreenMovieScalingMode { None = 0, AspectFit = 1, AspectFill = 2, Fill = 3 }
+    public enum DeviceType { Unknown = 0, Desktop = 3 }
+    public enum FullScreenMovieControlMode { Full = 0, CancelOnInput = 2, Hidden = 3 }
+    public enum FullScreenMovieScalingMode { None = 0, AspectFit = 1 }
 
     /// <summary>Each Java call is logged as "AndroidJava: class.method(args)" and returns the default value;
     /// a Java object asked for (such as UnityPlayer.currentActivity) is another logging handle.</summary>
@@ -20,9 +20,6 @@ namespace UnityEngine
 
         public void Call(string methodName, params object[] args) { Log(methodName, args); }
         public T Call<T>(string methodName, params object[] args) { Log(methodName, args); return Result<T>(methodName); }
-        public void CallStatic(string methodName, params object[] args) { Log(methodName, args); }
-        public T CallStatic<T>(string methodName, params object[] args) { Log(methodName, args); return Result<T>(methodName); }
-        public T Get<T>(string fieldName) { return Result<T>(fieldName); }
         public T GetStatic<T>(string fieldName) { return Result<T>(fieldName); }
         public void Dispose() { }
         public override string ToString() { return javaName; }
