@@ -61,8 +61,6 @@ namespace Backend
         /// <summary>Stores a park-app work for a user; returns its id.</summary>
         public int AddWork(int uid, string typeName, int votes = 0, int isPrize = 0)
         { lock (gate) { var w = new Work { Id = nextId++, Uid = uid, TypeName = typeName, Votes = votes, IsPrize = isPrize }; works.Add(w); return w.Id; } }
-        /// <summary>Records one vote for a work (as another park-app user would).</summary>
-        public void Vote(int workId) { lock (gate) foreach (var w in works) if (w.Id == workId) w.Votes++; }
         /// <summary>What the QR-code address page would store for a user.</summary>
         public void SetAddress(int uid, string name, string mobile, string address)
         { lock (gate) foreach (var u in users) if (u.Id == uid) { u.UserName = name; u.ReceiverMobile = mobile; u.Address = address; } }

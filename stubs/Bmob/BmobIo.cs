@@ -67,7 +67,6 @@ namespace cn.bmob.io
         readonly bool value;
         public BmobBoolean(bool value) { this.value = value; }
         public bool Get() => value;
-        public static implicit operator BmobBoolean(bool value) => new BmobBoolean(value);
         public override string ToString() => value ? "true" : "false";
     }
 

@@ -16,9 +16,6 @@ namespace cn.bmob.api
     /// (dropped if this component has been destroyed, as the real SDK's request coroutine would be).</summary>
     public class BmobUnity : MonoBehaviour
     {
-        public string ApplicationId;
-        public string RestKey;
-
         public void Find<T>(string tablename, BmobQuery query, BmobCallback<QueryCallbackData<T>> callback) where T : BmobTable, new()
             => BmobStore.Send(this, callback, () => BmobStore.Find<T>(tablename, query));
 

@@ -5,7 +5,7 @@ namespace OpenCVForUnity
 {
     public static class CvType
     {
-        public const int CV_8UC1 = 0, CV_8UC3 = 16, CV_8UC4 = 24;
+        public const int CV_8UC4 = 24;
 
         internal static int Channels(int type)
         {
