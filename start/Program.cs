@@ -73,17 +73,29 @@ static class Program
         menu.AddComponent<MainMenueUIHandle>().enabled = false;
         var top = Child("topMainPage", menu);
         var topPage = Child("topPage", top);
-        Btn("videoPreviewBtn", topPage);
+        var preview = Btn("videoPreviewBtn", topPage).GetComponent<Button>();
         Btn("yuerjingBtn", topPage);
         var pushed = Child("updateModules", top);
-        for (int i = 1; i <= 4; i++) Btn("preBtn" + i, pushed);
+        // Unity's automatic navigation leads Up from the pushed-video row to the preview above it.
+        for (int i = 1; i <= 4; i++)
+            Btn("preBtn" + i, pushed).GetComponent<Button>().navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = preview };
         Child("downArrowTip", top);
         var main = Child("mainPage", menu);
         var products = Child("productsModules", main);
         foreach (var name in new[] { "atyBtn", "ayxBtn", "asgBtn" }) Btn(name, products);
         Btn("toolkitBtn", Child("menueModules", main));
-        foreach (var panel in new[] { "panel_InAppPurchase", "needActiveTips", "developTips" })
-            Btn(panel + "_ok", Child(panel, menu)).transform.parent.gameObject.SetActive(false);
+        var focus = menu.GetComponent<FocusHandle>();
+        foreach (var name in new[] { "panel_InAppPurchase", "needActiveTips", "developTips" })
+        {
+            // A tip's OK hides it and selects again the button that opened it.
+            var panel = Child(name, menu);
+            Btn(name + "_ok", panel).GetComponent<Button>().onClick.AddListener(() =>
+            {
+                panel.SetActive(false);
+                es.SetSelectedGameObject(focus.tempSelectObj);
+            });
+            panel.SetActive(false);
+        }
 
         var gm = Root("GameManager");
         var manager = gm.AddComponent<MainMenueObjManager>();

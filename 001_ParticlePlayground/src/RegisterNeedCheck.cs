@@ -16,7 +16,7 @@ public class RegisterNeedCheck : MonoBehaviour
 	private BmobUnity Bmob;
 	public GameObject activeButton;
 	private string installedTableName = "Installed";
-	private string deviceInforDataTableName="DeviceInforTable";
+	private string deviceInforDataTableName="DeviceInforData";
 	private string userDataCollectURL="http://api.gamehub.example/Customer/Customer/ImeiDetails?imei=";
 	private string needRegisterName="NeedRegister";
 	private string deviceUID;

@@ -116,6 +116,10 @@ namespace Game.Tests
             GameObject button = null;
             Host.SceneBuilders["MainMenu"] = () =>
             {
+                var cloud = Make("CloudHandle", active: false);
+                cloud.AddComponent<BmobUnity>();
+                cloud.AddComponent<CloudHandle>();
+                cloud.SetActive(true);
                 var go = Make("RegisterCheck", active: false);
                 go.AddComponent<BmobUnity>();
                 go.AddComponent<RegisterNeedCheck>().activeButton = button = Make("activeButton");
@@ -127,12 +131,15 @@ namespace Game.Tests
             Assert.Equal(SystemInfo.deviceUniqueIdentifier, BmobStore.Rows("Installed").Single()["uid"]);
             Assert.False(button.activeSelf);
 
+            // The menu start wrote this box's DeviceInforTable row; without a DeviceInforData row the button shows.
             SceneManager.LoadScene(0);
             Host.Step(10);
+            Assert.Equal(SystemInfo.deviceUniqueIdentifier, BmobStore.Rows("DeviceInforTable").Single()["uniqueIdentifierID"]);
             Assert.True(button.activeSelf);
+            Assert.Equal(0, PlayerPrefs.GetInt("actived"));
 
-            // Once CheckRegister has written this device's row, the button stays hidden.
-            BmobStore.Insert("DeviceInforTable", new Dictionary<string, object> { { "uniqueIdentifierID", SystemInfo.deviceUniqueIdentifier } });
+            // Once this box has a DeviceInforData row, the button stays hidden.
+            BmobStore.Insert("DeviceInforData", new Dictionary<string, object> { { "uniqueIdentifierID", SystemInfo.deviceUniqueIdentifier } });
             SceneManager.LoadScene(0);
             Host.Step(10);
             Assert.False(button.activeSelf);
