@@ -1000,8 +1000,16 @@ public class CloudHandle : MonoBehaviour
                 defaultUnlockList_game = user[0].bmobDefaultUnlockList_game;
                 defaultUnlockList_les = user[0].bmobDefaultUnlockList_les;
                 // The menu (MainMenueHandle) reads its lesson titles and video list from these two files.
-                if (user[0].UIFile != null) PlayerPrefs.SetString(UIFileUrlStr, UIFileUrl = user[0].UIFile.url);
-                if (user[0].VideoJsonFile != null) PlayerPrefs.SetString(videoJsonFileUrlStr, videoJsonFileUrl = user[0].VideoJsonFile.url);
+                if (user[0].UIFile != null)
+                {
+                    UIFileUrl = user[0].UIFile.url;
+                    PlayerPrefs.SetString(UIFileUrlStr, UIFileUrl);
+                }
+                if (user[0].VideoJsonFile != null)
+                {
+                    videoJsonFileUrl = user[0].VideoJsonFile.url;
+                    PlayerPrefs.SetString(videoJsonFileUrlStr, videoJsonFileUrl);
+                }
                 CheckDeviceInforTabel();
 
             }

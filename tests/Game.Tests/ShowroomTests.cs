@@ -246,6 +246,15 @@ namespace Game.Tests
             Assert.False(en.isPlaying);
             Assert.True(cn.isPlaying);
             Assert.False(subtitle.activeSelf);
+
+            // Every showroom target has its row; one with no text shows an empty subtitle.
+            var shark = MakeTarget("Target_Shark");
+            Host.Step();
+            ar.currentTargetName = "Target_Shark";
+            GameObject.Find("Button_EN").SendMessage("OnClick");
+            Assert.True(shark.soundGuideEN.GetComponent<AudioSource>().isPlaying);
+            Assert.True(subtitle.activeSelf);
+            Assert.Equal("", subtitle.GetComponentInChildren<Text>().text);
         }
 
         [Fact]

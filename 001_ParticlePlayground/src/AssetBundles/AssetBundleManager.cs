@@ -128,15 +128,15 @@ namespace AssetBundles {
     /// </summary>
     public class AssetBundleManager : MonoBehaviour {
         static string m_BaseDownloadingURL = "";
-        static AssetBundleManifest m_AssetBundleManifest = null;
         static AssetBundleManager s_Instance;
         static Dictionary<string, LoadedAssetBundle> m_LoadedAssetBundles = new Dictionary<string, LoadedAssetBundle>();
         static Dictionary<string, WWW> m_DownloadingWWWs = new Dictionary<string, WWW>();
         static Dictionary<string, string> m_DownloadingErrors = new Dictionary<string, string>();
         static List<AssetBundleLoadOperation> m_InProgressOperations = new List<AssetBundleLoadOperation>();
 
+        // No dependencies are loaded, so the manifest is not kept.
         public static AssetBundleManifest AssetBundleManifestObject {
-            set { m_AssetBundleManifest = value; }
+            set { }
         }
 
         public static void SetSourceAssetBundleURL(string absolutePath) {

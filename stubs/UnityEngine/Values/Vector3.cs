@@ -1,4 +1,4 @@
-// Stand-in for Unity's Vector3: 3D vector with Unity's approximate ==, clamped Lerp, Slerp, Normalize and Distance.
+// Stand-in for Unity's Vector3: 3D vector with its arithmetic, clamped Lerp, Slerp, Normalize, Distance, Dot, Cross and Scale (no == operator).
 using System;
 using System.Globalization;
 
