@@ -4,6 +4,7 @@ using cn.bmob.api;
 using cn.bmob.io;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -154,6 +155,14 @@ namespace Game.Tests
             Assert.NotNull(GameObject.Find("game3model(Clone)"));
             Host.Run(30f);
             Assert.False(Logged("Scene loaded"));
+
+            SceneManager.LoadScene(0);          // back to the menu, then the same lesson again
+            Host.Step();
+            m = LessonScene(null);
+            AddLoader(m);
+            Host.Run(1f);
+            Assert.True(m.startImg.activeSelf);
+            Assert.False(m.loadingImg.activeSelf);
         }
 
         [Fact]

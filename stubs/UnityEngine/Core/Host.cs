@@ -28,7 +28,7 @@ namespace UnityEngine
 
         static readonly List<GameObject> roots = new List<GameObject>();
         static readonly List<KeyValuePair<Object, float>> toDestroy = new List<KeyValuePair<Object, float>>();
-        static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         internal static SceneManagement.Scene activeScene = new SceneManagement.Scene(0, "MainMenu");
         internal static SceneManagement.Scene? pendingScene;
         internal static AsyncOperation pendingLoad;
@@ -148,7 +148,7 @@ namespace UnityEngine
         // ---- messages ----
         internal static MethodInfo FindMethod(Type type, string name, int argc)
         {
-            string key = type.AssemblyQualifiedName + ":" + name + ":" + argc;   // a lesson DLL may hold a type of the same name
+            var key = (type, name, argc);   // by the Type: each load of a lesson DLL gives new types of the same name
             if (methods.TryGetValue(key, out var cached)) return cached;
             MethodInfo found = null;
             for (var t = type; t != null && found == null; t = t.BaseType)
