@@ -265,24 +265,28 @@ public class Leeson1GameManager : MonoBehaviour
 					mode2 = true;
 					if (templetTexture [0] != null) {
 						targetPlane.GetComponent<MeshRenderer> ().material.mainTexture = templetTexture [0];
+						scanPlane.SendMessage ("TempletTextureChanged", "0");
 					}
 				} else if (mode2) {
 					mode2 = false;
 					mode3 = true;
 					if (templetTexture [1] != null) {
 						targetPlane.GetComponent<MeshRenderer> ().material.mainTexture = templetTexture [1];
+						scanPlane.SendMessage ("TempletTextureChanged", "1");
 					}
 				} else if (mode3) {
 					mode3 = false;
 					mode4 = true;
 					if (templetTexture [2] != null) {
 						targetPlane.GetComponent<MeshRenderer> ().material.mainTexture = templetTexture [2];
+						scanPlane.SendMessage ("TempletTextureChanged", "2");
 					}
 				} else if (mode4) {
 					mode4 = false;
 					mode5 = true;
 					if (templetTexture [3] != null) {
 						targetPlane.GetComponent<MeshRenderer> ().material.mainTexture = templetTexture [3];
+						scanPlane.SendMessage ("TempletTextureChanged", "3");
 					}
 				}
 			}
@@ -574,6 +578,7 @@ public class Leeson1GameManager : MonoBehaviour
 				mode4 = false;
 				mode5 = false;
 				targetPlane.GetComponent<MeshRenderer> ().material.mainTexture = templetTexture [1];
+				scanPlane.SendMessage ("TempletTextureChanged", "1");
 				break;
 			case 2:
 				mode1 = false;
@@ -582,6 +587,7 @@ public class Leeson1GameManager : MonoBehaviour
 				mode4 = false;
 				mode5 = false;
 				targetPlane.GetComponent<MeshRenderer> ().material.mainTexture = templetTexture [0];
+				scanPlane.SendMessage ("TempletTextureChanged", "0");
 				break;
 			case 3:
 				mode1 = false;
@@ -590,6 +596,7 @@ public class Leeson1GameManager : MonoBehaviour
 				mode4 = false;
 				mode5 = false;
 				targetPlane.GetComponent<MeshRenderer> ().material.mainTexture = templetTexture [1];
+				scanPlane.SendMessage ("TempletTextureChanged", "1");
 				break;
 			case 4:
 				mode1 = false;
@@ -598,6 +605,7 @@ public class Leeson1GameManager : MonoBehaviour
 				mode4 = true;
 				mode5 = false;
 				targetPlane.GetComponent<MeshRenderer> ().material.mainTexture = templetTexture [2];
+				scanPlane.SendMessage ("TempletTextureChanged", "2");
 				break;
 			case 5:
 				mode1 = false;
@@ -606,6 +614,7 @@ public class Leeson1GameManager : MonoBehaviour
 				mode4 = false;
 				mode5 = true;
 				targetPlane.GetComponent<MeshRenderer> ().material.mainTexture = templetTexture [3];
+				scanPlane.SendMessage ("TempletTextureChanged", "3");
 				break;
 			}
 
@@ -619,6 +628,7 @@ public class Leeson1GameManager : MonoBehaviour
 	public void Game5ModeSelect()
 	{
 		targetPlane.GetComponent<MeshRenderer> ().material.mainTexture = templetTexture [0];
+		scanPlane.SendMessage ("TempletTextureChanged", "0");
 		int mode = 6;
 		mode = UnityEngine.Random.Range (2,6);
 		switch (mode) {
