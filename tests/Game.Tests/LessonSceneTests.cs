@@ -301,12 +301,11 @@ namespace Game.Tests
             Assert.Equal(new List<object> { 3L, 99L }, ((List<object>)row["gameDurationList"])[2]);
             Assert.True(Logged("Scene loaded: 0"));
         }
-        [Fact]
-        public void B08_Lesson2PartChoice()
+        /// <summary>The lesson scene with the older, scene-placed Leeson1GameManager on the loader's object.</summary>
+        static Leeson1GameManager Leeson1Scene(int lesson, out GameObjectManager m)
         {
-            PlayerPrefs.SetInt("OpenedLessonNum", 2);
-            Host.SetWebCamFrame(Frame(null), W, H);
-            var m = LessonScene(typeof(Game3ColorRec));
+            PlayerPrefs.SetInt("OpenedLessonNum", lesson);
+            m = LessonScene(typeof(Game3ColorRec));
             m.gameObject.SetActive(false);
             var game = m.gameObject.AddComponent<Leeson1GameManager>();
             m.game1Manager = game;
@@ -327,8 +326,17 @@ namespace Game.Tests
             }
             m.guideImg.AddComponent<Animator>();
             m.startBtn.GetComponent<Button>().onClick.AddListener(game.StartButtonEnter);
+            m.scanBtn.GetComponent<Button>().onClick.AddListener(game.ScanButtonEnter);
             m.quitBtn.GetComponent<Button>().onClick.AddListener(game.BackButtonEnter);
             m.gameObject.SetActive(true);
+            return game;
+        }
+
+        [Fact]
+        public void B08_Lesson2PartChoice()
+        {
+            Host.SetWebCamFrame(Frame(null), W, H);
+            var game = Leeson1Scene(2, out var m);
             Host.Step(3);
             Assert.False(m.loadingImg.activeSelf);
             EventSystem.current.SetSelectedGameObject(m.startBtn);
@@ -353,6 +361,33 @@ namespace Game.Tests
             Host.Tap(KeyCode.L);
             Host.Step(2);
             Assert.True(Logged("Scene loaded: 0"));
+        }
+
+        [Theory]
+        [InlineData(1)]
+        [InlineData(5)]
+        public void B08_Lesson1And5Scan(int lesson)
+        {
+            PlayerPrefs.SetString("ScanMode", "Auto");
+            Host.SetWebCamFrame(Frame(null), W, H);
+            var game = Leeson1Scene(lesson, out var m);
+            Host.Step(3);
+            EventSystem.current.SetSelectedGameObject(m.startBtn);
+            Host.Run(1.1f);
+            Host.Tap(KeyCode.L);
+            var model = GameObject.Find("game" + lesson + "model(Clone)").GetComponent<Animator>();
+            model.HostSetState("jieshao");
+            Host.Run(1.1f);
+            Host.Tap(KeyCode.L);
+            model.HostSetState("out", 1.2f);
+            Host.Run(4.5f);
+            Assert.EndsWith("画的不够多哦", TextOf(m.scanPlane.GetComponent<ScanPlaneObjManager>().adjustText2));
+            Assert.Null(game.modeMat1.mainTexture);
+
+            Host.SetWebCamFrame(Frame(new Color32(200, 40, 50, 255)), W, H);   // red
+            Host.Run(7f);
+            Assert.Equal(640, game.modeMat1.mainTexture.width);
+            Assert.True(model.gameObject.activeSelf);
         }
 
         [Fact]
