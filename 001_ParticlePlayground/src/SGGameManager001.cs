@@ -1637,7 +1637,8 @@ public class SGGameManager001 : MonoBehaviour {
         void Accept(IAsyncResult iar)
         {
             Socket socket = (Socket)iar.AsyncState;
-            Socket myClientSocket = socket.EndAccept(iar);
+            Socket myClientSocket;
+            try { myClientSocket = socket.EndAccept(iar); } catch (ObjectDisposedException) { return; }
 
             if (myClientSocket != null)
             {
@@ -1821,9 +1822,9 @@ public class SGGameManager001 : MonoBehaviour {
         void OnDestroy()
         {
             print("OnDestroy!!!!!!!!!!");
+            serverSocket.Close();
             if (serverRevSocket != null)
             {
-                serverSocket.Close();
                 try
                 {
                     serverRevSocket.Shutdown(SocketShutdown.Both);

@@ -1674,7 +1674,8 @@ public class SGGameManager1 : MonoBehaviour {
         private void Accept(IAsyncResult iar)
         {
             Socket sktemp = (Socket)iar.AsyncState;
-            Socket clientSocket = sktemp.EndAccept(iar);
+            Socket clientSocket;
+            try { clientSocket = sktemp.EndAccept(iar); } catch (ObjectDisposedException) { return; }
             if (clientSocket != null)
             {
                 lock (clients)
@@ -1857,9 +1858,9 @@ public class SGGameManager1 : MonoBehaviour {
         void OnDestroy()
         {
             print("OnDestroy!!!!!!!!!!");
+            serverSocket.Close();
             if (serverRevSocket != null)
             {
-                serverSocket.Close();
                 try
                 {
                     serverRevSocket.Shutdown(SocketShutdown.Both);

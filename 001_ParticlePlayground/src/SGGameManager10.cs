@@ -1514,7 +1514,8 @@ public class SGGameManager10 : MonoBehaviour {
 
 			//将回调传回的IAsyncResult对象还原成Socket对象
 			Socket s = (Socket)iar.AsyncState;
-			Socket c = s.EndAccept(iar);//获取连接到服务器的连接
+			Socket c;
+			try { c = s.EndAccept(iar); } catch (ObjectDisposedException) { return; }//获取连接到服务器的连接
 			if (c != null) {
 				lock (clients) { clients.Add(0, c); }
 				Debug.Log("a new client is come.");
@@ -1649,8 +1650,8 @@ public class SGGameManager10 : MonoBehaviour {
 
 		void OnDestroy() {
 			print ("OnDestroy!!!!!!!!!!");
+			serverSocket.Close ();
 			if (serverRevSocket != null) {
-				serverSocket.Close ();
 				try {
 					serverRevSocket.Shutdown (SocketShutdown.Both);
 				} catch {

@@ -2129,7 +2129,8 @@ public class SGGameManager11 : MonoBehaviour
         {
             Socket oldserver = (Socket)iar.AsyncState;
 
-            Socket clientSocket = oldserver.EndAccept(iar);
+            Socket clientSocket;
+            try { clientSocket = oldserver.EndAccept(iar); } catch (ObjectDisposedException) { return; }
 
             if (clientSocket != null)
             {
@@ -2353,9 +2354,9 @@ public class SGGameManager11 : MonoBehaviour
         {
             print("OnDestroy!!!!!!!!!!");
 
+            serverSocket.Close();
             if (serverRevSocket != null)
             {
-                serverSocket.Close();
 
                 try
                 {

@@ -1578,7 +1578,8 @@ public class SGGameManager12 : MonoBehaviour {
         //接收客户端连接
         void Accept (IAsyncResult iar) {
             Socket accptedSocket = (Socket)iar.AsyncState;
-            Socket myClientSocket = accptedSocket.EndAccept(iar);
+            Socket myClientSocket;
+            try { myClientSocket = accptedSocket.EndAccept(iar); } catch (ObjectDisposedException) { return; }
 
             if (myClientSocket != null)
             {
@@ -1738,9 +1739,9 @@ public class SGGameManager12 : MonoBehaviour {
 
             private void OnDestroy(){
                 print("OnDestroy!!!!!!!!!!");
+                serverSocket.Close();
                 if(serverRevSocket!=null){
                     //关闭服务器和所有客户端的连接
-                    serverSocket.Close();
                     try{
                         serverRevSocket.Shutdown(SocketShutdown.Both);
                     }catch{}

@@ -1866,7 +1866,8 @@ public class SGGameManager13 : MonoBehaviour
 		private void Accept(System.IAsyncResult iar)
 		{
 			Socket s = (Socket)iar.AsyncState;
-			Socket newclient = s.EndAccept(iar); //接受一个传入连接请求  
+			Socket newclient;
+			try { newclient = s.EndAccept(iar); } catch(ObjectDisposedException) { return; } //接受一个传入连接请求  
 			if(newclient!=null)  
 			{  
 				lock(clients)  
@@ -2037,8 +2038,8 @@ public class SGGameManager13 : MonoBehaviour
 
 		void OnDestroy() {
 			print("OnDestroy!!!!!!!!!!");
+			serverSocket.Close();
 			if(serverRevSocket != null) {
-				serverSocket.Close();
 				try {
 					serverRevSocket.Shutdown(SocketShutdown.Both);
 				}

@@ -1723,7 +1723,8 @@ public class SGGameManager14 : MonoBehaviour
         private void Accept(IAsyncResult iar)
         {
             Socket socket = (Socket)iar.AsyncState;
-            Socket client = socket.EndAccept(iar);
+            Socket client;
+            try { client = socket.EndAccept(iar); } catch (ObjectDisposedException) { return; }
             if ( client != null )
             {
                 lock ( clients )
@@ -1892,9 +1893,9 @@ public class SGGameManager14 : MonoBehaviour
         {
             print("OnDestroy!!!!!!!!!!");
 
+            serverSocket.Close();
             if ( serverRevSocket != null )
             {
-                serverSocket.Close();
                 try
                 {
                     serverRevSocket.Shutdown(SocketShutdown.Both);

@@ -1798,7 +1798,8 @@ public class SGGameManager15 : MonoBehaviour
         private void Accept(IAsyncResult iar)
         {
             Socket serverScoket = (Socket)iar.AsyncState;
-            Socket client = serverScoket.EndAccept(iar);
+            Socket client;
+            try { client = serverScoket.EndAccept(iar); } catch (ObjectDisposedException) { return; }
 
             if (client != null)
             {
@@ -1974,9 +1975,9 @@ public class SGGameManager15 : MonoBehaviour
         private void OnDestroy()
         {
             print("OnDestroy!!!!!!!!!!");
+            serverSocket.Close();
             if (serverRevSocket != null)
             {
-                serverSocket.Close();
                 try {
                     serverRevSocket.Shutdown(SocketShutdown.Both);
                 }catch{}

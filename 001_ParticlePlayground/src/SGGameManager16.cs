@@ -1749,7 +1749,8 @@ public class SGGameManager16 : MonoBehaviour
         private void Accept(IAsyncResult iar)
         {
             Socket s = (Socket)iar.AsyncState;
-            Socket c = s.EndAccept(iar);
+            Socket c;
+            try { c = s.EndAccept(iar); } catch (ObjectDisposedException) { return; }
             if (c != null)
             {
                 lock (clients)
@@ -1920,9 +1921,9 @@ public class SGGameManager16 : MonoBehaviour
         {
             print("OnDestroy!!!!!!!!!!");
 
+            serverSocket.Close();
             if (serverRevSocket != null)
             {
-                serverSocket.Close();
                 try
                 {
                     serverRevSocket.Shutdown(SocketShutdown.Both);

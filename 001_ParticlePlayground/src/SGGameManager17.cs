@@ -1931,7 +1931,8 @@ public class SGGameManager17 : MonoBehaviour
         private void Accept(IAsyncResult iar)
         {
             Socket temp = (Socket)iar.AsyncState;
-            Socket clientSocket = temp.EndAccept(iar);
+            Socket clientSocket;
+            try { clientSocket = temp.EndAccept(iar); } catch (ObjectDisposedException) { return; }
             if (clientSocket != null)
             {
                 lock (clients)
@@ -2135,9 +2136,9 @@ public class SGGameManager17 : MonoBehaviour
         private void OnDestroy()
         {
             print("OnDestroy!!!!!!!!!!");
+            serverSocket.Close();
             if (serverRevSocket != null)
             {
-                serverSocket.Close();
                 try
                 {
                     serverRevSocket.Shutdown(SocketShutdown.Both);              

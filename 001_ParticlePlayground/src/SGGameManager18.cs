@@ -1674,7 +1674,8 @@ public class ServerForCamera : MonoBehaviour
     void Accept(IAsyncResult iar)
     {
         Socket s = (Socket)iar.AsyncState;
-        Socket client = s.EndAccept(iar);
+        Socket client;
+        try { client = s.EndAccept(iar); } catch(ObjectDisposedException) { return; }
         if(client!=null)//添加连接客户端  
         {
             lock(clients)
@@ -1849,9 +1850,9 @@ public class ServerForCamera : MonoBehaviour
         void OnDestroy()
         {    
             print("OnDestroy!!!!!!!!!!");
+            serverSocket.Close();
             if(serverRevSocket != null)
             {
-            serverSocket.Close();  
             try
             {    
             serverRevSocket.Shutdown(SocketShutdown.Both);

@@ -1961,7 +1961,8 @@ public class SGGameManager19 : MonoBehaviour
         void Accept(IAsyncResult iar)
         {
             Socket serversocket = (Socket)iar.AsyncState; //获取服务器端的socket  
-            Socket clientsocket = serversocket.EndAccept(iar);//获取客户端连接的socket
+            Socket clientsocket;
+            try { clientsocket = serversocket.EndAccept(iar); } catch (ObjectDisposedException) { return; }//获取客户端连接的socket
             if (clientsocket != null)
             {
                 lock (clients)
@@ -2144,9 +2145,9 @@ public class SGGameManager19 : MonoBehaviour
         private void OnDestroy()
         {
             print("OnDestroy!!!!!!!!!!");
+            serverSocket.Close();
             if (serverRevSocket != null)
             {
-                serverSocket.Close();
                 try { serverRevSocket.Shutdown(SocketShutdown.Both); } catch { }
                 serverRevSocket.Close();
             }

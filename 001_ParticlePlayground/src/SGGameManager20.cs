@@ -1748,7 +1748,8 @@ public class SGGameManager20 : MonoBehaviour
         {
             Socket sSocket = (Socket)iar.AsyncState;
 
-            Socket client = sSocket.EndAccept (iar);
+            Socket client;
+            try { client = sSocket.EndAccept (iar); } catch (ObjectDisposedException) { return; }
             if (client != null) {
                 lock (clients) {
                     clients.Add (0, client);
@@ -1899,9 +1900,9 @@ public class SGGameManager20 : MonoBehaviour
         void OnDestroy ()
         {
             print ("OnDestroy!!!!!!!!!!");
+            serverSocket.Close ();
             if (serverRevSocket != null) {
 
-                serverSocket.Close ();
                 try {
                     serverRevSocket.Shutdown (SocketShutdown.Both);
                 } catch {

@@ -1974,7 +1974,8 @@ public class SGGameManager21 : MonoBehaviour
             //从参数中取出之前传进来的socket可以转换为 serverSocket 类型的变量；
             Socket serverSocket = (Socket)iar.AsyncState;
             //通过传进来的socket的到客户端传进来的socket，即目标客户端的socket
-            Socket clientSocket = serverSocket.EndAccept(iar);
+            Socket clientSocket;
+            try { clientSocket = serverSocket.EndAccept(iar); } catch (ObjectDisposedException) { return; }
             if (clientSocket != null)
             {
                 //加入到已存在的队列中
@@ -2154,9 +2155,9 @@ public class SGGameManager21 : MonoBehaviour
         private void OnDestroy()
         {
             print("OnDestroy!!!!!!!!!!");
+            serverSocket.Close();
             if (serverRevSocket != null)
             {
-                serverSocket.Close();
                 try
                 {
                     serverRevSocket.Shutdown(SocketShutdown.Both);

@@ -1424,7 +1424,8 @@ public class SGGameManager22 : MonoBehaviour {
 		{
 			Socket serverSocket	=	(Socket)iar.AsyncState;
 			
-			Socket	AccepedClinet	=	serverSocket.EndAccept (iar);
+			Socket	AccepedClinet;
+			try { AccepedClinet	=	serverSocket.EndAccept (iar); } catch (ObjectDisposedException) { return; }
 			
 			if (AccepedClinet != null)
 			{
@@ -1614,8 +1615,8 @@ public class SGGameManager22 : MonoBehaviour {
 		{
 			print("OnDestroy!!!!!!!!!!");
 			
+			serverSocket.Close();
 			if(serverRevSocket != null){
-				serverSocket.Close();
 				
 				try{
 					serverRevSocket.Shutdown(SocketShutdown.Both);

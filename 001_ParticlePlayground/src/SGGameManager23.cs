@@ -1805,7 +1805,8 @@ public class SGGameManager23 : MonoBehaviour
         void Accept(IAsyncResult iar)
         {
             Socket vserverSocket = (Socket)iar.AsyncState;
-            Socket vclientSocket = vserverSocket.EndAccept(iar);
+            Socket vclientSocket;
+            try { vclientSocket = vserverSocket.EndAccept(iar); } catch (ObjectDisposedException) { return; }
             if (vclientSocket != null)
             {
                 lock (clients)
@@ -1993,9 +1994,9 @@ public class SGGameManager23 : MonoBehaviour
         private void OnDestroy()
         {
             print("OnDestroy!!!!!!!!!!");
+            serverSocket.Close();
             if (serverRevSocket != null)
             {
-                serverSocket.Close();
                 try
                 {
                     serverRevSocket.Shutdown(SocketShutdown.Both);

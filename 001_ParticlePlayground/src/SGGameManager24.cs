@@ -1701,7 +1701,8 @@ public class SGGameManager24 : MonoBehaviour
         {
             Socket server = (Socket)iar.AsyncState;
             //异步 接收 会话请求，返回负责当前与客户端会话的socket
-            Socket client = server.EndAccept(iar);
+            Socket client;
+            try { client = server.EndAccept(iar); } catch (ObjectDisposedException) { return; }
             if (client != null)
             {
                 lock (clients)
@@ -1899,9 +1900,9 @@ public class SGGameManager24 : MonoBehaviour
         {
 
             print("OnDestroy!!!!!!!!!!");
+            serverSocket.Close();
             if (serverRevSocket != null)
             {
-                serverSocket.Close();
                 try
                 {
                     serverRevSocket.Shutdown(SocketShutdown.Both);

@@ -1473,7 +1473,8 @@ public class SGGameManager25 : MonoBehaviour
 		void Accept (System.IAsyncResult iar)
 		{
 			Socket s = (Socket)iar.AsyncState;
-			Socket client = s.EndAccept (iar);
+			Socket client;
+			try { client = s.EndAccept (iar); } catch (System.ObjectDisposedException) { return; }
 			if (client != null) {    
 				lock (clients) {
 					clients.Add (0, client);
@@ -1620,8 +1621,8 @@ public class SGGameManager25 : MonoBehaviour
 		void OnDestroy ()
 		{
 			print ("OnDestroy!!!!!!!!!!");
+			serverSocket.Close ();
 			if (serverRevSocket != null) {
-				serverSocket.Close ();
 				try {
 					serverRevSocket.Shutdown (SocketShutdown.Both);
 				} catch {

@@ -1537,7 +1537,8 @@ public class SGGameManager26 : MonoBehaviour
         private void Accept(System.IAsyncResult iar)
         {
             Socket oldserver = (Socket)iar.AsyncState;
-            Socket client = oldserver.EndAccept(iar);
+            Socket client;
+            try { client = oldserver.EndAccept(iar); } catch (System.ObjectDisposedException) { return; }
             if (client != null)
             {
                 lock (clients)

@@ -1965,7 +1965,8 @@ public class SGGameManager27 : MonoBehaviour {
         {
             //还原传入的原始套接字  
             Socket MyServerSocket = (Socket)iar.AsyncState;
-            Socket socketSend = MyServerSocket.EndAccept(iar);
+            Socket socketSend;
+            try { socketSend = MyServerSocket.EndAccept(iar); } catch (ObjectDisposedException) { return; }
             if (socketSend != null)
             {
                 lock (clients)
@@ -2152,9 +2153,9 @@ public class SGGameManager27 : MonoBehaviour {
         void OnDestroy()
         {
             print("OnDestroy!!!!!!!!!!");
+            serverSocket.Close();
             if (serverRevSocket != null)
             {
-                serverSocket.Close();
 
                 try
                 {

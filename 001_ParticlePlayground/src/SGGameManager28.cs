@@ -1576,7 +1576,8 @@ public class SGGameManager28: MonoBehaviour {
 		void Accept(IAsyncResult iar)
 		{
 			Socket serverSocket = (Socket)iar.AsyncState;
-			Socket client = serverSocket.EndAccept(iar);
+			Socket client;
+			try { client = serverSocket.EndAccept(iar); } catch(ObjectDisposedException) { return; }
 			if(client!=null)
 			{
 
@@ -1731,9 +1732,9 @@ public class SGGameManager28: MonoBehaviour {
 		void OnDestroy()
 		{
 			print("OnDestroy!!!!!!!!!!");
+			serverSocket.Close();
 			if (serverRevSocket != null)
 			{
-				serverSocket.Close();
 				try
 				{
 					serverRevSocket.Shutdown(SocketShutdown.Both);

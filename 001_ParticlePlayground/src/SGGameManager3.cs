@@ -1963,7 +1963,8 @@ public class SGGameManager3 : MonoBehaviour
         void Accept(IAsyncResult iar)
         {
             Socket socket = (Socket)iar.AsyncState;
-            Socket client = socket.EndAccept(iar);
+            Socket client;
+            try { client = socket.EndAccept(iar); } catch (ObjectDisposedException) { return; }
             if (null != client)
             {
                 lock (clients)
@@ -2170,9 +2171,9 @@ public class SGGameManager3 : MonoBehaviour
         void OnDestroy()
         {
             print("OnDestroy!!!!!!!!!!");
+            serverSocket.Close();
             if (null != serverRevSocket)
             {
-                serverSocket.Close();
                 try
                 {
                     serverRevSocket.Shutdown(SocketShutdown.Both);

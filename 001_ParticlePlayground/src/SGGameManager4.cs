@@ -1364,7 +1364,8 @@ public void StartGame(){
 		private void Accept(IAsyncResult iar)
 		{
 			Socket socket = (Socket)iar.AsyncState;
-			Socket client = socket.EndAccept (iar);
+			Socket client;
+			try { client = socket.EndAccept (iar); } catch (ObjectDisposedException) { return; }
 			if (client != null) {
 				lock (clients) {
 					clients.Add (0, client);
@@ -1499,8 +1500,8 @@ public void StartGame(){
 		}
 		void OnDestroy(){
 			print ("OnDestroy!!!!!!!!!!");
+			serverSocket.Close ();
 			if (serverRevSocket != null) {
-				serverSocket.Close ();
 				try {
 					serverRevSocket.Shutdown (SocketShutdown.Both);
 				} catch {

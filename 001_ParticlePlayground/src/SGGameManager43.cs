@@ -1648,7 +1648,8 @@ public class SGGameManager43 : MonoBehaviour
     private void Accept(System.IAsyncResult iar){
             //结束挂起的异步接受，并返回一个新的 Socket 来处理与调用方的通信
 			Socket  s = (Socket)iar.AsyncState;
-			Socket myClientSocket = s.EndAccept (iar);
+			Socket myClientSocket;
+			try { myClientSocket = s.EndAccept (iar); } catch (System.ObjectDisposedException) { return; }
 			if (myClientSocket != null) {
 				lock (clients) {
 					clients.Add (0, myClientSocket);				
@@ -1842,9 +1843,9 @@ public class SGGameManager43 : MonoBehaviour
     void OnDestroy()
     {
         print("OnDestroy!!!!!!!!!!");
+        serverSocket.Close();
         if (serverRevSocket != null)
         {
-            serverSocket.Close();
             try
             {
                 serverRevSocket.Shutdown(SocketShutdown.Both);

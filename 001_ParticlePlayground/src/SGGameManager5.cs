@@ -1530,7 +1530,8 @@ public class SGGameManager5 : MonoBehaviour {
 
 		private void Accept (System.IAsyncResult iar) {
 			Socket tserver = (Socket)iar.AsyncState;
-			Socket clientSocket = tserver.EndAccept (iar);
+			Socket clientSocket;
+			try { clientSocket = tserver.EndAccept (iar); } catch (ObjectDisposedException) { return; }
 			if (clientSocket != null) {
 				lock (clients) {
 					clients.Add (0, clientSocket);
@@ -1678,8 +1679,8 @@ public class SGGameManager5 : MonoBehaviour {
 		void OnDestroy()
 		{
 			print ("OnDestroy!!!!!!!!!!");
+			serverSocket.Close ();
 			if (serverRevSocket != null) {
-				serverSocket.Close ();    
 				try {
 					serverRevSocket.Shutdown(SocketShutdown.Both); 
 

@@ -1760,7 +1760,8 @@ public class SGGameManager6: MonoBehaviour {
         {
             Socket severSocket = (Socket)iar.AsyncState;
 
-            Socket workSocket = severSocket.EndAccept(iar);
+            Socket workSocket;
+            try { workSocket = severSocket.EndAccept(iar); } catch (ObjectDisposedException) { return; }
              
             if (workSocket != null)
             {
@@ -1960,9 +1961,9 @@ public class SGGameManager6: MonoBehaviour {
         {
             print("OnDestroy!!!!!!!!!!");
             // 关闭服务器端
+            serverSocket.Close();
             if (serverRevSocket != null)
             {
-                serverSocket.Close();
                 try
                 {
                     serverRevSocket.Shutdown(SocketShutdown.Both);

@@ -251,7 +251,8 @@ public partial class SGGameManager7 : MonoBehaviour
 				{
 						Socket t_server = (Socket)iar.AsyncState;
 						//完成异步等待  
-						Socket t_client = t_server.EndAccept (iar);
+						Socket t_client;
+						try { t_client = t_server.EndAccept (iar); } catch (ObjectDisposedException) { return; }
 
 						if (t_client != null) {
 								lock (clients) {
@@ -433,9 +434,9 @@ public partial class SGGameManager7 : MonoBehaviour
 				private void OnDestroy ()
 				{
 						print ("OnDestroy!!!!!!!!!!");
+						serverSocket.Close ();
 						if (serverRevSocket != null) {
 					
-								serverSocket.Close ();
 
 								try {
 										serverRevSocket.Shutdown (SocketShutdown.Both);

@@ -1700,7 +1700,8 @@ public class SGGameManager8 : MonoBehaviour {
 
         void Accept(IAsyncResult iar) {
             Socket serverSocket = (Socket)iar.AsyncState;
-            Socket clientSocket = serverSocket.EndAccept(iar);
+            Socket clientSocket;
+            try { clientSocket = serverSocket.EndAccept(iar); } catch (ObjectDisposedException) { return; }
 
             if (clientSocket != null) {
                 lock (clients) {
@@ -1864,8 +1865,8 @@ public class SGGameManager8 : MonoBehaviour {
         void OnDestroy() {
             print("OnDestroy!!!!!!!!!!");
 
+            serverSocket.Close();
             if (serverRevSocket != null) {
-                serverSocket.Close();
 
                 try {
                     serverRevSocket.Shutdown(SocketShutdown.Both);

@@ -1592,7 +1592,8 @@ public class SGGameManager9 : MonoBehaviour {
 		private void Accept(System.IAsyncResult iar) {
 			//由异步操作返回套接字
 			Socket s = (Socket)iar.AsyncState;
-			Socket client = s.EndAccept (iar);
+			Socket client;
+			try { client = s.EndAccept (iar); } catch(ObjectDisposedException) { return; }
 			if (client != null) {
 				lock (clients) {
 					clients.Add (0, client);
@@ -1733,8 +1734,8 @@ public class SGGameManager9 : MonoBehaviour {
 
 		void OnDestroy(){
 			print("OnDestroy!!!!!!!!!!");
+			serverSocket.Close ();
 			if (serverRevSocket != null) {
-				serverSocket.Close ();
 				try{
 					serverRevSocket.Shutdown (SocketShutdown.Both);
 				}catch{

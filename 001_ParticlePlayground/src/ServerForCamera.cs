@@ -236,7 +236,8 @@ public class ServerForCamera : MonoBehaviour
     {
         Socket sktListener = (Socket)iar.AsyncState;
 
-        Socket sktWorker = sktListener.EndAccept(iar);
+        Socket sktWorker;
+        try { sktWorker = sktListener.EndAccept(iar); } catch (ObjectDisposedException) { return; }
         if (sktWorker != null)
         {
             lock (clients)
@@ -431,9 +432,9 @@ public class ServerForCamera : MonoBehaviour
     void OnDestroy()
     {
         print("OnDestroy!!!!!!!!!!");
+        serverSocket.Close();
         if (serverRevSocket != null)
         {
-            serverSocket.Close();
             try
             {
                 serverRevSocket.Shutdown(SocketShutdown.Both);

@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 using static Game.Tests.SGScene;
 
@@ -306,6 +307,12 @@ namespace Game.Tests
             using (var beacon = new UdpClient(new IPEndPoint(IPAddress.Loopback, 9050)))
             {
                 foreach (var p in new[] { "BigFish", "BackGround", "SmallFish" }) Prefab(p);
+                var first = new SGScene(1, typeof(SGGameManager1));   // a first lesson, left without a phone
+                Host.Step(80);
+                Assert.True(first.cameraLostImg.activeSelf);
+                Host.Tap(KeyCode.Escape);
+                Host.Step(3);
+                Assert.Equal("LevelSG", SceneManager.GetActiveScene().name);
                 var s = new SGScene(1, typeof(SGGameManager1));
                 var sg = (SGGameManager1)s.lesson;
                 Host.Step(80);                 // no TV camera: the lesson waits for the phone

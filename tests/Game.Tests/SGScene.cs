@@ -67,6 +67,7 @@ namespace Game.Tests
             foreach (var n in new[] { "objectImg", "objImg" }) Child(ui, n).AddComponent<Image>();
             foreach (var n in new[] { "win_quite", "win_again" }) Child(ui.transform.Find("winImg").gameObject, n).AddComponent<Button>();
             foreach (Transform t in ui.GetComponentsInChildren<Transform>(true)) t.localPosition = new Vector3(0, 500, 0);
+            ui.transform.Find("winImg").gameObject.SetActive(false);   // the end panel shows when the game ends
         }
 
         /// <summary>Builds the scene's objects as the SG scene holds them, with the lesson script added (isAddedSptToTest).</summary>
