@@ -291,15 +291,17 @@ namespace Game.Tests
             net.Write(payload, 0, payload.Length);
         }
 
-        static string ReadText(NetworkStream net)
+        static byte[] Read(NetworkStream net, int type)
         {
             var head = new byte[8];
             for (int n = 0; n < 8;) n += net.Read(head, n, 8 - n);
             var data = new byte[BitConverter.ToInt32(head, 0)];
             for (int n = 0; n < data.Length;) n += net.Read(data, n, data.Length - n);
-            Assert.Equal(1, BitConverter.ToInt32(head, 4));
-            return Encoding.ASCII.GetString(data);
+            Assert.Equal(type, BitConverter.ToInt32(head, 4));
+            return data;
         }
+
+        static string ReadText(NetworkStream net) { return Encoding.ASCII.GetString(Read(net, 1)); }
 
         [Fact]
         public void C50_PhoneCamera()
@@ -343,6 +345,11 @@ namespace Game.Tests
                     Assert.Equal(320, shown.width);
                     Assert.True(s.jdt.GetBool("found"));   // the phone's picture is scanned like the TV camera's
                     Assert.Equal("hide shutter button", ReadText(net));
+                    Send(net, 1, Encoding.ASCII.GetBytes("GetTempletImg"));   // the phone asks for the outline
+                    stepUntil(() => net.DataAvailable);
+                    var outline = new Texture2D(2, 2);
+                    Assert.True(outline.LoadImage(Read(net, 0)));
+                    Assert.Equal(s.targetPlane.GetComponent<MeshRenderer>().material.mainTexture.width, outline.width);
                 }
             }
         }
