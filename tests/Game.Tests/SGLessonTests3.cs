@@ -146,7 +146,13 @@ namespace Game.Tests
                 return (KeyCode)10;
             });
             Assert.True(pressed);
-            s.Quit();
+            var timer = s.UI("timeSlider").GetComponent<Slider>();
+            Assert.True(timer.value < 60f);   // the timer starts once the voice prompt is over
+            Host.Run(61f);
+            Assert.Equal(0f, timer.value, 3);
+            Assert.True(s.UI("winImg").activeSelf);   // the end panel with one star for the point
+            Assert.True(s.UI("star0").activeSelf);
+            Assert.False(s.UI("star1").activeSelf);
         }
 
         [Fact]
