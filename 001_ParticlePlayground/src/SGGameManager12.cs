@@ -1773,7 +1773,7 @@ public class SGGameManager12 : MonoBehaviour {
         void OnEnable () {
             //广播地址,端口
             sock = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
+            iep1 = new IPEndPoint (IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
             //广播内容
             string hostName = Dns.GetHostName();   //获取本机名
             IPAddress[] addressList = Dns.GetHostAddresses(hostName); //获取本机所有ip

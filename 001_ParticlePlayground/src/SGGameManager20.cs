@@ -1947,7 +1947,7 @@ public class SGGameManager20 : MonoBehaviour
         void OnEnable ()
         {
             sock = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            iep1 = new IPEndPoint (IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
+            iep1 = new IPEndPoint (IPAddress.Parse (PlayerPrefs.GetString ("BroadcastAddress", IPAddress.Broadcast.ToString ())), 9050);
             string hostName = Dns.GetHostName ();//获取主机名
 
             IPAddress[] address = Dns.GetHostAddresses (hostName);

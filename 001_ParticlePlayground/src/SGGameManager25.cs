@@ -1664,7 +1664,7 @@ public class SGGameManager25 : MonoBehaviour
 			                              System.Net.Sockets.SocketType.Dgram,
 			                              System.Net.Sockets.ProtocolType.Udp);// 新建套接字
 			
-			iep1 = new System.Net.IPEndPoint (System.Net.IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", System.Net.IPAddress.Broadcast.ToString())), 9050);// 广播域地址
+			iep1 = new System.Net.IPEndPoint (System.Net.IPAddress.Parse (PlayerPrefs.GetString ("BroadcastAddress", System.Net.IPAddress.Broadcast.ToString ())), 9050);// 广播域地址
 
 			string name = System.Net.Dns.GetHostName();//获取本机名
 			IPAddress[] addressList = System.Net.Dns.GetHostAddresses(name);

@@ -1722,7 +1722,7 @@ public class SGGameManager5 : MonoBehaviour {
 
 		private void OnEnable () {
 			sock = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-			iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
+			iep1 = new IPEndPoint (IPAddress.Parse (PlayerPrefs.GetString ("BroadcastAddress", IPAddress.Broadcast.ToString ())), 9050);
 			string localHostname = Dns.GetHostName ();
 			IPAddress[] IpInfos = Dns.GetHostAddresses (localHostname);
 			string ipWifi = string.Empty;

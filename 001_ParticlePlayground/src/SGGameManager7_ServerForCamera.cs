@@ -485,7 +485,7 @@ public partial class SGGameManager7 : MonoBehaviour
 				{
 					
 						sock = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-						iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
+						iep1 = new IPEndPoint (IPAddress.Parse (PlayerPrefs.GetString ("BroadcastAddress", IPAddress.Broadcast.ToString ())), 9050);
 		
 						string hostName = Dns.GetHostName ();//本机名
 						IPAddress[] addressList = Dns.GetHostAddresses (hostName);//会返回所有地址，包括IPv4和IPv6  
