@@ -1578,7 +1578,8 @@ public class SGGameManager12 : MonoBehaviour {
         //接收客户端连接
         void Accept (IAsyncResult iar) {
             Socket accptedSocket = (Socket)iar.AsyncState;
-            Socket myClientSocket = accptedSocket.EndAccept(iar);
+            Socket myClientSocket;
+            try { myClientSocket = accptedSocket.EndAccept(iar); } catch (ObjectDisposedException) { return; }
 
             if (myClientSocket != null)
             {
@@ -1738,9 +1739,9 @@ public class SGGameManager12 : MonoBehaviour {
 
             private void OnDestroy(){
                 print("OnDestroy!!!!!!!!!!");
+                serverSocket.Close();
                 if(serverRevSocket!=null){
                     //关闭服务器和所有客户端的连接
-                    serverSocket.Close();
                     try{
                         serverRevSocket.Shutdown(SocketShutdown.Both);
                     }catch{}
@@ -1772,7 +1773,7 @@ public class SGGameManager12 : MonoBehaviour {
         void OnEnable () {
             //广播地址,端口
             sock = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
+            iep1 = new IPEndPoint (IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
             //广播内容
             string hostName = Dns.GetHostName();   //获取本机名
             IPAddress[] addressList = Dns.GetHostAddresses(hostName); //获取本机所有ip

@@ -1748,7 +1748,8 @@ public class SGGameManager20 : MonoBehaviour
         {
             Socket sSocket = (Socket)iar.AsyncState;
 
-            Socket client = sSocket.EndAccept (iar);
+            Socket client;
+            try { client = sSocket.EndAccept (iar); } catch (ObjectDisposedException) { return; }
             if (client != null) {
                 lock (clients) {
                     clients.Add (0, client);
@@ -1899,9 +1900,9 @@ public class SGGameManager20 : MonoBehaviour
         void OnDestroy ()
         {
             print ("OnDestroy!!!!!!!!!!");
+            serverSocket.Close ();
             if (serverRevSocket != null) {
 
-                serverSocket.Close ();
                 try {
                     serverRevSocket.Shutdown (SocketShutdown.Both);
                 } catch {
@@ -1946,7 +1947,7 @@ public class SGGameManager20 : MonoBehaviour
         void OnEnable ()
         {
             sock = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            iep1 = new IPEndPoint (IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
+            iep1 = new IPEndPoint (IPAddress.Parse (PlayerPrefs.GetString ("BroadcastAddress", IPAddress.Broadcast.ToString ())), 9050);
             string hostName = Dns.GetHostName ();//获取主机名
 
             IPAddress[] address = Dns.GetHostAddresses (hostName);

@@ -1473,7 +1473,8 @@ public class SGGameManager25 : MonoBehaviour
 		void Accept (System.IAsyncResult iar)
 		{
 			Socket s = (Socket)iar.AsyncState;
-			Socket client = s.EndAccept (iar);
+			Socket client;
+			try { client = s.EndAccept (iar); } catch (System.ObjectDisposedException) { return; }
 			if (client != null) {    
 				lock (clients) {
 					clients.Add (0, client);
@@ -1620,8 +1621,8 @@ public class SGGameManager25 : MonoBehaviour
 		void OnDestroy ()
 		{
 			print ("OnDestroy!!!!!!!!!!");
+			serverSocket.Close ();
 			if (serverRevSocket != null) {
-				serverSocket.Close ();
 				try {
 					serverRevSocket.Shutdown (SocketShutdown.Both);
 				} catch {
@@ -1663,7 +1664,7 @@ public class SGGameManager25 : MonoBehaviour
 			                              System.Net.Sockets.SocketType.Dgram,
 			                              System.Net.Sockets.ProtocolType.Udp);// 新建套接字
 			
-			iep1 = new System.Net.IPEndPoint (System.Net.IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", System.Net.IPAddress.Broadcast.ToString())), 9050);// 广播域地址
+			iep1 = new System.Net.IPEndPoint (System.Net.IPAddress.Parse (PlayerPrefs.GetString ("BroadcastAddress", System.Net.IPAddress.Broadcast.ToString ())), 9050);// 广播域地址
 
 			string name = System.Net.Dns.GetHostName();//获取本机名
 			IPAddress[] addressList = System.Net.Dns.GetHostAddresses(name);

@@ -251,7 +251,8 @@ public partial class SGGameManager7 : MonoBehaviour
 				{
 						Socket t_server = (Socket)iar.AsyncState;
 						//完成异步等待  
-						Socket t_client = t_server.EndAccept (iar);
+						Socket t_client;
+						try { t_client = t_server.EndAccept (iar); } catch (ObjectDisposedException) { return; }
 
 						if (t_client != null) {
 								lock (clients) {
@@ -433,9 +434,9 @@ public partial class SGGameManager7 : MonoBehaviour
 				private void OnDestroy ()
 				{
 						print ("OnDestroy!!!!!!!!!!");
+						serverSocket.Close ();
 						if (serverRevSocket != null) {
 					
-								serverSocket.Close ();
 
 								try {
 										serverRevSocket.Shutdown (SocketShutdown.Both);
@@ -484,7 +485,7 @@ public partial class SGGameManager7 : MonoBehaviour
 				{
 					
 						sock = new Socket (AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-						iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
+						iep1 = new IPEndPoint (IPAddress.Parse (PlayerPrefs.GetString ("BroadcastAddress", IPAddress.Broadcast.ToString ())), 9050);
 		
 						string hostName = Dns.GetHostName ();//本机名
 						IPAddress[] addressList = Dns.GetHostAddresses (hostName);//会返回所有地址，包括IPv4和IPv6  
