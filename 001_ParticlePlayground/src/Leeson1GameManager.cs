@@ -568,6 +568,7 @@ public class Leeson1GameManager : MonoBehaviour
 			guideImg.SetActive (false);
 			model.GetComponent<Animator>().SetTrigger("out");
 			aniAudioPlayer.Stop ();
+			scanCamera.SetActive (true);
 
 			switch (selectNum) {
 			case 1:
@@ -620,7 +621,6 @@ public class Leeson1GameManager : MonoBehaviour
 
 			selectBtn.SetActive (false);
 			selectImg.SetActive (false);
-			scanCamera.SetActive (true);
 			model.SetActive (false);
 		}
 	}

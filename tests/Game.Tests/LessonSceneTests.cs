@@ -354,6 +354,13 @@ namespace Game.Tests
             Assert.Same(game.templetTexture[3], m.targetPlane.GetComponent<MeshRenderer>().material.mainTexture);
             Assert.True(m.scanCamera.activeSelf);
             Assert.False(model.gameObject.activeSelf);
+            Host.Run(4.5f);
+            Assert.EndsWith("画的不够多哦", TextOf(m.scanPlane.GetComponent<ScanPlaneObjManager>().adjustText2));
+
+            Host.SetWebCamFrame(Frame(new Color32(40, 190, 60, 255)), W, H);   // green, lesson 2's colour
+            Host.Run(7f);
+            Assert.Equal(640, game.modeMat4.mainTexture.width);
+            Assert.True(model.gameObject.activeSelf);
 
             Host.Tap(KeyCode.Escape);
             EventSystem.current.SetSelectedGameObject(m.quitBtn);
