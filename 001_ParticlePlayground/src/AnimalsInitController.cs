@@ -84,8 +84,8 @@ public class AnimalsInitController : MonoBehaviour
         for (int i = 0; i < preLoadAnimIndex.Length; i++)
         {
             // A slot is only filled when the asset loaded and its prefab was not null, so a failed
-            // download leaves it null and Instantiate would throw here.
-            if (preLoadAnimIndex[i] >= 0)
+            // download leaves it null and that slot is skipped here.
+            if (preLoadAnimIndex[i] >= 0 && AnimalsInit[preLoadAnimIndex[i]] != null)
             {
                 GameObject obj = Instantiate(AnimalsInit[preLoadAnimIndex[i]]);
                 // Instances are named "<name>_ROBOT" because MonsterAnimationAudio matches on
@@ -122,7 +122,10 @@ public class AnimalsInitController : MonoBehaviour
             if (preLoadAnimIndex[0] != i && i != preLoadAnimIndex[1])
             {
                 yield return StartCoroutine(Initialize(animalURL[i], animalNames[i].ToLower()));
-                yield return StartCoroutine(InstantiateGameObjectAsync(animalNames[i].ToLower(), animalNames[i], i));                 
+                // A failed load leaves the slot null, so that animal is skipped.
+                yield return StartCoroutine(InstantiateGameObjectAsync(animalNames[i].ToLower(), animalNames[i], i));
+                if (AnimalsInit[i] == null) continue;
+
 
                 GameObject obj = Instantiate(AnimalsInit[i]);
                 obj.name = AnimalsInit[i].name.ToLower() + "_ROBOT";

@@ -206,10 +206,9 @@ namespace Game.Tests
             Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
         }
 
-        [Fact]
-        public void E01_YolkParkStart()
+        /// <summary>The park's animal loader with the bundle URLs the menu stores from the cloud.</summary>
+        static AnimalsInitController Loader(ScenesCameraMoveControler park)
         {
-            var park = Park(helpTip: false);
             var init = Make<AnimalsInitController>("Animals");
             init.animalNames = Animals;
             init.AnimalsPos = Animals.Select((a, i) => new Vector3(-10.5f + 1.5f * i, 0, 0)).ToArray();
@@ -226,7 +225,14 @@ namespace Game.Tests
             foreach (var a in Animals) PlayerPrefs.SetString("YolkParkOcean_ABUrl_" + a, cdn + a.ToLower() + ".unity3d");
             PlayerPrefs.SetString("YolkParkHelpTipURL", cdn + "yolkpark_helptip.unity3d");
             PlayerPrefs.SetString("YolkParkStartMovieUrl", "http://cdn.example/yolkpark/start.mp4");
+            return init;
+        }
 
+        [Fact]
+        public void E01_YolkParkStart()
+        {
+            var park = Park(helpTip: false);
+            var init = Loader(park);
             Host.Run(0.5f);
             Assert.NotNull(GameObject.Find("forestScene(Clone)"));
             Assert.NotNull(GameObject.Find("Animals/moonfish_ROBOT"));
@@ -241,6 +247,22 @@ namespace Game.Tests
             Assert.Equal(15, init.transform.childCount);
             for (int i = 0; i < 15; i++)
                 Assert.Equal(init.AnimalsPos[i], init.transform.Find(Animals[i].ToLower() + "_ROBOT").localPosition);
+        }
+
+        /// <summary>An animal whose bundle can't be loaded, first shown or later, is left out; the park still starts.</summary>
+        [Fact]
+        public void E01_YolkParkStart_MissingBundles()
+        {
+            var park = Park(helpTip: false);
+            var init = Loader(park);
+            foreach (var a in new[] { "moonfish", "whale" })
+                PlayerPrefs.SetString("YolkParkOcean_ABUrl_" + a, "http://cdn.example/yolkpark/" + a + "-missing.unity3d");
+            Host.Run(3.5f);
+            Assert.False(init.LoadingPage.activeSelf);
+            Assert.True(park.bgm.isPlaying);
+            Assert.Equal(13, init.transform.childCount);
+            Assert.NotNull(GameObject.Find("Animals/lobster_ROBOT"));
+            Assert.NotNull(GameObject.Find("Animals/coralfish_ROBOT"));
         }
 
         [Fact]
