@@ -119,6 +119,7 @@ public class Button_VoiceGuide : MonoBehaviour {
                     // Subtitles are reloaded on each start, and the coroutine hides them after the
                     // full clip length, e.g. 90 s for a 90 s clip, even if paused earlier.
                     Subtitle.transform.GetChild(0).SendMessage("readJson");
+                    StopAllCoroutines();
                     StartCoroutine(WaitForAudiosEnding(duration));
                     SetClicked();
                 }
