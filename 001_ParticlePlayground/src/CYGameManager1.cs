@@ -143,7 +143,7 @@ public class CYGameManager1 : MonoBehaviour
                 Mat dsRgbMat;
 
                 // The 1.3–1.4 window catches 4:3 frames (1.333). Any other aspect goes to
-                // detection uncropped and unresized.
+                // detection uncropped, only resized to 160x90.
                 if (whRatio <= 1.4 && whRatio >= 1.3)
                 {
                     // 0.5625 is 9/16. This keeps a centred 16:9 band of a roughly 4:3 frame. For
@@ -160,7 +160,8 @@ public class CYGameManager1 : MonoBehaviour
                 }
                 else
                 {
-                    dsRgbMat = rgbMat;
+                    dsRgbMat = new Mat();
+                    Imgproc.resize(rgbMat, dsRgbMat, new Size(160, 90));
                 }
                 print("go to DetectColor!!!!!!!!!!");
                 double contourMaxArea;
@@ -257,8 +258,12 @@ public class CYGameManager1 : MonoBehaviour
         if (Input.GetKeyUp(KeyCode.Escape))
         {
             // Escape is ignored during loading, so the scene cannot be left with the bundle half
-            // loaded.
-            if (loadingImg.activeSelf) return;
+            // loaded. If the download failed, Escape leaves the scene.
+            if (loadingImg.activeSelf)
+            {
+                if (resBundle != null && resBundle.isDone && resBundle.error != null) quitBtnEneter();
+                return;
+            }
 
             if (cameraLostImg.activeSelf)
             {
