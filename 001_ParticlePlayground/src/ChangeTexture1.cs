@@ -21,7 +21,7 @@ public class ChangeTexture1 : MonoBehaviour
 	    index = index +ss* Time.deltaTime;
 	    if (index < 0)
 	    {
-	        index = 39;
+	        index = fileNum - 1;
 	    }
         else if(index > fileNum - 1)
 	    {
