@@ -1259,9 +1259,8 @@ public class CheckRegister : MonoBehaviour
                 }
                 catch (Exception e)
                 {
-                    serverRevSocket.Shutdown(SocketShutdown.Both); //关闭套接字
-                    serverRevSocket.Close();
                     Debug.LogException(e);
+                    CloseSocket();
                     break;
                 }
             }
