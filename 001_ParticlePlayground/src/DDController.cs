@@ -27,6 +27,8 @@ public class DDController : MonoBehaviour
     bool reRecord = false;
     public bool continueRecord = false;
 
+    private Coroutine restartRec;
+
     public GameObject model;
 
     public Text q_text;
@@ -204,6 +206,7 @@ public class DDController : MonoBehaviour
     {
         continueRecord = true;
         reRecord = false;
+        if (restartRec != null) { StopCoroutine(restartRec); restartRec = null; }
 
         print("1识别中。。。。。。。。。。");
 
@@ -228,13 +231,18 @@ public class DDController : MonoBehaviour
     {
         print("stop rec !!!!!!!!");
         continueRecord = false;
+        if (restartRec != null) { StopCoroutine(restartRec); restartRec = null; }
     }
 
 
     IEnumerator StartRecIE(float sec)
     {
         yield return new WaitForSeconds(sec);
-        StartRec();
+        restartRec = null;
+        if (continueRecord && gameAniState.IsName("ting"))
+        {
+            StartRec();
+        }
     }
 
 
@@ -243,8 +251,12 @@ public class DDController : MonoBehaviour
     {
         print("11recognizerResult: " + recognizerResult);
         // Recognition is restarted 1 s after every result, so listening continues until the state
-        // changes.
-        StartCoroutine(StartRecIE(1));
+        // changes or StopRec is called.
+        if (continueRecord && gameAniState.IsName("ting"))
+        {
+            if (restartRec != null) { StopCoroutine(restartRec); }
+            restartRec = StartCoroutine(StartRecIE(1));
+        }
         Answer(recognizerResult);//检查是否有符合的答案
         tempResultStr = recognizerResult;
 

@@ -70,6 +70,7 @@ namespace UnityEngine
             return Host.StartCoroutine(this, routine, methodName);
         }
         public void StopCoroutine(string methodName) { coroutines.RemoveAll(c => { if (c.methodName == methodName) { c.done = true; return true; } return false; }); }
+        public void StopCoroutine(Coroutine routine) { if (routine != null && coroutines.Remove(routine)) routine.done = true; }
         public void StopAllCoroutines() { foreach (var c in coroutines) c.done = true; coroutines.Clear(); }
 
         public void Invoke(string methodName, float time) { invokes.Add(new Host.Invocation { method = methodName, at = Time.time + time, repeat = -1 }); }
