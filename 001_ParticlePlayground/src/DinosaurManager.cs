@@ -312,7 +312,7 @@ public class DinosaurManager : MonoBehaviour {
                 dinosaurCam.SetActive(false);
             }
 
-            if (processId == 1)
+            if (processId == 1 && !foudTarget)
             {
                 StopCoroutine("startAnimProcess");
 
@@ -327,7 +327,7 @@ public class DinosaurManager : MonoBehaviour {
                 StartCoroutine(WaitForSecToCheck());
             }
 
-            if (processId == 2)
+            if (processId == 2 && !foudTarget)
             {
                 StopCoroutine("startAnimProcess");
 

@@ -191,6 +191,7 @@ namespace Game.Tests
                 Paper(inks[stage]);
                 Host.Run(3.5f);
                 Assert.Equal(new Vector2(640, 360), new Vector2(Tex(parts[stage]).width, Tex(parts[stage]).height));
+                if (stage == 0) Host.Tap(KeyCode.Space);   // a press while the capture animation plays changes nothing
                 Host.Run(15f);
             }
             Assert.Same(dm.target_dress, Tex(dm.targetPlane));
