@@ -79,6 +79,7 @@ public class EggRandomControl : MonoBehaviour {
 
     void ChangePos()
     {
+        StopCoroutine("setActive");
         int a = Random.Range(0, EggPos.Length);
         CloneEgg.transform.position = EggPos[a];
         CloneEgg.SetActive(true);
@@ -96,8 +97,8 @@ public class EggRandomControl : MonoBehaviour {
         {
             if (CloneEgg.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("ClickEgg"))
             {
-                // ChangePos can re-show the egg while this wait is still pending, and the delayed
-                // SetActive(false) would then hide the new egg.
+                // ChangePos stops this wait if it is still pending, so the delayed
+                // SetActive(false) does not hide the new egg.
                 StartCoroutine("setActive");
                 IsClose = false;
             }
