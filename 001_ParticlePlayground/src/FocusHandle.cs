@@ -73,6 +73,7 @@ public class FocusHandle : MonoBehaviour
 		tempFocusObjAndSelect.Add (tempSelectObj);
 
 		tempFocusList.Add (tempFocusObjAndSelect);
+		currentFocusObj = setObj;
 
 		// Nothing is swapped if setObj is already active, but the pair is still pushed.
 		if (false == setObj.activeSelf) {
@@ -109,6 +110,7 @@ public class FocusHandle : MonoBehaviour
 		tempFocusObjAndSelect.Add (tempSelectObj);
 		
 		tempFocusList.Add (tempFocusObjAndSelect);
+		currentFocusObj = setObj;
 		
 		if (false == setObj.activeSelf) {
 			
@@ -150,6 +152,7 @@ public class FocusHandle : MonoBehaviour
 		tempFocusObjAndSelect.Add (tempSelectObj);
 
 		tempFocusList.Add (tempFocusObjAndSelect);
+		currentFocusObj = setObj;
 
 		if (false == setObj.activeSelf) {
 			tempFocusObj.SetActive (false);
@@ -162,18 +165,22 @@ public class FocusHandle : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Needs at least two entries; fewer throws. Hides the newest panel, removes the second-newest
-	/// entry and restores the new last one.
+	/// Needs at least one entry. Hides the current panel, restores the newest entry's panel and
+	/// selection, and removes that entry.
 	/// </summary>
 	public void Back ()
 	{
-        tempFocusList[tempFocusList.Count - 1][0].SetActive(false);
+        List<GameObject> lastEntry = tempFocusList[tempFocusList.Count - 1];
+
+        currentFocusObj.SetActive(false);
         
-	    tempFocusList.RemoveRange (tempFocusList.Count - 2, 1);
+	    tempFocusList.RemoveAt (tempFocusList.Count - 1);
 
-		tempFocusList [tempFocusList.Count - 1] [0].SetActive (true);
+		lastEntry [0].SetActive (true);
 
-		es.SetSelectedGameObject (tempFocusList [tempFocusList.Count - 1] [1]);
+		es.SetSelectedGameObject (lastEntry [1]);
+
+		currentFocusObj = lastEntry [0];
 
 		// Trims the oldest entry once the stack passes 1000 so repeated pushes stay bounded.
 		if (tempFocusList.Count > 1000) {

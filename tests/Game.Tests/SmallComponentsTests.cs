@@ -169,10 +169,16 @@ namespace Game.Tests
             focus.SetFocusObj(popup, true, 0);
             Assert.True(page.activeSelf);
             Assert.Same(ok.gameObject, es.currentSelectedGameObject);
-            // Back restores the newest saved pair: the page and its selected button.
+            // Back closes the popup and restores the newest saved pair: the page and its selected button.
             focus.Back();
+            Assert.False(popup.activeSelf);
             Assert.True(page.activeSelf);
             Assert.Same(second.gameObject, es.currentSelectedGameObject);
+            // With one pair left, Back returns to the home panel.
+            focus.Back();
+            Assert.False(page.activeSelf);
+            Assert.True(home.activeSelf);
+            Assert.Same(homeBtn.gameObject, es.currentSelectedGameObject);
         }
     }
 }
