@@ -241,6 +241,7 @@ public class Game10Manager : MonoBehaviour
 
     public void StartButtonEnter()
     {
+        StopCoroutine("WaitForStartGame");
         model.GetComponent<Animator>().SetTrigger("startButtonEnter");
         game1Logo.SetActive(false);
         startImg.SetActive(false);
@@ -810,7 +811,7 @@ public class Game10Manager : MonoBehaviour
         tex = wt;
         if (mode2)
         {
-            if (modeMat1.mainTexture != null)
+            if (Mat1Texture == null && modeMat1.mainTexture != null)
             {
                 Mat1Texture = modeMat1.mainTexture;
             }
@@ -819,7 +820,7 @@ public class Game10Manager : MonoBehaviour
         }
         else if (mode3)
         {
-            if (modeMat2.mainTexture != null)
+            if (Mat2Texture == null && modeMat2.mainTexture != null)
             {
                 Mat2Texture = modeMat2.mainTexture;
             }
@@ -835,7 +836,7 @@ public class Game10Manager : MonoBehaviour
         }
         else if (mode4)
         {
-            if (modeMat3.mainTexture != null)
+            if (Mat3Texture == null && modeMat3.mainTexture != null)
             {
                 Mat3Texture = modeMat3.mainTexture;
             }
@@ -851,7 +852,7 @@ public class Game10Manager : MonoBehaviour
         }
         else if (mode5)
         {
-            if (modeMat4.mainTexture != null)
+            if (Mat4Texture == null && modeMat4.mainTexture != null)
             {
                 Mat4Texture = modeMat4.mainTexture;
             }
