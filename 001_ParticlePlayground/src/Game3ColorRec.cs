@@ -215,6 +215,11 @@ public class Game3ColorRec : MonoBehaviour
         tempTimeOfcenter = 0;
         focusUI.SetActive(true);
         isManualCapt = false;
+        if (webcamTexture != null)
+        {
+            webcamTexture.Stop();
+            Destroy(webcamTexture);
+        }
         webcamTexture = new WebCamTexture(1280, 960);
         GetComponent<MeshRenderer>().material.mainTexture = webcamTexture;
         pixSetTex = GetComponent<MeshRenderer>().material.mainTexture as Texture2D;
@@ -290,7 +295,7 @@ public class Game3ColorRec : MonoBehaviour
     /// </summary>
     public void SetPlaneScale()
     {
-        if (isPlaneScaleSeted)
+        if (isPlaneScaleSeted || webcamTexture.width <= 16)
         {
             return;
         }
@@ -298,7 +303,7 @@ public class Game3ColorRec : MonoBehaviour
         {
             isPlaneScaleSeted = true;
             print(webcamTexture.width + "   ,   " + webcamTexture.height);
-            // This runs once, on the first Update. A feed near 16:9 (for example 1280/720=1.78)
+            // This runs once, on the first Update with a camera frame. A feed near 16:9 (for example 1280/720=1.78)
             // gets z squashed to 0.75. Other code checks localScale.z against 1 to pick coordinate
             // mappings.
             float ratio = (float)webcamTexture.width / (float)webcamTexture.height;
@@ -1054,7 +1059,8 @@ public class Game3ColorRec : MonoBehaviour
     /// Collects sample points from the transparent (alpha 0) parts of the template. Only every
     /// tenth row is examined, when dvidH reaches 10. A point is taken after a run of 20 transparent
     /// pixels, or at the end of a run longer than 10, and rows must be more than 9 apart from the
-    /// last taken row. The list fills over many frames because of the yields.
+    /// last taken row. Points are collected over many frames because of the yields and reach the
+    /// shared list only once scaled.
     /// </summary>
     IEnumerator CheckTempletPoint(Texture tep, int order)
     {
@@ -1067,6 +1073,7 @@ public class Game3ColorRec : MonoBehaviour
         int setdvidH = 10;
         int setdvidWt = 9;
         Texture2D tep2D = tep as Texture2D;
+        List<Vector2> pts = new List<Vector2>();
         for (int i = 0; i < tep2D.height; i++)
         {
             dvidH++;
@@ -1088,7 +1095,7 @@ public class Game3ColorRec : MonoBehaviour
                             yield return null;
 
                             // x is mirrored (width minus j) to match the camera image orientation.
-                            checkPointLisList[order].Add(new Vector2(tep2D.width - j, i));
+                            pts.Add(new Vector2(tep2D.width - j, i));
 
                         }
                     }
@@ -1104,7 +1111,7 @@ public class Game3ColorRec : MonoBehaviour
                     {
                         dvidW = 0;
                         yield return null;
-                        checkPointLisList[order].Add(new Vector2(tep2D.width - j, i));
+                        pts.Add(new Vector2(tep2D.width - j, i));
                     }
                     dvidW = 0;
                 }
@@ -1127,23 +1134,27 @@ public class Game3ColorRec : MonoBehaviour
 
         if (transform.localScale.z == 1)
         {
-            for (int i = 0; i < checkPointLisList[order].Count; i++)
+            for (int i = 0; i < pts.Count; i++)
             {
 
-                checkPointLisList[order][i] = new Vector2((int)(checkPointLisList[order][i].x * scaleTimes), (int)(checkPointLisList[order][i].y * scaleTimes + (webcamTexture.height - tep2D.height * scaleTimes) / 2));
+                pts[i] = new Vector2((int)(pts[i].x * scaleTimes), (int)(pts[i].y * scaleTimes + (webcamTexture.height - tep2D.height * scaleTimes) / 2));
 
             }
         }
         else
         {
-            for (int i = 0; i < checkPointLisList[order].Count; i++)
+            for (int i = 0; i < pts.Count; i++)
             {
 
-                checkPointLisList[order][i] = new Vector2((int)(checkPointLisList[order][i].x * scaleTimes), (int)(checkPointLisList[order][i].y * scaleTimes));
+                pts[i] = new Vector2((int)(pts[i].x * scaleTimes), (int)(pts[i].y * scaleTimes));
 
             }
         }
 
+        if (checkPointLisList[order].Count == 0)
+        {
+            checkPointLisList[order].AddRange(pts);
+        }
         print("order: " + order + "tepWidth: " + tep.width + "  ,  " + checkPointLisList[order].Count);
 
     }
