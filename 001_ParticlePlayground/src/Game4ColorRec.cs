@@ -141,12 +141,25 @@ public class Game4ColorRec : MonoBehaviour
         focusUI.SetActive(true);
         // Each enable opens a new 1280x960 request and resets the scan timers above, so a re-shown
         // scanner starts from a clean state.
+        if (webcamTexture != null)
+        {
+            webcamTexture.Stop();
+            Destroy(webcamTexture);
+        }
         webcamTexture = new WebCamTexture(1280, 960);
         GetComponent<MeshRenderer>().material.mainTexture = webcamTexture;
         pixSetTex = GetComponent<MeshRenderer>().material.mainTexture as Texture2D;
         goTex = GetComponent<MeshRenderer>().material.mainTexture as WebCamTexture;
         webcamTexture.Play();
         StartCoroutine(WaitForSecToCheck());
+    }
+
+    void OnDisable()
+    {
+        if (webcamTexture != null)
+        {
+            webcamTexture.Stop();
+        }
     }
 
     void Update()
@@ -211,7 +224,7 @@ public class Game4ColorRec : MonoBehaviour
     /// </summary>
     public void SetPlaneScale()
     {
-        if (!isPlaneScaleSeted)
+        if (!isPlaneScaleSeted && webcamTexture.didUpdateThisFrame)
         {
             isPlaneScaleSeted = true;
             print(webcamTexture.width + "   ,   " + webcamTexture.height);
