@@ -103,6 +103,7 @@ public class Game4Manager : MonoBehaviour
         Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
         openedLessonNum = PlayerPrefs.GetInt(openedLessonNumStr);
         openedLevelNum = PlayerPrefs.GetInt(openedLevelNumStr);
+        startPlayTime = System.DateTime.Now;
         if (PlayerPrefs.GetString(isVideoToGameStr) == "true")//是视频进来的
         {
             isVideoToGame = true;
@@ -237,6 +238,7 @@ public class Game4Manager : MonoBehaviour
 
     public void StartButtonEnter()
     {
+        StopCoroutine("WaitForStartGame");
         model.GetComponent<Animator>().SetTrigger("startButtonEnter");
         game1Logo.SetActive(false);
         startImg.SetActive(false);
@@ -327,8 +329,8 @@ public class Game4Manager : MonoBehaviour
     private IEnumerator OutGameAndUpdateGamePlayTime()
     {
         yield return StartCoroutine(UnloadResources());
-        // If the start button was never pressed, startPlayTime still holds its default value, so
-        // the duration is measured from that default.
+        // startPlayTime is set on entering the game and reset when the start button is pressed,
+        // so the duration is measured from the later of the two.
         durTimes = DateTime.Now - startPlayTime;
         gamePlayTimes += 1;
 
@@ -337,7 +339,10 @@ public class Game4Manager : MonoBehaviour
                                 durTimes,
                                 gamePlayTimes
                             };
-        gameCloudHandle.gameObject.SendMessage("OutGameAndUpdateGamePlayTime", msgValue);
+        if (gameCloudHandle != null)
+        {
+            gameCloudHandle.gameObject.SendMessage("OutGameAndUpdateGamePlayTime", msgValue);
+        }
     }
     /// <summary>
     /// This toggles between Manual and Auto and keeps the stored preference, the scan plane and the
@@ -677,7 +682,7 @@ public class Game4Manager : MonoBehaviour
         {
             // The material's original texture is kept only once. OnDisable puts it back, because a
             // change to a shared material asset's mainTexture is not undone when the scene ends.
-            if (modeMat1.mainTexture != null)
+            if (modeMat1.mainTexture != null && Mat1Texture == null)
             {
                 Mat1Texture = modeMat1.mainTexture;
             }
@@ -686,7 +691,7 @@ public class Game4Manager : MonoBehaviour
         }
         else if (mode3)
         {
-            if (modeMat2.mainTexture != null)
+            if (modeMat2.mainTexture != null && Mat2Texture == null)
             {
                 Mat2Texture = modeMat2.mainTexture;
             }
@@ -704,7 +709,7 @@ public class Game4Manager : MonoBehaviour
         }
         else if (mode4)
         {
-            if (modeMat3.mainTexture != null)
+            if (modeMat3.mainTexture != null && Mat3Texture == null)
             {
                 Mat3Texture = modeMat3.mainTexture;
             }
@@ -720,7 +725,7 @@ public class Game4Manager : MonoBehaviour
         }
         else if (mode5)
         {
-            if (modeMat4.mainTexture != null)
+            if (modeMat4.mainTexture != null && Mat4Texture == null)
             {
                 Mat4Texture = modeMat4.mainTexture;
             }
