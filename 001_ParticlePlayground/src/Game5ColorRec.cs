@@ -174,7 +174,7 @@ public class Game5ColorRec : MonoBehaviour {
 	}
 
 	public void SetPlaneScale() {
-		if (isPlaneScaleSeted == false) {
+		if (isPlaneScaleSeted == false && webcamTexture != null && webcamTexture.width > 16) {
 			isPlaneScaleSeted = true;
 			print (webcamTexture.width + "   ,   " + webcamTexture.height);
 			// The camera may report a size only after it starts. A 1280x720 feed gives about 1.78
@@ -613,7 +613,7 @@ public class Game5ColorRec : MonoBehaviour {
 
 	public void takePhotoes()
 	{
-		CaptureCamera(screenShotCam.GetComponent<Camera>(), new Rect(0, 0, Screen.width, Screen.height));
+		CaptureCamera(screenShotCam.GetComponent<Camera>(), new Rect(0, 0, 640, 360));
 	}
 
 
@@ -641,8 +641,7 @@ public class Game5ColorRec : MonoBehaviour {
 
 	Texture2D CaptureCamera(Camera camera, Rect rect)
 	{
-		// The output size is fixed at 640x360. A rect larger than that, as in takePhotoes, reads
-		// beyond the texture.
+		// The output size is fixed at 640x360, so every caller reads a 640x360 rect.
 		RenderTexture rt = new RenderTexture(640, 360, 24);
 
 		// ReadPixels reads from RenderTexture.active. The camera must render into rt, and rt must
