@@ -798,6 +798,10 @@ public class Leeson1GameManager : MonoBehaviour
 		}
 		WWW bundle = WWW.LoadFromCacheOrDownload(path, 1);  
 		yield return bundle;
+		if (!string.IsNullOrEmpty (bundle.error) || bundle.assetBundle == null) {
+			SceneManager.LoadScene (0);
+			yield break;
+		}
 		modelPreb = bundle.assetBundle.LoadAsset("game"+openedLessonNum+"model", typeof(GameObject));
 		model = (GameObject)Instantiate (modelPreb);
 		modelPreb = null;
