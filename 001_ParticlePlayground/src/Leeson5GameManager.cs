@@ -164,7 +164,14 @@ public class Leeson5GameManager : MonoBehaviour {
 		{
 			// The current session is counted in the play count before it is reported.
 			gamePlayTimes ++;
-			gameCloudHandle.OutGameAndUpdateGamePlayTime (PlayerPrefs.GetInt (openedLevelNumStr), endPlayTime, gamePlayTimes);
+			if(gameCloudHandle != null)
+			{
+				gameCloudHandle.OutGameAndUpdateGamePlayTime (PlayerPrefs.GetInt (openedLevelNumStr), endPlayTime, gamePlayTimes);
+			}
+			else
+			{
+				SceneManager.LoadScene(0,LoadSceneMode.Single);
+			}
 		}
 	}
 
