@@ -107,7 +107,7 @@ public class LoadingContoler : MonoBehaviour
         asyn.allowSceneActivation = false; //转场景时自动转跳，此时关闭
         while (asyn.progress < 0.9f)
         {
-            toProgress = (int)asyn.progress * 100;
+            toProgress = asyn.progress;
 
 
             // 显示的进度根据当前的加载进度加快速度，直至显示的进度达到资源加载的进度
@@ -117,6 +117,7 @@ public class LoadingContoler : MonoBehaviour
                 SetLoadingPercentage(displayProgress );
                 yield return new WaitForEndOfFrame();
             }
+            yield return null;
         }
 
         toProgress = 1.0f;
