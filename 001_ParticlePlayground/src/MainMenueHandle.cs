@@ -484,6 +484,7 @@ public class MainMenueHandle : MonoBehaviour {
                 backGo = levelPage;
                 lessonPage.SetActive(true);
                 int openedLessonNum = PlayerPrefs.GetInt(openedLessonNumStr) - 1;
+                this.openedLessonNum = openedLessonNum + 1;
                 Button[] btn = levelPage.GetComponentsInChildren<Button>();
                 lessonPageTopImg.sprite = btn[openedLessonNum].gameObject.GetComponentsInChildren<Image>()[1].sprite;
                 lessonPageBGImg.color = btn[openedLessonNum].gameObject.GetComponentsInChildren<Image>()[1].color;
