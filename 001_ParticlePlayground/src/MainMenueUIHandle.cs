@@ -564,6 +564,11 @@ public partial class MainMenueUIHandle : MonoBehaviour
             yield return null;
             print(noticeWWW.progress);
         }
+        if (noticeWWW.error != null)
+        {
+            Debug.Log("noticeWWW 加载 出错");
+            yield break;
+        }
         if (noticeWWW.isDone)
         {
             AssetBundleRequest request = noticeWWW.assetBundle.LoadAssetAsync("noticeBoard", typeof(GameObject));
@@ -700,6 +705,11 @@ public partial class MainMenueUIHandle : MonoBehaviour
         {
             yield return null;
             print("progress:  " + abWWW.progress);
+        }
+        if (abWWW.error != null)
+        {
+            Debug.Log("加载 出错");
+            yield break;
         }
         yield return null;
         if (abWWW.isDone)
