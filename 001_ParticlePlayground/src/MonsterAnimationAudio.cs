@@ -445,17 +445,16 @@ public class MonsterAnimationAudio : MonoBehaviour {
  
 
     /// <summary>
-    /// The bound test adds speed*direction with no deltaTime, while the move below uses deltaTime.
-    /// So the turn happens up to one speed length before the edge, e.g. speed 0.5 at MaxPosX 3
-    /// turns once x reaches 2.5.
+    /// The bound test adds speed*direction*deltaTime, the same step as the move below.
+    /// So the turn happens when the next frame's step would reach the edge.
     /// </summary>
     void MoveInPresetArea()
     {
-        if ((transform.localPosition.x) + (speed * direction) >= MaxPosX)
+        if ((transform.localPosition.x) + (speed * direction * Time.deltaTime) >= MaxPosX)
         {
             ChangeDirectionDuringMove();
         }
-        else if ((transform.localPosition.x) + (speed * direction) <= MinPosX)
+        else if ((transform.localPosition.x) + (speed * direction * Time.deltaTime) <= MinPosX)
         { 
             ChangeDirectionDuringMove();
         }
