@@ -36,6 +36,8 @@ public class PhotoAlbumController : MonoBehaviour {
 	private bool trigger_OceanAlbum;
 	private bool trigger_ParkAlbum;
 	private GameObject[] buttons ;
+	private Texture2D bigPhotoTex;
+	private Sprite bigPhotoSprite;
 
     private static Dictionary<string, int> ale;
 
@@ -221,9 +223,16 @@ public class PhotoAlbumController : MonoBehaviour {
 			Texture2D tex = new Texture2D(800,600);
 			tex.LoadImage(bytes);
 
+			if (bigPhotoSprite != null) {
+				Destroy(bigPhotoSprite);
+				Destroy(bigPhotoTex);
+			}
+
 			Sprite sprite = Sprite.Create(tex,new Rect(0,0,tex.width,tex.height),new Vector2(0.5f,0.5f));
 
 			photoBig.sprite = sprite;
+			bigPhotoTex = tex;
+			bigPhotoSprite = sprite;
 
 
 			bytes = null;
