@@ -246,7 +246,8 @@ public partial class SGGameManager2 : MonoBehaviour
                 }
                 else
                 {
-                    dMat = rgbMat;
+                    dMat = new Mat();
+                    Imgproc.resize(rgbMat, dMat, new Size(160, 90));
                 }
 
                 if (DetectColor(dMat, "green"))
@@ -911,6 +912,8 @@ public partial class SGGameManager2 : MonoBehaviour
         if (resBundle.error != null)
         {
             Debug.Log("ab 加载 出错  !!!!!");
+            SetBtnFunc();
+            loadingImg.SetActive(false);
             yield break;
         }
 

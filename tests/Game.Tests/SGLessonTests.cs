@@ -49,6 +49,35 @@ namespace Game.Tests
             s.Quit();
         }
 
+        /// <summary>A 16:9 camera (320x180) is resized to the 160x90 mask too, so the craft is still found.</summary>
+        [Fact]
+        public void C02_WideCamera()
+        {
+            Prefab("she_0929");
+            Prefab("she_x");
+            var s = new SGScene(2, typeof(SGGameManager2));
+            Func<Color32, Color32[]> wide = craft => Enumerable.Range(0, 320 * 180)
+                .Select(i => Math.Abs(i % 320 - 160) < 30 && Math.Abs(i / 320 - 90) < 25 ? craft : White).ToArray();
+            Host.SetWebCamFrame(wide(White), 320, 180);
+            Host.Run(2f);
+            Assert.False(s.jdt.GetBool("found"));
+            Host.SetWebCamFrame(wide(Green), 320, 180);
+            Host.Step(15);
+            Assert.True(s.jdt.GetBool("found"));
+        }
+
+        /// <summary>When the lesson bundle can't be loaded, the loading screen goes, so Esc and the quit page lead out.</summary>
+        [Fact]
+        public void C02_FailedDownload()
+        {
+            Host.SetWebCamFrame(Frame(White), 320, 240);
+            var s = new SGScene(2, typeof(SGGameManager2));
+            PlayerPrefs.SetString("ABJdOfStr", PlayerPrefs.GetString("ABJdOfStr").Replace("sggame2ab", "sggame2ab-missing"));
+            Host.Run(1f);
+            Assert.False(s.loadingImg.activeSelf);
+            s.Quit();
+        }
+
         [Fact]
         public void C03_Thieves()
         {
