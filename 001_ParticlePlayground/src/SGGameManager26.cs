@@ -207,7 +207,8 @@ public class SGGameManager26 : MonoBehaviour
                 }
                 else
                 {
-                    tempMat = rgbMat;
+                    tempMat = new Mat();
+                    Imgproc.resize(rgbMat, tempMat, new Size(160, 90));
                 }
                 if (DetectColor(tempMat, "red"))
                 {
@@ -625,6 +626,8 @@ public class SGGameManager26 : MonoBehaviour
             if (gameuiBundle.error != null)
             {
                 Debug.Log("gameuiBundle 加载 出错  !!!!!");
+                while (!resBundle.isDone) yield return null;
+                quitBtnEneter();
                 yield break;
             }
 
@@ -766,6 +769,7 @@ public class SGGameManager26 : MonoBehaviour
         if (resBundle.error != null)
         {
             Debug.Log("ab 加载 出错  !!!!!   " + resBundle.error);
+            quitBtnEneter();
             yield break;
         }
         if (resBundle.isDone)
@@ -1574,8 +1578,9 @@ public class SGGameManager26 : MonoBehaviour
                 }
                 catch (System.Exception e)
                 {
-                    serverRevSocket.Shutdown(SocketShutdown.Both);
-                    serverRevSocket.Close();
+                    clientLost = true;
+                    time1 = -200;
+                    CloseSocket();
                     Debug.LogException(e);
                     break;
                 }
@@ -1613,7 +1618,7 @@ public class SGGameManager26 : MonoBehaviour
 
         public void sendAllClient(string msg, int bytesType)
         {
-            foreach (var client in clients)
+            foreach (var client in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(client.Key, System.Text.Encoding.ASCII.GetBytes(msg), bytesType);
             }
@@ -1621,7 +1626,7 @@ public class SGGameManager26 : MonoBehaviour
 
         public void sendAllClient(byte[] msg, int bytesType)
         {
-            foreach (var client in clients)
+            foreach (var client in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(client.Key, msg, bytesType);
             }
