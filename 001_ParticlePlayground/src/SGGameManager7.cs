@@ -223,7 +223,8 @@ public partial class SGGameManager7 : MonoBehaviour
 										srcMat = new Mat (rgbMat, rectCrop);
 										Imgproc.resize (srcMat, srcMat, new Size (160, 90));
 								} else {
-										srcMat = rgbMat;
+										srcMat = new Mat ();
+										Imgproc.resize (rgbMat, srcMat, new Size (160, 90));
 								}
 
 								if (DetectColor (srcMat, "blue")) {
@@ -837,6 +838,8 @@ public partial class SGGameManager7 : MonoBehaviour
 
 				if (resBundle.error != null) {
 						Debug.Log ("ab 加载 出错  !!!!!");
+						SetBtnFunc ();
+						loadingImg.SetActive (false);
 						yield break;
 				}
 
