@@ -27,7 +27,7 @@ public class SvrBroadcast : MonoBehaviour {
         string localAddress = string.Empty;
         for (int i = 0; i < addressList.Length; i++)
         {
-            if (addressList[i].ToString().Length <= 15)
+            if (addressList[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(addressList[i]))
             {
                 print(addressList[i].ToString());
                 localAddress = addressList[i].ToString();
