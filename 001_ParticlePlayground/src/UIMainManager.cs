@@ -348,6 +348,7 @@ public class UIMainManager : MonoBehaviour {
             if (preSelectBtn == scanBtn)
             {
                 preSelectBtn = null;
+                EventSystem.current.SetSelectedGameObject(null);
                 return;
             }
             else
@@ -786,8 +787,14 @@ public class UIMainManager : MonoBehaviour {
                 Button_EN.transform.GetChild(0).gameObject.SetActive(false);
             }
             Debug.Log("curSelectModel_ImageTarget: " + curSelectModel_ImageTarget);
-            curSelectModel_ImageTarget.GetComponent<TargetHandler>().PlaySound(0);
-            curShowModel.SetActive(false);
+            if (curSelectModel_ImageTarget)
+            {
+                curSelectModel_ImageTarget.GetComponent<TargetHandler>().PlaySound(0);
+            }
+            if (curShowModel)
+            {
+                curShowModel.SetActive(false);
+            }
             panel_Main.SetActive(true);
             panel_ShowRoom.SetActive(false);
             GalleryFat.SetActive(false);
