@@ -267,7 +267,8 @@ public class UIMainManager_AR : MonoBehaviour {
 
         print("curSelectModel_ImageTarget: " + curSelectModel_ImageTarget);
       
-            curSelectModel_ImageTarget.GetComponent<TargetHandler>().PlaySound(0);
+            if (curSelectModel_ImageTarget != null)
+                curSelectModel_ImageTarget.GetComponent<TargetHandler>().PlaySound(0);
 
         EventSystem.current.SetSelectedGameObject(null);
         StartCoroutine(ImageTrackerControl(true));
@@ -300,6 +301,12 @@ public class UIMainManager_AR : MonoBehaviour {
                 break;
             case 1:
                
+                ARScene_title.sprite = ARScene_titleSprites[1];
+
+                for (var i = 0; i < BottomUIItems.Length; i++)
+                {
+                    BottomUIItems[i].GetComponent<Image>().sprite = animal_List[i];
+                }
                 arManager.LoadTargetAsset(animal_List[curSelectCenterIndex].name, false);
                 StartCoroutine("ShowCurIndexModel");
                 break;
