@@ -33,7 +33,7 @@ public class WebCamTest : MonoBehaviour
     //现在的形态还可以，暂时不改变，可以看到摄像头整体的视野
     private void WebCamPlaneFitter()
     {
-        if (!webCamSetDown)
+        if (!webCamSetDown && webcamTexture.didUpdateThisFrame)
         {
             print("Update --- webcamTextureWidth:  " + webcamTexture.width + "webcamTexture.height: " + webcamTexture.height);
             
