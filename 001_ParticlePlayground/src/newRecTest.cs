@@ -240,6 +240,7 @@ public class newRecTest : MonoBehaviour
             screenShotCam.GetComponent<Camera>().targetTexture = rt;
 
             webcamTexture.Play();
+            StartCoroutine(WebCamUpdateDetect(webcamTexture));
             screenShotCam.GetComponent<Camera>().Render();
         }
         else if (!useClientTexture)
@@ -276,13 +277,15 @@ public class newRecTest : MonoBehaviour
         // only ready after OnEnable.
         if (pixSetTex == null)
         {
-            pixSetTex = new Texture2D(webcamTexture.width, webcamTexture.height);
+            if (webcamTexture != null)
+                pixSetTex = new Texture2D(webcamTexture.width, webcamTexture.height);
             pixSetTex = new Texture2D(rt.width, rt.height);
             
             pixSetTex2 = new Texture2D(rt.width, rt.height);
             pixelSetPlane2.GetComponent<MeshRenderer>().material.mainTexture = rt;
 
-            gameObject.GetComponent<MeshRenderer>().material.mainTexture = webcamTexture;
+            if (webcamTexture != null)
+                gameObject.GetComponent<MeshRenderer>().material.mainTexture = webcamTexture;
             print("pixSetTex seted!!!!!!");
         }
 
@@ -400,8 +403,8 @@ public class newRecTest : MonoBehaviour
 
 
     /// <summary>
-    /// Counts template points whose camera pixel matches the lesson colour; it reads goTex
-    /// directly, so it needs the live webcam texture.
+    /// Counts template points whose camera pixel matches the lesson colour; it reads the static
+    /// image in fallback mode and goTex otherwise.
     /// </summary>
     public int CheckRightPixelCount()
     {
@@ -410,7 +413,9 @@ public class newRecTest : MonoBehaviour
             return 0;
         for (var i = 0; i < checkPointList.Count; i++)
         {
-            posColor = goTex.GetPixel((int) checkPointList[i].x, (int) checkPointList[i].y);
+            posColor = useClientTexture
+                ? goTex2D.GetPixel((int) checkPointList[i].x, (int) checkPointList[i].y)
+                : goTex.GetPixel((int) checkPointList[i].x, (int) checkPointList[i].y);
             posColorHSV = new ColorHSV(posColor);
             H = posColorHSV.H;
             S = posColorHSV.S;
@@ -1144,10 +1149,11 @@ public class newRecTest : MonoBehaviour
                 if (!ColorTest(tCol, Color2, tolerance))
                 {
                     pix[x + temp.y * w] = aFillColor;
-                    // Also paints the neighbours on both sides of the edge pixel; at x = 0 or on a
-                    // row edge, this writes into the next row or reads out of range.
+                    // Also paints the neighbours on both sides of the edge pixel; the left one is
+                    // skipped at x = 0.
                     pix[x + temp.y * w + 1] = aFillColor;
-                    pix[x + temp.y * w - 1] = aFillColor;
+                    if (x > 0)
+                        pix[x + temp.y * w - 1] = aFillColor;
                     break;
                 }
 

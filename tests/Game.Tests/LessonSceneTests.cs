@@ -481,7 +481,7 @@ namespace Game.Tests
             plane.gameObject.AddComponent<newRecTest>();
             Host.Step();
             Assert.Equal(1, PlayerPrefs.GetInt("OpenedLessonNum"));
-            Assert.Equal("false", PlayerPrefs.GetString("CameraFound"));
+            Assert.Equal("true", PlayerPrefs.GetString("CameraFound"));
             Assert.IsType<WebCamTexture>(plane.GetComponent<MeshRenderer>().material.mainTexture);
             Assert.Same(plane.rt, plane.pixelSetPlane2.GetComponent<MeshRenderer>().material.mainTexture);
             Assert.Same(plane.rt, plane.screenShotCam.GetComponent<Camera>().targetTexture);
