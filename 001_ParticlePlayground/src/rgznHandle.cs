@@ -41,6 +41,7 @@ public class rgznHandle : MonoBehaviour
     /// </summary>
     List<string> raList;
     List<string> waList;
+    Coroutine restartRec;
     void FixedUpdate()
     {
 
@@ -76,6 +77,11 @@ public class rgznHandle : MonoBehaviour
     {
         print("stop rec !!!!!!!!");
         continueRecord = false;
+        if (restartRec != null)
+        {
+            StopCoroutine(restartRec);
+            restartRec = null;
+        }
     }
 
 
@@ -111,7 +117,7 @@ public class rgznHandle : MonoBehaviour
                     print("StartCoroutine(StartRecIE(1))!!!!!!!!!");
                     if (continueRecord)
                     {
-                        StartCoroutine(StartRecIE(1f));
+                        restartRec = StartCoroutine(StartRecIE(1f));
                     }
                 }
             }
