@@ -164,6 +164,7 @@ public class Game3Manager : MonoBehaviour {
 
 		openedLessonNum = PlayerPrefs.GetInt(openedLessonNumStr);
 		openedLevelNum = PlayerPrefs.GetInt(openedLevelNumStr);
+		startPlayTime = System.DateTime.Now;
 
 		if (PlayerPrefs.GetString(isVideoToGameStr) == "true")
 		{
@@ -278,6 +279,7 @@ public class Game3Manager : MonoBehaviour {
 	#region 按钮部分触发方法
 	public void StartButtonEnter()
 	{
+		StopCoroutine("WaitForStartGame");
 		model.GetComponent<Animator>().SetTrigger("startButtonEnter");
 
 		game1Logo.SetActive(false);
@@ -397,10 +399,11 @@ public class Game3Manager : MonoBehaviour {
 		yield return StartCoroutine(UnloadResources());
 		durTimes = System.DateTime.Now - startPlayTime;
 		gamePlayTimes++;
-		// Duration is measured from the Start button press. If the player exits before pressing
-		// it, startPlayTime is still the default DateTime and the span is very large.
+		// Duration is measured from the Start button press, or from entering the game if it was
+		// never pressed.
 		object []msgValue = { openedLessonNum, durTimes, gamePlayTimes};
-		gameCloudHandle.gameObject.SendMessage("OutGameAndUpdateGamePlayTime", msgValue);
+		if (gameCloudHandle != null)
+			gameCloudHandle.gameObject.SendMessage("OutGameAndUpdateGamePlayTime", msgValue);
 	}
 
 	#region 扫描界面左下解角扫描模式按钮响应
@@ -732,7 +735,7 @@ public class Game3Manager : MonoBehaviour {
 		tex = wt;
 		if (mode2)
 		{
-			if(modeMat1.mainTexture != null)//记录原始贴图，更改背景后方便还原贴图
+			if(Mat1Texture == null && modeMat1.mainTexture != null)//记录原始贴图，更改背景后方便还原贴图
 			{
 				Mat1Texture = modeMat1.mainTexture;
 			}
@@ -741,7 +744,7 @@ public class Game3Manager : MonoBehaviour {
 		}
 		else if (mode3)
 		{
-			if (modeMat2.mainTexture != null)
+			if (Mat2Texture == null && modeMat2.mainTexture != null)
 			{
 				Mat2Texture = modeMat2.mainTexture;
 			}
@@ -757,7 +760,7 @@ public class Game3Manager : MonoBehaviour {
 		}
 		else if (mode4)
 		{
-			if (modeMat3.mainTexture != null)
+			if (Mat3Texture == null && modeMat3.mainTexture != null)
 			{
 				Mat3Texture = modeMat3.mainTexture;
 			}
@@ -773,7 +776,7 @@ public class Game3Manager : MonoBehaviour {
 		}
 		else if (mode5)
 		{
-			if (modeMat4.mainTexture != null)
+			if (Mat4Texture == null && modeMat4.mainTexture != null)
 			{
 				Mat4Texture = modeMat4.mainTexture;
 			}

@@ -158,6 +158,7 @@ public class Leeson1GameManager : MonoBehaviour
 
 	public void StartButtonEnter()
 	{
+		StopCoroutine ("WaitForStartGame");
 		model.GetComponent<Animator>().SetTrigger("startButtonEnter");
 		game1Logo.SetActive (false);
 		startImg.SetActive (false);
@@ -507,7 +508,7 @@ public class Leeson1GameManager : MonoBehaviour
 	{
 		tex = wt;
 		if (openedLessonNum == 5) {
-			if (modeMat1.mainTexture != null) {
+			if (Mat1Texture == null && modeMat1.mainTexture != null) {
 				Mat1Texture = modeMat1.mainTexture;
 			}
 				modeMat1.mainTexture = tex;
@@ -518,13 +519,13 @@ public class Leeson1GameManager : MonoBehaviour
 			}
 
 			if (mode2) {
-				if (modeMat1.mainTexture != null) {
+				if (Mat1Texture == null && modeMat1.mainTexture != null) {
 					Mat1Texture = modeMat1.mainTexture;
 				}
 				modeMat1.mainTexture = tex;
 				wallMat1.mainTexture = tex;
 			} else if (mode3) {
-				if (modeMat2.mainTexture != null) {
+				if (Mat2Texture == null && modeMat2.mainTexture != null) {
 					Mat2Texture = modeMat2.mainTexture;
 				}
 				modeMat2.mainTexture = tex;
@@ -534,7 +535,7 @@ public class Leeson1GameManager : MonoBehaviour
 					wallMat2.mainTexture = tex;
 				}
 			} else if (mode4) {
-				if (modeMat3.mainTexture != null) {
+				if (Mat3Texture == null && modeMat3.mainTexture != null) {
 					Mat3Texture = modeMat3.mainTexture;
 				}
 				modeMat3.mainTexture = tex;
@@ -544,7 +545,7 @@ public class Leeson1GameManager : MonoBehaviour
 					wallMat3.mainTexture = tex;
 				}
 			} else if (mode5) {
-				if (modeMat4.mainTexture != null) {
+				if (Mat4Texture == null && modeMat4.mainTexture != null) {
 					Mat4Texture = modeMat4.mainTexture;
 				}
 				modeMat4.mainTexture = tex;
