@@ -460,13 +460,13 @@ public class DinosaurManager : MonoBehaviour {
 
     /// <summary>
     /// Scales the plane to the feed's aspect ratio once, e.g. 1280x960 gives x = 1.333. This runs
-    /// on the first Update after the webcam starts.
+    /// on the first Update with a frame after the webcam starts.
     /// </summary>
     void WebCamPlaneFitter()
     {
         if (!webCamSetDown)
         {
-            if (startWebcam)
+            if (startWebcam && webcamTexture.didUpdateThisFrame)
             {
                 print("Update --- webcamTextureWidth:  " + webcamTexture.width + "webcamTexture.height: " + webcamTexture.height);
                 float x = (float)webcamTexture.width / (float)webcamTexture.height;
@@ -1293,7 +1293,7 @@ public class DinosaurManager : MonoBehaviour {
 
     public void takePhotoes()
     {
-        CaptureCamera(screenShotCam.GetComponent<Camera>(), new Rect(0f, 0f, Screen.width, Screen.height));
+        CaptureCamera(screenShotCam.GetComponent<Camera>(), new Rect(0f, 0f, 640, 360));
     }
 
     /// <summary>
@@ -1327,8 +1327,7 @@ public class DinosaurManager : MonoBehaviour {
 
     /// <summary>
     /// Renders the camera into a fixed 640x360 target and reads it back; rect is in pixels of that
-    /// target, so a rect larger than 640x360 (as takePhotoes passes with Screen size) reads outside
-    /// the render texture.
+    /// target, so a rect larger than 640x360 reads outside the render texture.
     /// </summary>
     Texture2D CaptureCamera(Camera camera, Rect rect)
     {

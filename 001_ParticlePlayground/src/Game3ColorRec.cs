@@ -919,7 +919,7 @@ public class Game3ColorRec : MonoBehaviour
     }
     public void takePhotoes()
     {
-        CaptureCamera(screenShotCam.GetComponent<Camera>(), new Rect(0f, 0f, Screen.width, Screen.height));
+        CaptureCamera(screenShotCam.GetComponent<Camera>(), new Rect(0f, 0f, 640, 360));
 
     }
     /// <summary>

@@ -714,7 +714,7 @@ public class Game4ColorRec : MonoBehaviour
 
     public void takePhotoes()
     {
-        Texture2D tempScreenTex = CaptureCamera(screenShotCam.GetComponent<Camera>(), new Rect(0, 0, Screen.width, Screen.height));
+        Texture2D tempScreenTex = CaptureCamera(screenShotCam.GetComponent<Camera>(), new Rect(0, 0, 640, 360));
     }
 
     private void GetGameObjectFromManager()

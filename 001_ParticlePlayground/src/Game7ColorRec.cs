@@ -223,11 +223,11 @@ public class Game7ColorRec : MonoBehaviour
 
     public void SetPlaneScale()
     {
-        if (!isPlaneScaleSeted)
+        if (!isPlaneScaleSeted && webcamTexture.didUpdateThisFrame)
         {
             isPlaneScaleSeted = true;
             print(webcamTexture.width + "   ,   " + webcamTexture.height);
-            // This runs once, on the first Update. A feed of about 16:9 (ratio 1.6–1.8) flattens
+            // This runs once, on the first Update with a camera frame. A feed of about 16:9 (ratio 1.6–1.8) flattens
             // the plane's z to 0.75. CheckPaper and CheckTempletPoint branch on z != 1 to choose
             // their coordinate mapping. scaleRatio is the feed width relative to 640.
             float ratio = (float)webcamTexture.width / (float)webcamTexture.height;
@@ -714,7 +714,7 @@ public class Game7ColorRec : MonoBehaviour
     /// </summary>
     public void takePhotoes()
     {
-        CaptureCamera(screenShotCam.GetComponent<Camera>(), new Rect(0, 0, Screen.width, Screen.height));
+        CaptureCamera(screenShotCam.GetComponent<Camera>(), new Rect(0, 0, 640, 360));
     }
     #endregion
 

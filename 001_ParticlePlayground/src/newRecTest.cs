@@ -856,7 +856,7 @@ public class newRecTest : MonoBehaviour
     public void takePhotoes()
     {
         CaptureCamera(screenShotCam.GetComponent<Camera>(),
-            new Rect(0, 0, Screen.width, Screen.height));
+            new Rect(0, 0, 640, 360));
     }
 
     /// <summary>
