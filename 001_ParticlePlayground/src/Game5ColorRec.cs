@@ -120,6 +120,10 @@ public class Game5ColorRec : MonoBehaviour {
 		tempTimeOfcenter = 0;
 		focusUI.SetActive (true);
 		//摄像头分辨率
+		if (webcamTexture != null) {
+			webcamTexture.Stop ();
+			Destroy (webcamTexture);
+		}
 		webcamTexture = new WebCamTexture(1280,960);
 		gameObject.GetComponent<MeshRenderer> ().material.mainTexture = webcamTexture as Texture;
 		pixSetTex = gameObject.GetComponent<MeshRenderer> ().material.mainTexture as Texture2D;

@@ -161,6 +161,11 @@ public class Game7ColorRec : MonoBehaviour
 
         focusUI.SetActive(true);
 
+        if (webcamTexture != null)
+        {
+            webcamTexture.Stop();
+            Destroy(webcamTexture);
+        }
         webcamTexture = new WebCamTexture(1280, 960);
 
         GetComponent<MeshRenderer>().material.mainTexture = webcamTexture;

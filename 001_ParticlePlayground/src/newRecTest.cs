@@ -236,6 +236,11 @@ public class newRecTest : MonoBehaviour
         // use.
         if (WebCamTexture.devices.Length != 0)
         {
+            if (webcamTexture != null)
+            {
+                webcamTexture.Stop();
+                Destroy(webcamTexture);
+            }
             webcamTexture = new WebCamTexture(1280, 960);//屏幕的尺寸  1280, 960
             screenShotCam.GetComponent<Camera>().targetTexture = rt;
 
