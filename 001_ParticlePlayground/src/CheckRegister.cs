@@ -1459,7 +1459,7 @@ public class CheckRegister : MonoBehaviour
 
             for (int i = 0; i < ipv4.Length; i++)
             {
-                if (ipv4[i].ToString().Length <= 15)
+                if (ipv4[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(ipv4[i]))
                 {
                     print(ipv4[i].ToString());
                     AddressIP = ipv4[i].ToString();
