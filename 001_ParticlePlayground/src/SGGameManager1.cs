@@ -227,7 +227,8 @@ public class SGGameManager1 : MonoBehaviour {
                 }
                 else
                 {
-                    tempMat = rgbMat;
+                    tempMat = new Mat();
+                    Imgproc.resize(rgbMat, tempMat, new Size(160, 90));
                 }
                 if (DetectColor(tempMat, "orange"))
                 {

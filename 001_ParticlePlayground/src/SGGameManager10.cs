@@ -195,7 +195,8 @@ public class SGGameManager10 : MonoBehaviour {
 					roi = new Mat (rgbMat, screenRect);
 					Imgproc.resize (roi, roi, new Size (160, 90));
 				} else {
-					roi = rgbMat;
+					roi = new Mat ();
+					Imgproc.resize (rgbMat, roi, new Size (160, 90));
 				}
 				if (DetectColor (roi, "orange")) {
 					if (foundedTime <= 0.2f) {

@@ -320,7 +320,8 @@ public class SGGameManager11 : MonoBehaviour
                     }
                     else
                     {
-                        matToMethod = rgbMat;
+                        matToMethod = new OpenCVForUnity.Mat();
+                        OpenCVForUnity.Imgproc.resize(rgbMat, matToMethod, new OpenCVForUnity.Size(160, 90));
                     }
 
 

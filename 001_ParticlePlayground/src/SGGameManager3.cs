@@ -262,7 +262,8 @@ public class SGGameManager3 : MonoBehaviour
                 }
                 else
                 {
-                    tempMat = rgbMat;
+                    tempMat = new Mat();
+                    Imgproc.resize(rgbMat, tempMat, new Size(160, 90));
                 }
 
                 print("go to DetectColor!!!!!!!!!!");

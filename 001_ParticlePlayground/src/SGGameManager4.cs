@@ -155,7 +155,8 @@ public class SGGameManager4 : MonoBehaviour {
 					dstRgb = new Mat (rgbMat, cropRect);
 					Imgproc.resize (dstRgb, dstRgb, new OpenCVForUnity.Size (160, 90));
 				} else {
-					dstRgb=rgbMat;
+					dstRgb = new Mat ();
+					Imgproc.resize (rgbMat, dstRgb, new OpenCVForUnity.Size (160, 90));
 				}
 				if (DetectColor (dstRgb, "yellow")) {
 					if (foundedTime <= 0.2f) {

@@ -263,8 +263,9 @@ public class SGGameManager5 : MonoBehaviour {
 					setResize = new Mat (rgbMat, crop);
 					Imgproc.resize (setResize, setResize, new Size (160, 90));
 				}else{
-					// 非固定为素材下镜头分辨率
-					setResize = rgbMat;
+					// 非固定比例: 只缩放到 160x90
+					setResize = new Mat ();
+					Imgproc.resize (rgbMat, setResize, new Size (160, 90));
 				}
 
 				if (DetectColor (setResize, "yellow")) {

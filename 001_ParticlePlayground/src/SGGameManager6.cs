@@ -244,7 +244,8 @@ public class SGGameManager6: MonoBehaviour {
                 }
                 else
                 {
-                    tempMat = rgbMat;
+                    tempMat = new Mat();
+                    Imgproc.resize(rgbMat, tempMat, new Size(160, 90));
                 }
 
 

@@ -233,7 +233,8 @@ public class SGGameManager8 : MonoBehaviour {
                     Imgproc.resize(detectMat, detectMat, new Size(160d, 90d));
                 }
                 else {
-                    detectMat = rgbMat;
+                    detectMat = new Mat();
+                    Imgproc.resize(rgbMat, detectMat, new Size(160d, 90d));
                 }
 
                 if (DetectColor(detectMat, "orange")) {

@@ -206,7 +206,8 @@ public class SGGameManager9 : MonoBehaviour {
                     srcColorTrackingMat = new Mat(rgbMat, clipR);
                     Imgproc.resize(srcColorTrackingMat, srcColorTrackingMat, new Size(160, 90));
                 } else {
-                    srcColorTrackingMat = rgbMat;
+                    srcColorTrackingMat = new Mat();
+                    Imgproc.resize(rgbMat, srcColorTrackingMat, new Size(160, 90));
                 }
 
                 if (DetectColor(srcColorTrackingMat, "yellow")) {
