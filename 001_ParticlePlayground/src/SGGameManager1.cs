@@ -1716,9 +1716,10 @@ public class SGGameManager1 : MonoBehaviour {
                 }
                 catch (Exception e)
                 {
-                    serverRevSocket.Shutdown(SocketShutdown.Both);
-                    serverRevSocket.Close();
                     Debug.LogException(e);
+                    clientLost = true;
+                    time1 = -200;
+                    CloseSocket();
                     break;
                 }
             }

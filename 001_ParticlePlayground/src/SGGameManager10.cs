@@ -1544,9 +1544,10 @@ public class SGGameManager10 : MonoBehaviour {
 						que.Add(result[i]);
 					}
 				} catch (Exception e) {
-					serverRevSocket.Shutdown(SocketShutdown.Both);//用于关闭Socket连接   
-					serverRevSocket.Close();
 					Debug.LogException(e);
+					clientLost = true;
+					time1 = -200;
+					CloseSocket();
 					break;
 				}
 			}

@@ -2174,10 +2174,10 @@ public class SGGameManager11 : MonoBehaviour
                 }
                 catch (Exception e)
                 {
-                    serverRevSocket.Shutdown(SocketShutdown.Both);
-                    serverRevSocket.Close();
-
                     Debug.LogException(e);
+                    clientLost = true;
+                    time1 = -200;
+                    CloseSocket();
 
                     return;
                 }

@@ -2011,10 +2011,10 @@ public class SGGameManager3 : MonoBehaviour
                 }
                 catch (Exception e)
                 {
-                    serverRevSocket.Shutdown(SocketShutdown.Both);
-                    serverRevSocket.Close();
-
                     UnityEngine.Debug.LogException(e);
+                    clientLost = true;
+                    time1 = -200;
+                    CloseSocket();
                     break;
                 }
             }

@@ -1394,9 +1394,10 @@ public void StartGame(){
 					}
 				} catch (Exception e) {
 
-					serverRevSocket.Shutdown (SocketShutdown.Both);
-					serverRevSocket.Close ();
 					UnityEngine.Debug.LogException (e);
+					clientLost = true;
+					time1 = -200;
+					CloseSocket ();
 					break;
 				}
 			}

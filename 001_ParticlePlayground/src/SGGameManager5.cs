@@ -1563,9 +1563,10 @@ public class SGGameManager5 : MonoBehaviour {
 					}
 
 				} catch (Exception ex) {
-					serverRevSocket.Shutdown (SocketShutdown.Both);
-					serverRevSocket.Close ();
 					Debug.LogException (ex);
+					clientLost = true;
+					time1 = -200;
+					CloseSocket ();
 					break;
 				}
 			}

@@ -1733,9 +1733,10 @@ public class SGGameManager8 : MonoBehaviour {
                     }
 
                 } catch (System.Exception e) {
-                    serverRevSocket.Shutdown(SocketShutdown.Both);
-                    serverRevSocket.Close();
                     UnityEngine.Debug.LogException(e);
+                    clientLost = true;
+                    time1 = -200;
+                    CloseSocket();
                     break;
                 }
             }
