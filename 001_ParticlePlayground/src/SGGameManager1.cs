@@ -1761,7 +1761,7 @@ public class SGGameManager1 : MonoBehaviour {
         public void sendAllClient(string msg, int bytesType)
         {
 
-            foreach (KeyValuePair<int, Socket> kvp in clients)
+            foreach (KeyValuePair<int, Socket> kvp in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(kvp.Key, Encoding.ASCII.GetBytes(msg), bytesType);
             }
@@ -1769,7 +1769,7 @@ public class SGGameManager1 : MonoBehaviour {
         public void sendAllClient(byte[] msg, int bytesType)
         {
 
-            foreach (KeyValuePair<int, Socket> kvp in clients)
+            foreach (KeyValuePair<int, Socket> kvp in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(kvp.Key, msg, bytesType);
             }

@@ -2223,7 +2223,7 @@ public class SGGameManager11 : MonoBehaviour
 
         public void sendAllClient(string msg, int bytesType)
         {
-            foreach (KeyValuePair<int, Socket> pair in clients)
+            foreach (KeyValuePair<int, Socket> pair in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(pair.Key, Encoding.ASCII.GetBytes(msg), bytesType);
             }
@@ -2231,7 +2231,7 @@ public class SGGameManager11 : MonoBehaviour
 
         public void sendAllClient(byte[] msg, int bytesType)
         {
-            foreach (KeyValuePair<int, Socket> pair in clients)
+            foreach (KeyValuePair<int, Socket> pair in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(pair.Key, msg, bytesType);
             }

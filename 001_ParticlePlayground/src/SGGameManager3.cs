@@ -2050,7 +2050,7 @@ public class SGGameManager3 : MonoBehaviour
 
         public void sendAllClient(string msg, int bytesType)
         {
-            foreach (KeyValuePair<int, Socket> item in clients)
+            foreach (KeyValuePair<int, Socket> item in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(item.Key, Encoding.ASCII.GetBytes(msg), bytesType);
             }
@@ -2058,7 +2058,7 @@ public class SGGameManager3 : MonoBehaviour
 
         public void sendAllClient(byte[] msg, int bytesType)
         {
-            foreach (KeyValuePair<int, Socket> item in clients)
+            foreach (KeyValuePair<int, Socket> item in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(item.Key, msg, bytesType);
             }

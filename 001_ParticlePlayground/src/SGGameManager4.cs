@@ -1427,12 +1427,12 @@ public void StartGame(){
 			}return null;
 		}
 		public void sendAllClient(string msg ,int bytesType){
-			foreach (KeyValuePair<int, Socket> item in clients) {
+			foreach (KeyValuePair<int, Socket> item in new Dictionary<int, Socket>(clients)) {
 				sendMsg (item.Key, Encoding.ASCII.GetBytes (msg),bytesType);
 			}
 		}
 		public void sendAllClient(byte[] msg,int bytesType){
-			foreach (KeyValuePair<int, Socket> item in clients) {
+			foreach (KeyValuePair<int, Socket> item in new Dictionary<int, Socket>(clients)) {
 				sendMsg (item.Key, msg , bytesType);
 			}
 		}

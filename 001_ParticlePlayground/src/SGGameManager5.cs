@@ -1599,12 +1599,12 @@ public class SGGameManager5 : MonoBehaviour {
 		}
 
 		public void sendAllClient (string msg, int bytesType) {
-			foreach (KeyValuePair<int,Socket> cs in clients) {
+			foreach (KeyValuePair<int,Socket> cs in new Dictionary<int, Socket> (clients)) {
 				sendMsg (cs.Key, System.Text.Encoding.ASCII.GetBytes (msg), bytesType);
 			}
 		}
 		public void sendAllClient (byte[] msg, int bytesType) {
-			foreach (KeyValuePair<int,Socket> cs in clients) {
+			foreach (KeyValuePair<int,Socket> cs in new Dictionary<int, Socket> (clients)) {
 				sendMsg (cs.Key, msg, bytesType);
 			}
 		}

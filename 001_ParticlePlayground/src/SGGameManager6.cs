@@ -1850,7 +1850,7 @@ public class SGGameManager6: MonoBehaviour {
         // 发送信息的地方
         public void sendAllClient(string msg, int bytesType)
         {
-            foreach (var item in clients)
+            foreach (var item in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(item.Key, System.Text.Encoding.ASCII.GetBytes(msg) , bytesType);
             }
@@ -1858,7 +1858,7 @@ public class SGGameManager6: MonoBehaviour {
 
         public void sendAllClient(byte[] msg, int bytesType)
         {
-            foreach (var item in clients)
+            foreach (var item in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(item.Key, msg, bytesType);
             }

@@ -1656,7 +1656,7 @@ public class SGGameManager9 : MonoBehaviour {
 		//向所有链接此服务器的客户端广播消息（string类型）
 		public void sendAllClient(string msg,int bytesType)
 		{
-			foreach (KeyValuePair<int, Socket> kvp in clients)
+			foreach (KeyValuePair<int, Socket> kvp in new Dictionary<int, Socket>(clients))
 			{
 				sendMsg (kvp.Key, Encoding.ASCII.GetBytes (msg),bytesType);
 			}
@@ -1665,7 +1665,7 @@ public class SGGameManager9 : MonoBehaviour {
 		//向所有链接此服务器的客户端广播消息（byte[]类型）
 		public void sendAllClient(byte[] msg,int bytesType)
 		{
-			foreach (KeyValuePair<int, Socket> kvp in clients)
+			foreach (KeyValuePair<int, Socket> kvp in new Dictionary<int, Socket>(clients))
 			{
 				sendMsg (kvp.Key, msg,bytesType);
 			}
