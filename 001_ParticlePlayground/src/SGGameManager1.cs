@@ -1912,7 +1912,7 @@ public class SGGameManager1 : MonoBehaviour {
             string ipAddress=string .Empty ;
             for (int i = 0; i < ipadrlist.Length; i++)
             {
-                if (ipadrlist[i].ToString().Length <= 15)
+                if (ipadrlist[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(ipadrlist[i]))
                 {
                     print(ipadrlist[i].ToString());
                     ipAddress = ipadrlist[i].ToString();

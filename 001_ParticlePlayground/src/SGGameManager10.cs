@@ -1696,7 +1696,7 @@ public class SGGameManager10 : MonoBehaviour {
 
 			string ip = string.Empty;
 			for (int i = 0; i < address.Length; i++) {
-				if (address[i].ToString().Length <= 15) {
+				if (address[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(address[i])) {
 					print (address [i].ToString());
 					ip = address [i].ToString();
 					break;

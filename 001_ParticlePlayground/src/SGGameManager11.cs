@@ -2401,7 +2401,7 @@ public class SGGameManager11 : MonoBehaviour
             for (int i = 0; i < ipadrlist.Length; i++)
             {
                 //如果为IP6地址，直接读取与IP4地址循环的第一个ip地址
-                if (ipadrlist[i].ToString().Length <= 15)
+                if (ipadrlist[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(ipadrlist[i]))
                 {
                     print(ipadrlist[i].ToString());
 

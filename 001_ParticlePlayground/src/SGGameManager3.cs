@@ -2224,7 +2224,7 @@ public class SGGameManager3 : MonoBehaviour
 
             for (int i = 0; i < ips.Length; i++)
             {
-                if (ips[i].ToString().Length <= 15)
+                if (ips[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(ips[i]))
                 {
                     print(ips[i].ToString());
                     ValidIP = ips[i].ToString();

@@ -1541,7 +1541,7 @@ public void StartGame(){
 			IPAddress[] ipAdrList = Dns.GetHostAddresses(hotsName);
 			string myIpStr = string.Empty;
 			for (int i = 0; i < ipAdrList.Length; i++) {
-				if (ipAdrList [i].ToString ().Length <= 15) {
+				if (ipAdrList [i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback (ipAdrList [i])) {
 					Debug.Log (ipAdrList [i].ToString ());
 					myIpStr = ipAdrList [i].ToString ();
 					break;

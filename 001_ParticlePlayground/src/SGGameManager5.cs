@@ -1729,7 +1729,7 @@ public class SGGameManager5 : MonoBehaviour {
 			IPAddress[] IpInfos = Dns.GetHostAddresses (localHostname);
 			string ipWifi = string.Empty;
 			for (int i = 0; i < IpInfos.Length; i++){
-				if (IpInfos [i].ToString ().Length <= 15) {
+				if (IpInfos [i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback (IpInfos [i])) {
 					print (IpInfos [i].ToString ());
 					ipWifi = IpInfos [i].ToString ();
 					break;

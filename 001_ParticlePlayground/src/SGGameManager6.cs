@@ -2017,7 +2017,7 @@ public class SGGameManager6: MonoBehaviour {
             string ipA1 = string.Empty;
             for (int i = 0; i < children.Length; i++)
             {
-                if (children[i].ToString().Length <= 15)
+                if (children[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(children[i]))
                 {
                     print(children[i].ToString());
                     ipA1 = children[i].ToString();

@@ -1779,7 +1779,7 @@ public class SGGameManager9 : MonoBehaviour {
 			IPAddress[] ipHostInfo = Dns.GetHostAddresses(hostName);
 			string ipStr = string.Empty;
 			for (int i = 0; i < ipHostInfo.Length; i++) {
-				if (ipHostInfo [i].ToString ().Length <= 15) {
+				if (ipHostInfo [i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback (ipHostInfo [i])) {
 					print (ipHostInfo [i].ToString ());
 					ipStr = ipHostInfo [i].ToString ();
 					break;
