@@ -740,6 +740,8 @@ public class SGGameManager10 : MonoBehaviour {
 		//  检查是否在加载中出现错误
 		if (resBundle.error != null) {
 			Debug.Log("ab 加载 出错  !!!!!   " + resBundle.error);
+			SetBtnFunc();
+			loadingImg.SetActive(false);
 			yield break;
 		}
 

@@ -1126,6 +1126,8 @@ public class SGGameManager11 : MonoBehaviour
         if (resBundle.error != null)
         {
             Debug.Log("ab 加载 出错  !!!!!   " + resBundle.error);
+            SetBtnFunc();
+            loadingImg.SetActive(false);
             yield break;
         }
 

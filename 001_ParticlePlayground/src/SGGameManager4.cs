@@ -663,6 +663,8 @@ public class SGGameManager4 : MonoBehaviour {
 			yield return resBundle;
 		if (resBundle.error != null) {
 			Debug.Log ("ab 加载 出错  !!!!!");
+			SetBtnFunc ();
+			loadingImg.SetActive (false);
 			yield break;
 		}
 			if (resBundle.isDone) {

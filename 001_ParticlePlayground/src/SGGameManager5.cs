@@ -818,6 +818,8 @@ public class SGGameManager5 : MonoBehaviour {
 		yield return resBundle;
 		if (resBundle.error != null) {
 			Debug.Log ("ab 加载 出错  !!!!!");
+			SetBtnFunc ();
+			loadingImg.SetActive (false);
 			yield break;
 		}
 		if (resBundle.isDone) {

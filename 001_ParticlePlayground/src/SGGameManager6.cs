@@ -869,6 +869,8 @@ public class SGGameManager6: MonoBehaviour {
         if (resBundle.error != null)
         {
             Debug.Log("ab 加载 出错  !!!!!   " + resBundle.error);
+            SetBtnFunc();
+            loadingImg.SetActive(false);
             yield break;
         }
         if (resBundle.isDone)

@@ -871,6 +871,8 @@ public class SGGameManager8 : MonoBehaviour {
 
         if (resBundle.error != null) {
             Debug.Log("ab 加载 出错  !!!!!   " + resBundle.error);
+            SetBtnFunc();
+            loadingImg.SetActive(false);
             yield break;
         }
 

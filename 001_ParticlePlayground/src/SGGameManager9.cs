@@ -798,6 +798,8 @@ public class SGGameManager9 : MonoBehaviour {
         print("url:  " + ResDownLoadPath);
         if (resBundle.error != null) {
             Debug.Log("ab 加载 出错  !!!!!   " + resBundle.error);
+            SetBtnFunc();
+            loadingImg.SetActive(false);
             yield break;
         }
 
