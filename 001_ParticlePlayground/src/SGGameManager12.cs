@@ -202,7 +202,8 @@ public class SGGameManager12 : MonoBehaviour {
                         downsizeMat = new Mat(rgbMat,blackframe);
                         Imgproc.resize(downsizeMat,downsizeMat,new Size(160,90));
                     }else{
-                        downsizeMat = rgbMat;
+                        downsizeMat = new Mat();
+                        Imgproc.resize(rgbMat,downsizeMat,new Size(160,90));
                     }
                     double contourMaxArea;
                     if(DetectColor(downsizeMat,"blue",out contourMaxArea)){

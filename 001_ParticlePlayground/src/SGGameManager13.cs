@@ -270,7 +270,8 @@ public class SGGameManager13 : MonoBehaviour
 				}
 				else
 				{
-					tmpMat=rgbMat;
+					tmpMat=new Mat();
+					Imgproc.resize(rgbMat,tmpMat,new Size(160,90));
 				}
 				//Detect Color 来改变red red 配对完成情况
 				if(DetectColor(tmpMat,"orange"))

@@ -244,7 +244,8 @@ public class SGGameManager14 : MonoBehaviour
                 }
                 else
                 {
-                    RoiMat = rgbMat;
+                    RoiMat = new Mat();
+                    Imgproc.resize(rgbMat, RoiMat, new Size(160, 90));
                 }
 
                 if ( DetectColor(RoiMat, "red") )

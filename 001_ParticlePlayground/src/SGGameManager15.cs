@@ -237,7 +237,8 @@ public class SGGameManager15 : MonoBehaviour
                     newMat = new Mat(rgbMat, newRect);
                     Imgproc.resize(newMat, newMat, new Size(160, 90));
                 } else {
-                    newMat = rgbMat;
+                    newMat = new Mat();
+                    Imgproc.resize(rgbMat, newMat, new Size(160, 90));
                 }
 
                 if (DetectColor(newMat, "orange"))

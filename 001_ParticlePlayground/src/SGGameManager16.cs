@@ -222,7 +222,8 @@ public class SGGameManager16 : MonoBehaviour
                 }
                 else
                 {
-                    tempMat = rgbMat;
+                    tempMat = new Mat();
+                    Imgproc.resize(rgbMat, tempMat, new Size(160, 90));
                 }
 
                 if (DetectColor(tempMat,"green"))

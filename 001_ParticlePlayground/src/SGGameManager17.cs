@@ -247,7 +247,8 @@ public class SGGameManager17 : MonoBehaviour
                 }
                 else
                 {
-                    tempMat = rgbMat;
+                    tempMat = new Mat();
+                    Imgproc.resize(rgbMat, tempMat, new Size(160.0, 90.0));
                 }
 
                 if (DetectColor(tempMat, "red"))

@@ -197,7 +197,8 @@ public class SGGameManager18 : MonoBehaviour
                 }   
                 else
                 {
-                    srcMat = rgbMat;
+                    srcMat = new Mat();
+                    Imgproc.resize(rgbMat,srcMat,new Size(160,90));
                 }
                 
                 if(DetectColor(srcMat,"orange"))

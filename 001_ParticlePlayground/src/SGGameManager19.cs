@@ -281,7 +281,8 @@ public class SGGameManager19 : MonoBehaviour
                 }
 				else
 				{
-                    srcMat = rgbMat;
+                    srcMat = new Mat();
+                    Imgproc.resize(rgbMat, srcMat, new Size(160, 90));
 
                 }
 

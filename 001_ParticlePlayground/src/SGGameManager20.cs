@@ -214,7 +214,8 @@ public class SGGameManager20 : MonoBehaviour
                     tempMat = new Mat (rgbMat, tempRect);
                     Imgproc.resize (tempMat, tempMat, new Size (160, 90));
                 } else {
-                    tempMat = rgbMat;
+                    tempMat = new Mat ();
+                    Imgproc.resize (rgbMat, tempMat, new Size (160, 90));
                 }
                 if (DetectColor(tempMat,"red")) {
                     if (foundedTime <= 0.2f) {                    
