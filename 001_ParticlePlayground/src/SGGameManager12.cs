@@ -1613,9 +1613,10 @@ public class SGGameManager12 : MonoBehaviour {
                     }
                 }
                 catch (Exception ex) {
-                    serverRevSocket.Shutdown(SocketShutdown.Both);
-                    serverRevSocket.Close();
                     Debug.LogException(ex);
+                    clientLost = true;
+                    time1 = -200;
+                    CloseSocket();
                     break;
                 }
 

@@ -1912,9 +1912,10 @@ public class SGGameManager13 : MonoBehaviour
 				}
 				catch(Exception e)
 				{
-					serverRevSocket.Shutdown(SocketShutdown.Both);
-					serverRevSocket.Close();
 					Debug.LogException(e);
+					clientLost = true;
+					time1=-200;
+					CloseSocket();
 					break;
 				}
 			}

@@ -1762,9 +1762,10 @@ public class SGGameManager14 : MonoBehaviour
                 }
                 catch ( Exception e )
                 {
-                    serverRevSocket.Shutdown(SocketShutdown.Both);
-                    serverRevSocket.Close();
                     Debug.LogException(e);
+                    clientLost = true;
+                    time1 = -200;
+                    CloseSocket();
                     break;
                 }
             }

@@ -1973,9 +1973,10 @@ public class SGGameManager17 : MonoBehaviour
                 }
                 catch (Exception ex)
                 {
-                    serverRevSocket.Shutdown(SocketShutdown.Both);
-                    serverRevSocket.Close();
                     Debug.LogException(ex);
+                    clientLost = true;
+                    time1 = -200;
+                    CloseSocket();
                     break;
                 }
              }

@@ -1713,9 +1713,10 @@ public class ServerForCamera : MonoBehaviour
                 }
                 catch(Exception e)
                 {
-                    serverRevSocket.Shutdown(SocketShutdown.Both);
-                    serverRevSocket.Close();
                     Debug.LogException(e);
+                    clientLost = true;
+                    time1 = -200;
+                    CloseSocket();
                     break;
                 }
                 

@@ -1782,9 +1782,10 @@ public class SGGameManager20 : MonoBehaviour
                         que.Add (result [i]);
                     }
                 } catch (Exception ex) {
-                    serverRevSocket.Shutdown (SocketShutdown.Both);
-                    serverRevSocket.Close ();
                     UnityEngine.Debug.LogException (ex);
+                    clientLost = true;
+                    time1 = -200;
+                    CloseSocket ();
                     break;
                 }
             }
