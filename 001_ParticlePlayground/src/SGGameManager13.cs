@@ -1945,7 +1945,7 @@ public class SGGameManager13 : MonoBehaviour
 		}
 		public void sendAllClient(string msg,int bytesType)
 		{
-			foreach(KeyValuePair<int, Socket> d in clients)
+			foreach(KeyValuePair<int, Socket> d in new Dictionary<int, Socket>(clients))
 			{
 				sendMsg(d.Key, Encoding.ASCII.GetBytes(msg),bytesType);
 			}
@@ -1956,7 +1956,7 @@ public class SGGameManager13 : MonoBehaviour
 		/// <param name="msg">Message.</param>
 		public void sendAllClient(byte[] msg,int bytesType)
 		{
-			foreach(KeyValuePair<int, Socket> d in clients)
+			foreach(KeyValuePair<int, Socket> d in new Dictionary<int, Socket>(clients))
 			{
 				sendMsg(d.Key, msg,bytesType);
 			}

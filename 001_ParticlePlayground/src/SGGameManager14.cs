@@ -1801,7 +1801,7 @@ public class SGGameManager14 : MonoBehaviour
         }
         public void sendAllClient(string msg, Int32 bytesType)
         {
-            foreach ( var item in clients )
+            foreach ( var item in new Dictionary<int, Socket>(clients) )
             {
                 sendMsg(item.Key, System.Text.Encoding.ASCII.GetBytes(msg), bytesType);
             }
@@ -1809,7 +1809,7 @@ public class SGGameManager14 : MonoBehaviour
 
         public void sendAllClient(byte[] msg, Int32 bytesType)
         {
-            foreach ( var item in clients )
+            foreach ( var item in new Dictionary<int, Socket>(clients) )
             {
                 sendMsg(item.Key, msg, bytesType);
             }

@@ -1879,7 +1879,7 @@ public class SGGameManager15 : MonoBehaviour
         }
         public void sendAllClient(string msg,int bytesType)
         {
-            foreach (KeyValuePair<int, Socket> kvp in clients)
+            foreach (KeyValuePair<int, Socket> kvp in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(kvp.Key, System.Text.Encoding.ASCII.GetBytes(msg),bytesType);
             }
@@ -1887,7 +1887,7 @@ public class SGGameManager15 : MonoBehaviour
 
         public void sendAllClient(byte[] msg, int bytesType)
         {
-            foreach (KeyValuePair<int, Socket> kvp in clients)
+            foreach (KeyValuePair<int, Socket> kvp in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(kvp.Key, msg, bytesType);
             }

@@ -1830,12 +1830,12 @@ public class SGGameManager16 : MonoBehaviour
 
         public void sendAllClient(string msg, int bytesType)
         {
-            foreach (KeyValuePair<int, Socket> kvp in clients)
+            foreach (KeyValuePair<int, Socket> kvp in new Dictionary<int, Socket>(clients))
                 sendMsg(kvp.Key, System.Text.Encoding.ASCII.GetBytes(msg), bytesType);
         }
         public void sendAllClient(byte[] msg, int bytesType)
         {
-            foreach (KeyValuePair<int, Socket> kvp in clients)
+            foreach (KeyValuePair<int, Socket> kvp in new Dictionary<int, Socket>(clients))
                 sendMsg(kvp.Key, msg, bytesType);
         }
         int time1 = -200;

@@ -2019,7 +2019,7 @@ public class SGGameManager17 : MonoBehaviour
         /// <param name="msg"></param>
         public void sendAllClient(string msg, int bytesType)
         {
-            foreach (var i in clients)
+            foreach (var i in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(i.Key, System.Text.Encoding.ASCII.GetBytes(msg), bytesType);
             }
@@ -2032,7 +2032,7 @@ public class SGGameManager17 : MonoBehaviour
         /// <param name="msg"></param>
         public void sendAllClient(byte[] msg, int bytesType)
         {
-            foreach (var i in clients)
+            foreach (var i in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(i.Key, msg, bytesType);
             }

@@ -2047,7 +2047,7 @@ public class SGGameManager19 : MonoBehaviour
         /// </summary>  
         public void sendAllClient(string msg, int bytesType)
         {
-            foreach (var client in clients)
+            foreach (var client in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(client.Key, System.Text.Encoding.ASCII.GetBytes(msg), bytesType);
             }
@@ -2058,7 +2058,7 @@ public class SGGameManager19 : MonoBehaviour
         /// </summary> 
         public void sendAllClient(byte[] msg, int bytesType)
         {
-            foreach (var client in clients)
+            foreach (var client in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(client.Key, msg, bytesType);
             }
