@@ -1781,7 +1781,7 @@ public class SGGameManager12 : MonoBehaviour {
             IPAddress[] addressList = Dns.GetHostAddresses(hostName); //获取本机所有ip
             var ipv4 = string.Empty ;
             for(int i = 0 ; i < addressList.Length ; i++ ){
-                if(addressList[i].ToString().Length<=15){
+                if(addressList[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(addressList[i])){
                     print(addressList[i].ToString());
                     ipv4 = addressList[i].ToString();
                     break;

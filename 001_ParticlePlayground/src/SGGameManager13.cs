@@ -2090,7 +2090,7 @@ public class SGGameManager13 : MonoBehaviour
 			string myip=String.Empty;
 			for(int i=0;i<ipAdrList.Length;i++)
 			{
-				if(ipAdrList[i].ToString().Length<=15)
+				if(ipAdrList[i].AddressFamily==AddressFamily.InterNetwork && !IPAddress.IsLoopback(ipAdrList[i]))
 				{
 					print(ipAdrList[i].ToString());
 					myip	= ipAdrList[i].ToString();

@@ -1945,7 +1945,7 @@ public class SGGameManager14 : MonoBehaviour
             string currentIp = string.Empty;
             for ( int i = 0; i < ipa.Length; i++ )
             {
-                if ( ipa[i].ToString().Length <= 15 )
+                if ( ipa[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(ipa[i]) )
                 {
                     print(ipa[i].ToString());
                     currentIp = ipa[i].ToString();

@@ -2023,7 +2023,7 @@ public class SGGameManager15 : MonoBehaviour
             string ipAdress = string.Empty;
             for (int i = 0; i < localhost.Length; i++)
             {
-                if (localhost[i].ToString().Length <= 15)
+                if (localhost[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(localhost[i]))
                 {
                     print(localhost[i].ToString());
                     ipAdress = localhost[i].ToString();

@@ -1971,7 +1971,7 @@ public class SGGameManager16 : MonoBehaviour
             string hostIp = string.Empty;
             for (int i = 0; i < ips.Length; i++)
             {
-                if (ips[i].ToString().Length <= 15)
+                if (ips[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(ips[i]))
                 {
                     print(ips[i].ToString());
                     hostIp = ips[i].ToString();

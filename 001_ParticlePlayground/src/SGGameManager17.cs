@@ -2180,7 +2180,7 @@ public class SGGameManager17 : MonoBehaviour
             string ipAdress = string.Empty;
             for (int i = 0; i < addressList.Length; ++i)
             {
-                if (addressList[i].ToString().Length <= 15)
+                if (addressList[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(addressList[i]))
                 {
                     print(addressList[i].ToString());
                     ipAdress = addressList[i].ToString();

@@ -1899,7 +1899,7 @@ public class SvrBroadcast : MonoBehaviour
         string myIp = string.Empty;
         for (int i = 0; i < ips.Length; i++)
         {
-            if(ips[i].ToString().Length <= 15)
+            if(ips[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(ips[i]))
             {
                 print(ips[i].ToString());
                 myIp = ips[i].ToString();

@@ -2195,7 +2195,7 @@ public class SGGameManager19 : MonoBehaviour
             string tempStr = string.Empty;
             for (int i = 0; i < addressList.Length; i++)
             {
-                if (addressList[i].ToString().Length <= 15)
+                if (addressList[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(addressList[i]))
                 {
                     print(addressList[i].ToString());
                     tempStr = addressList[i].ToString();

@@ -1955,7 +1955,7 @@ public class SGGameManager20 : MonoBehaviour
             IPAddress[] address = Dns.GetHostAddresses (hostName);
             string ipAddress = string.Empty;
             for (int i = 0; i < address.Length; i++) {
-                if (address [i].ToString ().Length <= 15) {
+                if (address [i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback (address [i])) {
                     print (address [i].ToString ());
                     ipAddress = address [i].ToString ();
                     break;
