@@ -773,6 +773,8 @@ public class SGGameManager12 : MonoBehaviour {
             print("url:  "+ResDownLoadPath);
             if (resBundle.error != null) {
                 Debug.Log ("ab 加载 出错  !!!!!   "+ resBundle.error);
+                SetBtnFunc();
+                loadingImg.SetActive(false);
                 yield break;
             }
             if(resBundle.isDone){

@@ -894,6 +894,8 @@ public class SGGameManager13 : MonoBehaviour
 		if(resBundle.error!=null)
 		{
 			Debug.Log("ab 加载 出错  !!!!!");
+			SetBtnFunc();
+			loadingImg.SetActive(false);
 			yield break;
 		}
 		if(resBundle.isDone)

@@ -897,6 +897,8 @@ public class SGGameManager14 : MonoBehaviour
         if ( resBundle.error != null )
         {
             Debug.Log("ab 加载 出错  !!!!!   " + resBundle.error);
+            SetBtnFunc();
+            loadingImg.SetActive(false);
             yield break;
         }
         if ( resBundle.isDone )

@@ -957,6 +957,8 @@ public class SGGameManager17 : MonoBehaviour
         if (resBundle.error != null)
         {
             Debug.Log("ab 加载 出错  !!!!!   " + resBundle.error);
+            SetBtnFunc();
+            loadingImg.SetActive(false);
             yield break;
         }
         if (resBundle.isDone)

@@ -829,6 +829,8 @@ public class SGGameManager18 : MonoBehaviour
 
         if(resBundle.error != null){
                 Debug.Log("ab 加载 出错  !!!!!   "+resBundle.error);
+                SetBtnFunc();
+                loadingImg.SetActive(false);
                 yield break;
         }
         // 打包的是 整个目录，不要直接打prefab

@@ -802,6 +802,8 @@ public class SGGameManager20 : MonoBehaviour
         yield return resBundle;
         if (resBundle.error != null) {
             Debug.Log ("ab 加载 出错  !!!!!   " + resBundle.error);
+            SetBtnFunc ();
+            loadingImg.SetActive (false);
             yield break;
         }
         if (resBundle.isDone) {
