@@ -216,7 +216,8 @@ public class SGGameManager001 : MonoBehaviour {
                     resizeMat = new Mat(rgbMat,subMatRect);
                     Imgproc.resize(resizeMat, resizeMat, new Size(160, 90));             
                 }else{
-                    resizeMat = rgbMat;
+                    resizeMat = new Mat();
+                    Imgproc.resize(rgbMat, resizeMat, new Size(160, 90));
                 }
 
                 if (DetectColor (resizeMat, "orange")) {

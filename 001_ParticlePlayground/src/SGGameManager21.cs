@@ -265,7 +265,8 @@ public class SGGameManager21 : MonoBehaviour
                 }
                 else
                 {
-                    face16_9Mat = rgbMat;
+                    face16_9Mat = new Mat();
+                    Imgproc.resize(rgbMat, face16_9Mat, new Size(160, 90));
                 }
 
                 if (DetectColor(face16_9Mat,"blue"))

@@ -218,7 +218,8 @@ public class SGGameManager22 : MonoBehaviour {
 					targetImgMat			=	new Mat (rgbMat, srcRect);
 					Imgproc.resize (targetImgMat, targetImgMat, new Size (160, 90));
 				}else{
-					targetImgMat			=	rgbMat;
+					targetImgMat			=	new Mat ();
+					Imgproc.resize (rgbMat, targetImgMat, new Size (160, 90));
 				}
 				print("go to DetectColor!!!!!!!!!!");
 				

@@ -298,7 +298,8 @@ public class SGGameManager23 : MonoBehaviour
                 }
                 else
                 {
-                    newRgbMat = rgbMat;
+                    newRgbMat = new Mat();
+                    Imgproc.resize(rgbMat, newRgbMat, new Size(160, 90));
                 }
                 if (DetectColor(newRgbMat, "red"))
                 {

@@ -232,7 +232,8 @@ public class SGGameManager24 : MonoBehaviour
                 }
                 else
                 {
-                    rgbaMat1 = rgbMat;
+                    rgbaMat1 = new Mat();
+                    Imgproc.resize(rgbMat, rgbaMat1, new Size(160, 90));
                 }
                 if (DetectColor(rgbaMat1, "red") == true)
                 {

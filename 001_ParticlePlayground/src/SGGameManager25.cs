@@ -164,7 +164,8 @@ public class SGGameManager25 : MonoBehaviour
 					tempMat = new Mat (rgbMat, rect);
 					Imgproc.resize (tempMat, tempMat, new Size (160, 90));
 				} else {
-					tempMat = rgbMat;
+					tempMat = new Mat ();
+					Imgproc.resize (rgbMat, tempMat, new Size (160, 90));
 				}
 				if (DetectColor (tempMat, "red")) {
 					if (foundedTime <= 0.2f) {

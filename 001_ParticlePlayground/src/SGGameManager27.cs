@@ -213,7 +213,8 @@ public class SGGameManager27 : MonoBehaviour {
                 }
                 else
                 {
-                    tempMat = rgbMat;
+                    tempMat = new Mat();
+                    Imgproc.resize(rgbMat, tempMat, new Size(160, 90));
                 }
 
                 if (DetectColor(tempMat, "red"))

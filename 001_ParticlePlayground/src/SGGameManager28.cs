@@ -233,7 +233,8 @@ public class SGGameManager28: MonoBehaviour {
 					newDetectMat = new Mat(rgbMat,roiMat);
 					Imgproc.resize(newDetectMat,newDetectMat,new Size(160 , 90));
 				}else{
-					newDetectMat = rgbMat;
+					newDetectMat = new Mat();
+					Imgproc.resize(rgbMat,newDetectMat,new Size(160 , 90));
 				}
 
 
