@@ -1679,9 +1679,10 @@ public class SGGameManager001 : MonoBehaviour {
                 }
                 catch (Exception ex)
                 {
-					serverRevSocket.Shutdown (SocketShutdown.Both);
-                    serverRevSocket.Close();
                     Debug.LogException(ex);
+                    clientLost = true;
+                    time1 = -200;
+                    CloseSocket();
 
                     break;
                 }

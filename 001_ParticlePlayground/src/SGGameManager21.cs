@@ -2022,9 +2022,10 @@ public class SGGameManager21 : MonoBehaviour
                 }
                 catch (Exception e)
                 {
-                    serverRevSocket.Shutdown(SocketShutdown.Both);
-                    serverRevSocket.Close();
                     Debug.LogException(e);
+                    clientLost = true;
+                    time1 = -200;
+                    CloseSocket();
                     break;
                 }
             }

@@ -1468,9 +1468,10 @@ public class SGGameManager22 : MonoBehaviour {
 				}
 				catch (Exception e)
 				{
-					serverRevSocket.Shutdown(SocketShutdown.Both);
-						serverRevSocket.Close();
 						Debug.LogException (e);
+					clientLost	=	true;
+					time1		=	-200;
+					CloseSocket();
 					break;
 				}
 			}

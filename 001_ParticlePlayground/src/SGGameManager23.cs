@@ -1851,9 +1851,10 @@ public class SGGameManager23 : MonoBehaviour
                 }
                 catch (System.Exception e)
                 {
-                    serverRevSocket.Shutdown(SocketShutdown.Both);
-                    serverRevSocket.Close();
                     Debug.LogException(e);
+                    clientLost = true;
+                    time1 = -200;
+                    CloseSocket();
                     break;
                 }
             }

@@ -1740,9 +1740,10 @@ public class SGGameManager24 : MonoBehaviour
                 catch (Exception e)
                 {
                     //客户端 网络终端/崩溃，
-                    serverRevSocket.Shutdown(SocketShutdown.Both);
-                    serverRevSocket.Close();
                     Debug.LogException(e);
+                    clientLost = true;
+                    time1 = -200;
+                    CloseSocket();
                     break;
                 }
             }

@@ -1506,9 +1506,10 @@ public class SGGameManager25 : MonoBehaviour
 					}
 				
 				} catch (System.Exception e) {
-					serverRevSocket.Shutdown (SocketShutdown.Both);
-					serverRevSocket.Close ();
 					Debug.LogException (e);
+					clientLost = true;
+					time1 = -200;
+					CloseSocket ();
 					break;
 
 				}

@@ -2008,9 +2008,10 @@ public class SGGameManager27 : MonoBehaviour {
                 }
                 catch (Exception e)
                 {
-                    serverRevSocket.Shutdown(SocketShutdown.Both);
-                    serverRevSocket.Close();
                     Debug.LogException(e);
+                    clientLost = true;
+                    time1 = -200;
+                    CloseSocket();
                     break;
                 }
             }

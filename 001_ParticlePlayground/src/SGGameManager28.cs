@@ -1612,9 +1612,10 @@ public class SGGameManager28: MonoBehaviour {
 						que.Add(result[i]);
 					}
 				}catch(Exception e){
-					serverRevSocket.Shutdown(SocketShutdown.Both);
-					serverRevSocket.Close();
 					Debug.LogException(e);
+					clientLost = true;
+					time1 = -200;
+					CloseSocket();
 					break;
 				}
 			}

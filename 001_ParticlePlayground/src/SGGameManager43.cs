@@ -1689,9 +1689,10 @@ public class SGGameManager43 : MonoBehaviour
             }
             catch (System.Exception e)
             {
-                serverRevSocket.Shutdown(SocketShutdown.Both);
-                serverRevSocket.Close();
                 Debug.LogException(e);
+                clientLost = true;
+                time1 = -200;
+                CloseSocket();
                 break;
             }
         }

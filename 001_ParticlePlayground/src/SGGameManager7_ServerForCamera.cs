@@ -292,9 +292,10 @@ public partial class SGGameManager7 : MonoBehaviour
 												que.Add(result[i]);
 										}
 								}catch (Exception ex) {
-										serverRevSocket.Shutdown (SocketShutdown.Both);
-										serverRevSocket.Close ();
 										Debug.LogException(ex);
+										clientLost = true;
+										time1 = -200;
+										CloseSocket ();
 
 										break;
 								}

@@ -279,9 +279,10 @@ public class ServerForCamera : MonoBehaviour
             }
             catch (System.Exception ex)
             {
-                serverRevSocket.Shutdown(SocketShutdown.Both);
-                serverRevSocket.Close();
                 Debug.LogException(ex);
+                clientLost = true;
+                time1 = -200;
+                CloseSocket();
                 break;
             }
         }
