@@ -1719,14 +1719,14 @@ public class SGGameManager001 : MonoBehaviour {
 
         public void sendAllClient(string msg, int bytesType)
         {
-            foreach (var client in clients)
+            foreach (var client in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(client.Key, Encoding.ASCII.GetBytes(msg), bytesType);
             }
         }
         public void sendAllClient(byte[] msg, int bytesType)
         {
-            foreach (var client in clients)
+            foreach (var client in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(client.Key, msg, bytesType);
             }

@@ -1895,14 +1895,14 @@ public class SGGameManager23 : MonoBehaviour
         /// <param name="msg"></param>
         public void sendAllClient(string msg, int bytesType)
         {
-            foreach (KeyValuePair<int, Socket> kv in clients)
+            foreach (KeyValuePair<int, Socket> kv in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(kv.Key, Encoding.ASCII.GetBytes(msg), bytesType);
             }
         }
         public void sendAllClient(byte[] msg, int bytesType)
         {
-            foreach (KeyValuePair<int, Socket> kv in clients)
+            foreach (KeyValuePair<int, Socket> kv in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(kv.Key, msg, bytesType);
             }

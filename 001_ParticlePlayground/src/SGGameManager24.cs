@@ -1783,7 +1783,7 @@ public class SGGameManager24 : MonoBehaviour
 
         public void sendAllClient(string msg, int bytesType)
         {
-            foreach (KeyValuePair<int, Socket> item in clients)
+            foreach (KeyValuePair<int, Socket> item in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(item.Key, Encoding.ASCII.GetBytes(msg), bytesType);
             }
@@ -1791,7 +1791,7 @@ public class SGGameManager24 : MonoBehaviour
 
         public void sendAllClient(byte[] msg, int bytesType)
         {
-            foreach (KeyValuePair<int, Socket> item in clients)
+            foreach (KeyValuePair<int, Socket> item in new Dictionary<int, Socket>(clients))
             {
                 sendMsg(item.Key, msg, bytesType);
             }

@@ -1650,7 +1650,7 @@ public class SGGameManager28: MonoBehaviour {
 		public void sendAllClient(string msg , int bytesType)
 		{
 			//发送数据包规则：数据包用字节内容。 包头是int值表示长度；
-			foreach (KeyValuePair<int, Socket> kv in clients)
+			foreach (KeyValuePair<int, Socket> kv in new Dictionary<int, Socket>(clients))
 			{
 				sendMsg(kv.Key, Encoding.ASCII.GetBytes(msg),bytesType);
 			}
@@ -1659,7 +1659,7 @@ public class SGGameManager28: MonoBehaviour {
 		public void sendAllClient(byte[] msg , int bytesType)
 		{
 			//发送数据包规则：数据包用字节内容。 包头是int值表示长度；
-			foreach (KeyValuePair<int, Socket> kv in clients)
+			foreach (KeyValuePair<int, Socket> kv in new Dictionary<int, Socket>(clients))
 			{
 				sendMsg(kv.Key, msg,bytesType);
 			}

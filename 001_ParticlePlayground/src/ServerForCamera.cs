@@ -323,7 +323,7 @@ public class ServerForCamera : MonoBehaviour
     public void sendAllClient(string msg, int bytesType)
     {
 
-        foreach (KeyValuePair<int, Socket> kvp in clients)
+        foreach (KeyValuePair<int, Socket> kvp in new Dictionary<int, Socket>(clients))
         {
             sendMsg(kvp.Key, System.Text.Encoding.ASCII.GetBytes(msg), bytesType);
         }
@@ -332,7 +332,7 @@ public class ServerForCamera : MonoBehaviour
     public void sendAllClient(byte[] msg, int bytesType)
     {
 
-        foreach (KeyValuePair<int, Socket> kvp in clients)
+        foreach (KeyValuePair<int, Socket> kvp in new Dictionary<int, Socket>(clients))
         {
             sendMsg(kvp.Key, msg, bytesType);
         }
