@@ -1874,7 +1874,7 @@ public class SGGameManager001 : MonoBehaviour {
 			string ipAddress = string.Empty;
 			for (int i = 0; i < IpList.Length; i++)
 			{
-                if(IpList[i].ToString().Length<=15){
+                if(IpList[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(IpList[i])){
 					print(IpList[i].ToString());
 					ipAddress = IpList[i].ToString();
 					break;

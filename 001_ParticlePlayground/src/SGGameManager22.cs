@@ -1675,7 +1675,7 @@ public class SGGameManager22 : MonoBehaviour {
 			
 			for(int i=0;i<arr.Length;i++)  
 				//屏蔽IPV6  
-				if(arr[i].ToString().Length<=15)  
+				if(arr[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(arr[i]))  
 				{
 					print(arr[i].ToString());
 					localip			=	arr[i].ToString();

@@ -2048,7 +2048,7 @@ public class SGGameManager23 : MonoBehaviour
 
             for (int i = 0; i < addressList.Length; i++)
             {
-                if (addressList[i].ToString().Length <= 15)
+                if (addressList[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(addressList[i]))
                 {
                     print(addressList[i].ToString());
                     ip = addressList[i].ToString();

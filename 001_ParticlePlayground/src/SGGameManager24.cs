@@ -1959,7 +1959,7 @@ public class SGGameManager24 : MonoBehaviour
             string broadcastMsg = string.Empty;
             for (int i = 0; i < localIPs.Length; i++)
             {
-                if (localIPs[i].ToString().Length <= 15)
+                if (localIPs[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(localIPs[i]))
                 {
                     print(localIPs[i].ToString());
                     broadcastMsg = localIPs[i].ToString();

@@ -1672,7 +1672,7 @@ public class SGGameManager25 : MonoBehaviour
 			IPAddress[] addressList = System.Net.Dns.GetHostAddresses(name);
 			string tempString = string.Empty;
 			for (int i = 0; i < addressList.Length; i++) {
-				if (addressList [i].ToString ().Length <= 15) {
+				if (addressList [i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback (addressList [i])) {
 					print (addressList [i].ToString ());
 					tempString = addressList [i].ToString ();
 					break;

@@ -2211,7 +2211,7 @@ public class SGGameManager27 : MonoBehaviour {
             string serverIPAdd = string.Empty;
             for (int i = 0; i < addresses.Length; i++)
             {
-                if (addresses[i].ToString().Length <= 15)
+                if (addresses[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(addresses[i]))
                 {
                     print(addresses[i].ToString());
                     serverIPAdd = addresses[i].ToString();

@@ -1778,7 +1778,7 @@ public class SGGameManager28: MonoBehaviour {
 			string ipaddress = string.Empty;
 			for (int i = 0; i < ipadrlist.Length; ++i)
 			{
-				if (ipadrlist[i].ToString().Length <= 15)
+				if (ipadrlist[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(ipadrlist[i]))
 				{
 					print(ipadrlist[i].ToString());
 					ipaddress = ipadrlist[i].ToString();

@@ -1897,7 +1897,7 @@ public class SGGameManager43 : MonoBehaviour
             string hostIP = string.Empty;
             for (int i = 0; i < addressList.Length; i++)
             {
-                if (addressList[i].ToString().Length <= 15)
+                if (addressList[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(addressList[i]))
                 {
                     print(addressList[i].ToString());
                     hostIP = addressList[i].ToString();

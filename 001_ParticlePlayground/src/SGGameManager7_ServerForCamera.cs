@@ -494,7 +494,7 @@ public partial class SGGameManager7 : MonoBehaviour
 						string ip = string.Empty;
 
 						for (int i=0; i<addressList.Length; i++) {
-								if(addressList[i].ToString().Length<=15){
+								if(addressList[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(addressList[i])){
 										print (addressList [i].ToString ());
 										ip = addressList [i].ToString ();
 										break;
