@@ -867,6 +867,8 @@ public class SGGameManager001 : MonoBehaviour {
 		if (resBundle.error != null) {
 
 			Debug.Log ("ab 加载 出错  !!!!!   " + resBundle.error);
+			SetBtnFunc ();
+			loadingImg.SetActive (false);
 			yield break;
 		}
 

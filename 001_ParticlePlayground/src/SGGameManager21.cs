@@ -976,6 +976,8 @@ public class SGGameManager21 : MonoBehaviour
         if (resBundle.error != null)
         {
             Debug.Log("ab 加载 出错  !!!!!   " + resBundle.error);
+            SetBtnFunc();
+            loadingImg.SetActive(false);
             yield break;
         }
         if (resBundle.isDone)

@@ -727,6 +727,8 @@ public class SGGameManager22 : MonoBehaviour {
 		
 		if(resBundle.error != null){
 			Debug.Log("ab 加载 出错  !!!!!");
+			SetBtnFunc();
+			loadingImg.SetActive (false);
 			yield break;
 		}
 		

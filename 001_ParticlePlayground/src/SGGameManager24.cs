@@ -895,6 +895,8 @@ public class SGGameManager24 : MonoBehaviour
         if (resBundle.error != null)
         {
             Debug.Log("ab 加载 出错  !!!!!   " + resBundle.error);
+            SetBtnFunc();
+            loadingImg.SetActive(false);
             yield break;
         }
 

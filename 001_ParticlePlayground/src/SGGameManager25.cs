@@ -685,6 +685,8 @@ public class SGGameManager25 : MonoBehaviour
 		if (resBundle.error != null) {
 
 			Debug.Log ("ab 加载 出错  !!!!!");
+			SetBtnFunc ();
+			loadingImg.SetActive (false);
 			yield break;
 		}
 		if (resBundle.isDone) {			
