@@ -244,8 +244,8 @@ public class Game4ColorRec : MonoBehaviour
 
     /// <summary>
     /// str must be "0" to "3". Points are built once per template in a coroutine, and
-    /// checkPointList holds the same list object, so points added later become visible without
-    /// another call.
+    /// checkPointList holds the same list object, so the points, added only once scaled, become
+    /// visible without another call.
     /// </summary>
     public void TempletTextureChanged(string str)
     {
@@ -826,7 +826,8 @@ public class Game4ColorRec : MonoBehaviour
     /// <summary>
     /// The template is scanned row by row. A point is recorded on a transparent pixel once the run
     /// counter reaches 20, or more than 9 rows after the last point, but only on every tenth row.
-    /// When an opaque pixel ends a run longer than 10, a point is recorded as well.
+    /// When an opaque pixel ends a run longer than 10, a point is recorded as well. Points are
+    /// collected over many frames because of the yields and reach the shared list only once scaled.
     /// </summary>
     IEnumerator CheckTempletPoint(Texture tep, int order)
     {
@@ -836,6 +837,7 @@ public class Game4ColorRec : MonoBehaviour
         int setdvidW = 20, setdvidH = 10, setdvidWt = 9;
         Texture2D tep2D;
         tep2D = tep as Texture2D;
+        List<Vector2> pts = new List<Vector2>();
         for (int i = 0; i < tep2D.height; i++)
         {
             dvidH++;
@@ -854,7 +856,7 @@ public class Game4ColorRec : MonoBehaviour
                             yield return null;
                             // x is mirrored as width minus j, which matches the mirrored camera
                             // image.
-                            checkPointLisList[order].Add(new Vector2(tep2D.width - j, i));
+                            pts.Add(new Vector2(tep2D.width - j, i));
                         }
 
                     }
@@ -869,7 +871,7 @@ public class Game4ColorRec : MonoBehaviour
 
                         dvidW = 0;
                         yield return null;
-                        checkPointLisList[order].Add(new Vector2(tep2D.width - j, i));
+                        pts.Add(new Vector2(tep2D.width - j, i));
                     }
                     dvidW = 0;
                 }
@@ -883,21 +885,26 @@ public class Game4ColorRec : MonoBehaviour
         float scaleTimes = (float)webcamTexture.width / (float)tep2D.width;
         if (transform.localScale.z == 1f)
         {
-            for (int i1 = 0; i1 < checkPointLisList[order].Count; i1++)
+            for (int i1 = 0; i1 < pts.Count; i1++)
             {
-                checkPointLisList[order][i1]
-                = new Vector2((int)(checkPointLisList[order][i1].x * scaleTimes),
-                    (int)(checkPointLisList[order][i1].y * scaleTimes + (webcamTexture.height - tep2D.height * scaleTimes) / 2));
+                pts[i1]
+                = new Vector2((int)(pts[i1].x * scaleTimes),
+                    (int)(pts[i1].y * scaleTimes + (webcamTexture.height - tep2D.height * scaleTimes) / 2));
             }
         }
         else
         {
-            for (int i1 = 0; i1 < checkPointLisList[order].Count; i1++)
+            for (int i1 = 0; i1 < pts.Count; i1++)
             {
-                checkPointLisList[order][i1]
-                = new Vector2((int)(checkPointLisList[order][i1].x * scaleTimes),
-                    (int)(checkPointLisList[order][i1].y * scaleTimes));
+                pts[i1]
+                = new Vector2((int)(pts[i1].x * scaleTimes),
+                    (int)(pts[i1].y * scaleTimes));
             }
+        }
+
+        if (checkPointLisList[order].Count == 0)
+        {
+            checkPointLisList[order].AddRange(pts);
         }
     }
 

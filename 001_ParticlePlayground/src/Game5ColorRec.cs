@@ -720,7 +720,7 @@ public class Game5ColorRec : MonoBehaviour {
 	/// Builds the sample grid for template `order` from its transparent pixels (alpha 0). A point
 	/// is taken roughly every 20 transparent columns, on every 10th row, and at least 9 rows below
 	/// the last accepted row. x is mirrored as width - j. Each add yields a frame, so a large
-	/// template is spread over many frames.
+	/// template is spread over many frames. The points reach the shared list only once scaled.
 	/// </summary>
 	IEnumerator CheckTempletPoint (Texture tep,int order) {
 		yield return null;
@@ -732,6 +732,7 @@ public class Game5ColorRec : MonoBehaviour {
 		int	setdvidWt = 9;
 
 		Texture2D tep2D = tep as Texture2D;
+		List<Vector2> pts = new List<Vector2> ();
 		for (int i = 0; i < tep2D.height; i++) {
 
 			dvidH++;
@@ -746,7 +747,7 @@ public class Game5ColorRec : MonoBehaviour {
 								dvidW = 0;
 							}
 							yield return null;
-							checkPointLisList [order].Add (new Vector2 (tep2D.width - j, i));
+							pts.Add (new Vector2 (tep2D.width - j, i));
 						}
 					}
 					dvidW++;
@@ -754,7 +755,7 @@ public class Game5ColorRec : MonoBehaviour {
 					if (dvidW != 0 && dvidW > setdvidW / 2 && dvidH == setdvidH && (i - tempI) > setdvidWt) {
 						dvidW = 0;
 						yield return null;
-						checkPointLisList [order].Add (new Vector2 (tep2D.width - j, i));
+						pts.Add (new Vector2 (tep2D.width - j, i));
 					}
 					dvidW = 0;
 
@@ -772,13 +773,17 @@ public class Game5ColorRec : MonoBehaviour {
 		// vertically.
 		float scaleTimes = (float)webcamTexture.width / (float)tep2D.width;
 		if (transform.localScale.z == 1) {
-			for (int i = 0; i < checkPointLisList [order].Count; i++) {
-				checkPointLisList [order] [i] = new Vector2 ((int)(checkPointLisList [order] [i].x * scaleTimes), (int)(checkPointLisList [order] [i].y * scaleTimes +( webcamTexture.height -tep2D.height *scaleTimes)/2));
+			for (int i = 0; i < pts.Count; i++) {
+				pts [i] = new Vector2 ((int)(pts [i].x * scaleTimes), (int)(pts [i].y * scaleTimes +( webcamTexture.height -tep2D.height *scaleTimes)/2));
 			}
 		} else {
-			for (int i = 0; i < checkPointLisList [order].Count; i++) {
-				checkPointLisList [order] [i] = new Vector2 ((int)(checkPointLisList [order] [i].x * scaleTimes), (int)(checkPointLisList [order] [i].y * scaleTimes));
+			for (int i = 0; i < pts.Count; i++) {
+				pts [i] = new Vector2 ((int)(pts [i].x * scaleTimes), (int)(pts [i].y * scaleTimes));
 			}
+		}
+
+		if (checkPointLisList [order].Count == 0) {
+			checkPointLisList [order].AddRange (pts);
 		}
 
 	}

@@ -257,9 +257,9 @@ public class Game7ColorRec : MonoBehaviour
         }
 
         // Points are built only once per template index and are cached after that. The scan fills
-        // the same list object asynchronously, so checkPointList keeps growing after this
-        // assignment. str must be "0" to "3". A non-numeric value makes int.Parse throw, and a
-        // larger number is out of range.
+        // the same list object asynchronously, so checkPointList stays empty after this
+        // assignment until the scaled points arrive at once. str must be "0" to "3". A
+        // non-numeric value makes int.Parse throw, and a larger number is out of range.
         if (checkPointLisList[int.Parse(str)].Count == 0)
         {
             StartCoroutine(CheckTempletPoint(letp, int.Parse(str)));
@@ -842,7 +842,8 @@ public class Game7ColorRec : MonoBehaviour
 
     /// <summary>
     /// Fills checkPointLisList[order] with sample points taken from the transparent area of the
-    /// template. The first yield defers the scan by one frame.
+    /// template. The first yield defers the scan by one frame. The points reach the shared list
+    /// only once scaled.
     /// </summary>
     IEnumerator CheckTempletPoint(Texture tep, int order)
     {
@@ -856,6 +857,7 @@ public class Game7ColorRec : MonoBehaviour
         int setdvidWt = 9;
 
         Texture2D tep2D = tep as Texture2D;
+        List<Vector2> pts = new List<Vector2>();
 
         for (int i = 0; i < tep2D.height; i++)
         {
@@ -880,13 +882,13 @@ public class Game7ColorRec : MonoBehaviour
                                 dvidW = 0;
                             }
 
-                            // Yielding per added point spreads the scan over many frames. The list
-                            // stays in use while it fills, so CheckRightPixelCount sees a growing
-                            // set of points.
+                            // Yielding per added point spreads the scan over many frames. Points
+                            // are collected locally, so CheckRightPixelCount never sees a
+                            // partial, unscaled set.
                             yield return null;
                             // x is mirrored (width − j), so the stored points are horizontally
                             // flipped relative to the template image.
-                            checkPointLisList[order].Add(new Vector2(tep2D.width - j, i));
+                            pts.Add(new Vector2(tep2D.width - j, i));
                         }
                     }
                     dvidW += 1;
@@ -901,7 +903,7 @@ public class Game7ColorRec : MonoBehaviour
                     {
                         dvidW = 0;
                         yield return null;
-                        checkPointLisList[order].Add(new Vector2(tep2D.width - j, i));
+                        pts.Add(new Vector2(tep2D.width - j, i));
                     }
                     dvidW = 0;
                 }
@@ -917,20 +919,25 @@ public class Game7ColorRec : MonoBehaviour
         float scaleTimes = (float)webcamTexture.width / (float)tep2D.width;
         if (transform.localScale.z == 1)
         {
-            for (int i = 0; i < checkPointLisList[order].Count; i++)
+            for (int i = 0; i < pts.Count; i++)
             {
-                checkPointLisList[order][i] = new Vector2((int)(checkPointLisList[order][i].x * scaleTimes),
-                                                                       (int)(checkPointLisList[order][i].y * scaleTimes + (webcamTexture.height - tep2D.height * scaleTimes) / 2));
+                pts[i] = new Vector2((int)(pts[i].x * scaleTimes),
+                                                                       (int)(pts[i].y * scaleTimes + (webcamTexture.height - tep2D.height * scaleTimes) / 2));
             }
 
         }
         else
         {
-            for (int i = 0; i < checkPointLisList[order].Count; i++)
+            for (int i = 0; i < pts.Count; i++)
             {
-                checkPointLisList[order][i] = new Vector2((int)(checkPointLisList[order][i].x * scaleTimes),
-                                                          (int)(checkPointLisList[order][i].y * scaleTimes));
+                pts[i] = new Vector2((int)(pts[i].x * scaleTimes),
+                                                          (int)(pts[i].y * scaleTimes));
             }
+        }
+
+        if (checkPointLisList[order].Count == 0)
+        {
+            checkPointLisList[order].AddRange(pts);
         }
     }
 

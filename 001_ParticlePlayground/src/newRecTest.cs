@@ -382,8 +382,8 @@ public class newRecTest : MonoBehaviour
         switch (str)
         {
             case "0":
-                // The list is assigned before the coroutine fills it, so it grows over later
-                // frames while it is already being checked.
+                // The list is assigned before the coroutine fills it; it stays empty until the
+                // scaled points arrive at once.
                 checkPointList = checkPointLisList[0];
                 break;
             case "1":
@@ -974,13 +974,14 @@ public class newRecTest : MonoBehaviour
     /// <summary>
     /// Picks sample points from the transparent pixels of the template: one row in every 10 and
     /// roughly every 20th transparent pixel along it. It yields one frame per point, so a large
-    /// template takes many frames.
+    /// template takes many frames. The points reach the shared list only once scaled.
     /// </summary>
     IEnumerator CheckTempletPoint(Texture tgtex, int order)
     {
         yield return null;
         int tempI = 1, tempJ = 1, dvidW = 0, dvidH = 0;
         Texture2D tep2D = tgtex as Texture2D;
+        var pts = new List<Vector2>();
 
         for (var i = 0; i < tep2D.height; i++)
         {
@@ -1003,7 +1004,7 @@ public class newRecTest : MonoBehaviour
 
                             yield return null;
                             // x is mirrored (width - j) to match the flipped camera plane.
-                            checkPointLisList[order].Add(new Vector2(tep2D.width - j, i));
+                            pts.Add(new Vector2(tep2D.width - j, i));
                         }
                     }
 
@@ -1015,7 +1016,7 @@ public class newRecTest : MonoBehaviour
                     {
                         dvidW = 0;
                         yield return null;
-                        checkPointLisList[order].Add(new Vector2(tep2D.width - j, i));
+                        pts.Add(new Vector2(tep2D.width - j, i));
                     }
 
                     dvidW = 0;
@@ -1033,16 +1034,21 @@ public class newRecTest : MonoBehaviour
         if (transform.localScale.z == 1)
         {
             print("ratio1.333333   ");
-            for (var i = 0; i < checkPointLisList[order].Count; i++)
-                checkPointLisList[order][i] = new Vector2((int) (checkPointLisList[order][i].x * scaleTimes),
-                    (int) (checkPointLisList[order][i].y * scaleTimes + (goTexHeight - tep2D.height * scaleTimes) / 2));
+            for (var i = 0; i < pts.Count; i++)
+                pts[i] = new Vector2((int) (pts[i].x * scaleTimes),
+                    (int) (pts[i].y * scaleTimes + (goTexHeight - tep2D.height * scaleTimes) / 2));
         }
         else
         {
             print("ratio1.77777");
-            for (var i = 0; i < checkPointLisList[order].Count; i++)
-                checkPointLisList[order][i] = new Vector2((int) (checkPointLisList[order][i].x * scaleTimes),
-                    (int) (checkPointLisList[order][i].y * scaleTimes));
+            for (var i = 0; i < pts.Count; i++)
+                pts[i] = new Vector2((int) (pts[i].x * scaleTimes),
+                    (int) (pts[i].y * scaleTimes));
+        }
+
+        if (checkPointLisList[order].Count == 0)
+        {
+            checkPointLisList[order].AddRange(pts);
         }
     }
 
