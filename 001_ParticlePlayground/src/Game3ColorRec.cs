@@ -1125,7 +1125,6 @@ public class Game3ColorRec : MonoBehaviour
 
         }
 
-        List<Vector2> tempList = new List<Vector2>();
         // This maps template pixels to camera pixels. For a 640x360 template and a 1280x960 feed,
         // scaleTimes is 2. On an unscaled plane y also moves down by (960-720)/2=120 so the
         // template sits centred vertically.

@@ -879,7 +879,6 @@ public class Game4ColorRec : MonoBehaviour
             if (dvidH == setdvidH) { dvidH = 0; }
         }
 
-        List<Vector2> tempList = new List<Vector2>();
         // Worked example: a 640x360 template on a 1280x960 feed gives a scale of 2. With a unit z
         // scale, y also gains (960 - 720) / 2 = 120 to centre the template vertically.
         float scaleTimes = (float)webcamTexture.width / (float)tep2D.width;

@@ -766,7 +766,6 @@ public class Game5ColorRec : MonoBehaviour {
 			}
 		}
 
-		List<Vector2> tempList = new List<Vector2> ();
 
 		// Maps template pixels to camera pixels. For a 640x360 template and a 1280x960 camera, the
 		// scale is 2. When z is 1, y also gets (960 - 720) / 2 = 120, which centres the template

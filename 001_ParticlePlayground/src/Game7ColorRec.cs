@@ -915,7 +915,6 @@ public class Game7ColorRec : MonoBehaviour
         }
 
 
-        List<Vector2> tempList = new List<Vector2>();
         float scaleTimes = (float)webcamTexture.width / (float)tep2D.width;
         if (transform.localScale.z == 1)
         {

@@ -1029,7 +1029,6 @@ public class newRecTest : MonoBehaviour
 
         // Converts template coordinates to camera texture coordinates. Example: a 640x360 template
         // on a 640x480 feed gives scale 1 and a vertical offset of (480 - 360) / 2 = 60.
-        var tempList = new List<Vector2>();
         var scaleTimes = goTexWidth / tep2D.width;
         if (transform.localScale.z == 1)
         {
