@@ -282,8 +282,6 @@ public class newRecTest : MonoBehaviour
         // only ready after OnEnable.
         if (pixSetTex == null)
         {
-            if (webcamTexture != null)
-                pixSetTex = new Texture2D(webcamTexture.width, webcamTexture.height);
             pixSetTex = new Texture2D(rt.width, rt.height);
             
             pixSetTex2 = new Texture2D(rt.width, rt.height);
