@@ -624,7 +624,7 @@ public class Game5ColorRec : MonoBehaviour {
 	void GetGameObjectFromManager() {
 		foreach (Component compo in GetComponents<Component> ()) {
 			if (compo.GetType().Name == "ScanPlaneObjManager") {
-				gameObjectManagerComp = compo as Component;
+				gameObjectManagerComp = compo;
 			}
 		}
 
