@@ -709,6 +709,8 @@ public class SGGameManager001 : MonoBehaviour {
 			if (gameuiBundle.error != null) {
 
 				Debug.Log ("gameuiBundle 加载 出错  !!!!!");
+				while (!resBundle.isDone) yield return null;
+				quitBtnEneter ();
 				yield break;
 			}
 			AssetBundleRequest modelPrebReq = gameuiBundle.assetBundle.LoadAssetAsync ("gameUI", typeof(GameObject));

@@ -559,6 +559,8 @@ public class SGGameManager10 : MonoBehaviour {
 			//  检查是否在加载中出现错误
 			if (gameuiBundle.error != null) {
 				print("gameuiBundle 加载 出错  !!!!!");
+				while (!resBundle.isDone) yield return null;
+				quitBtnEneter();
 				yield break;
 			}
 

@@ -889,6 +889,8 @@ public class SGGameManager11 : MonoBehaviour
             if (gameuiBundle.error != null)
             {
                 Debug.Log("gameuiBundle 加载 出错  !!!!!");
+                while (!resBundle.isDone) yield return null;
+                quitBtnEneter();
                 yield break;
             }
 

@@ -708,6 +708,8 @@ public class SGGameManager16 : MonoBehaviour
             if (gameuiBundle.error != null)
             {
                 Debug.Log("gameuiBundle 加载 出错  !!!!!");
+                while (!resBundle.isDone) yield return null;
+                quitBtnEneter();
                 yield break;
             }
 

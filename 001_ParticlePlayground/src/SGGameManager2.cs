@@ -741,6 +741,8 @@ public partial class SGGameManager2 : MonoBehaviour
             if (gameuiBundle.error != null)
             {
                 Debug.Log("gameuiBundle 加载 出错  !!!!!");
+                while (!resBundle.isDone) yield return null;
+                quitBtnEneter();
                 yield break;
             }
 

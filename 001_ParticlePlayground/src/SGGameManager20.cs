@@ -610,6 +610,8 @@ public class SGGameManager20 : MonoBehaviour
             yield return gameuiBundle;
             if (gameuiBundle.error != null) {
                 Debug.Log ("gameuiBundle 加载 出错  !!!!!");
+                while (!resBundle.isDone) yield return null;
+                quitBtnEneter ();
                 yield break;
             }
 

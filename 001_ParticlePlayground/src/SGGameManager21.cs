@@ -730,6 +730,8 @@ public class SGGameManager21 : MonoBehaviour
             if (gameuiBundle.error != null)
             {
                 Debug.Log("gameuiBundle 加载 出错  !!!!!");
+                while (!resBundle.isDone) yield return null;
+                quitBtnEneter();
                 yield break;
             }
 

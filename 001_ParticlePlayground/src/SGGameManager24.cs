@@ -719,6 +719,8 @@ public class SGGameManager24 : MonoBehaviour
             if (gameuiBundle.error != null)
             {
                 Debug.Log("gameuiBundle 加载 出错  !!!!!");
+                while (!resBundle.isDone) yield return null;
+                quitBtnEneter();
                 yield break;
             }
             if (gameuiBundle.isDone)

@@ -707,6 +707,8 @@ public class SGGameManager6: MonoBehaviour {
             if (gameuiBundle.error != null)
             {
                 Debug.Log("gameuiBundle 加载 出错  !!!!!");
+                while (!resBundle.isDone) yield return null;
+                quitBtnEneter();
                 yield break;
             }
             //加载ab包里面名为“gameUI”的资源  

@@ -571,6 +571,8 @@ public class SGGameManager9 : MonoBehaviour {
 			yield return gameuiBundle;
 			if (gameuiBundle.error != null) {
 				Debug.Log ("gameuiBundle 加载 出错  !!!!!");
+				while (!resBundle.isDone) yield return null;
+				quitBtnEneter ();
 				yield break;
 			}
 			AssetBundleRequest modelPrebReq = gameuiBundle.assetBundle.LoadAssetAsync ("gameUI", (typeof(GameObject)));
