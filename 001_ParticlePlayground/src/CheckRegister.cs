@@ -1455,14 +1455,14 @@ public class CheckRegister : MonoBehaviour
             string AddressIP = string.Empty;
             string accessDevice = string.Empty;
             string hostName = Dns.GetHostName();
-            IPAddress[] ipv4 = Dns.GetHostAddresses(hostName);
+            IPAddress[] addressList = Dns.GetHostAddresses(hostName);
 
-            for (int i = 0; i < ipv4.Length; i++)
+            for (int i = 0; i < addressList.Length; i++)
             {
-                if (ipv4[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(ipv4[i]))
+                if (addressList[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(addressList[i]))
                 {
-                    print(ipv4[i].ToString());
-                    AddressIP = ipv4[i].ToString();
+                    print(addressList[i].ToString());
+                    AddressIP = addressList[i].ToString();
                     break;
                 }
             }

@@ -2023,14 +2023,14 @@ public class SGGameManager15 : MonoBehaviour
             iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
 
             string hostname = Dns.GetHostName();
-            IPAddress[] localhost = Dns.GetHostAddresses(hostname);
+            IPAddress[] addressList = Dns.GetHostAddresses(hostname);
             string ipAdress = string.Empty;
-            for (int i = 0; i < localhost.Length; i++)
+            for (int i = 0; i < addressList.Length; i++)
             {
-                if (localhost[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(localhost[i]))
+                if (addressList[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(addressList[i]))
                 {
-                    print(localhost[i].ToString());
-                    ipAdress = localhost[i].ToString();
+                    print(addressList[i].ToString());
+                    ipAdress = addressList[i].ToString();
                     break;
                 }
             }

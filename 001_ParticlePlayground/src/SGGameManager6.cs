@@ -2016,15 +2016,15 @@ public class SGGameManager6: MonoBehaviour {
             iep1 = new IPEndPoint(IPAddress.Parse(PlayerPrefs.GetString("BroadcastAddress", IPAddress.Broadcast.ToString())), 9050);
 
             string host = Dns.GetHostName();
-            IPAddress[] children = Dns.GetHostAddresses(host);
+            IPAddress[] addressList = Dns.GetHostAddresses(host);
 
             string ipA1 = string.Empty;
-            for (int i = 0; i < children.Length; i++)
+            for (int i = 0; i < addressList.Length; i++)
             {
-                if (children[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(children[i]))
+                if (addressList[i].AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(addressList[i]))
                 {
-                    print(children[i].ToString());
-                    ipA1 = children[i].ToString();
+                    print(addressList[i].ToString());
+                    ipA1 = addressList[i].ToString();
                     break;
                 }
             }
