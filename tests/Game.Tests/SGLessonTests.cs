@@ -56,12 +56,10 @@ namespace Game.Tests
             Prefab("she_0929");
             Prefab("she_x");
             var s = new SGScene(2, typeof(SGGameManager2));
-            Func<Color32, Color32[]> wide = craft => Enumerable.Range(0, 320 * 180)
-                .Select(i => Math.Abs(i % 320 - 160) < 30 && Math.Abs(i / 320 - 90) < 25 ? craft : White).ToArray();
-            Host.SetWebCamFrame(wide(White), 320, 180);
+            Host.SetWebCamFrame(Frame(White, 180), 320, 180);
             Host.Run(2f);
             Assert.False(s.jdt.GetBool("found"));
-            Host.SetWebCamFrame(wide(Green), 320, 180);
+            Host.SetWebCamFrame(Frame(Green, 180), 320, 180);
             Host.Step(15);
             Assert.True(s.jdt.GetBool("found"));
         }

@@ -20,11 +20,11 @@ namespace Game.Tests
         public static readonly Color32 Orange = new Color32(255, 140, 0, 255), Red = new Color32(230, 20, 20, 255), White = new Color32(250, 250, 250, 255),
             Blue = new Color32(0, 0, 255, 255), Yellow = new Color32(255, 255, 100, 255), Green = new Color32(0, 200, 100, 255);
 
-        /// <summary>A 320x240 camera frame (bottom-up) of white paper with a block of the colour in the middle.</summary>
-        public static Color32[] Frame(Color32 craft)
+        /// <summary>A 320-wide camera frame (bottom-up, 240 high unless told) of white paper with a block of the colour in the middle.</summary>
+        public static Color32[] Frame(Color32 craft, int height = 240)
         {
-            var px = new Color32[320 * 240];
-            for (int i = 0; i < px.Length; i++) px[i] = Math.Abs(i % 320 - 160) < 30 && Math.Abs(i / 320 - 120) < 25 ? craft : White;
+            var px = new Color32[320 * height];
+            for (int i = 0; i < px.Length; i++) px[i] = Math.Abs(i % 320 - 160) < 30 && Math.Abs(i / 320 - height / 2) < 25 ? craft : White;
             return px;
         }
 
