@@ -1378,7 +1378,7 @@ public class SGGameManager11 : MonoBehaviour
 
                 SGGameManager11.Instance.GameAudioPlay("shibai", false);
 
-                Destroy(GYHskill, GYHskill.GetComponent<Animator>().GetCurrentAnimatorClipInfo(0).Length * 0.5f);
+                Destroy(GYHskill, GYHskill.GetComponent<Animator>().GetCurrentAnimatorClipInfo(0)[0].clip.length * 0.5f);
 
                 timer = 0;
             }

@@ -1236,7 +1236,7 @@ public class SGGameManager21 : MonoBehaviour
                 GameObject dart = Instantiate(SGGameManager21.Instance.dartModel);
                 dart.transform.SetParent(transform.parent);
                 dart.transform.localPosition = transform.localPosition;
-                Destroy(dart, dart.GetComponent<Animator>().GetCurrentAnimatorClipInfo(0).Length * 0.8f);
+                Destroy(dart, dart.GetComponent<Animator>().GetCurrentAnimatorClipInfo(0)[0].clip.length * 0.8f);
                 timerDart = 0;
             }
 

@@ -231,7 +231,7 @@ namespace Game.Tests
         public void C11_TigerStones()
         {
             foreach (var p in new[] { "lhmj_1031", "lhmj_x1", "Background", "CreatStoue" }) Prefab(p);
-            Prefab("lhmj_x3", "pPlane230").GetComponent<Animator>().HostSetState("fly");   // the skill's clip plays from the start
+            Prefab("lhmj_x3", "pPlane230").GetComponent<Animator>().HostSetState("fly", 0f, 2f);   // the skill's 2 s clip plays from the start
             var s = new SGScene(11, typeof(SGGameManager11));
             var sg = (SGGameManager11)s.lesson;
             s.FindCraft(Orange, "yidong");
@@ -249,6 +249,11 @@ namespace Game.Tests
             Host.Step();
             Assert.Equal("1", s.Points);
             Assert.True(stone.GetComponent<Animator>().GetBool("stone_broken"));
+            var last = near("lhmj_x3", 0.01f);   // a new skill lasts half its clip
+            Component skill = last;
+            for (int i = 0; i < 100 && skill == last; i++) { Host.Step(); skill = sg.modelCamera.GetComponentsInChildren<Transform>().Last(t => t.name.StartsWith("lhmj_x3(Clone)(Clone)")); }
+            Host.Run(0.8f);
+            Assert.True(skill != null);
             s.Quit();
         }
 

@@ -160,7 +160,7 @@ namespace Game.Tests
             var thief = Prefab("fb_x1");
             thief.AddComponent<SphereCollider>();
             thief.AddComponent<Rigidbody>();
-            Prefab("fb_x3", "polySurface769").GetComponent<Animator>().HostSetState("fly"); // the dart's flight up
+            Prefab("fb_x3", "polySurface769").GetComponent<Animator>().HostSetState("fly", 0f, 2f); // the dart's 2 s flight up
             var s = new SGScene(21, typeof(SGGameManager21), "IsMelritraCameraFound");
             s.FindCraft(Blue, "yidong");
             var thrower = s.Model.transform;
@@ -181,6 +181,13 @@ namespace Game.Tests
                 return dx * leftGoes > 0 ? KeyCode.LeftArrow : KeyCode.RightArrow;
             });
             Assert.True(moves > 0);
+            // A thrown dart lasts most of its flight clip.
+            Func<Transform[]> darts = () => UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == "fb_x3(Clone)(Clone)").ToArray();
+            var before = darts();
+            Transform thrown = null;
+            for (int i = 0; i < 100 && thrown == null; i++) { Host.Step(); thrown = darts().FirstOrDefault(d => !before.Contains(d)); }
+            Host.Run(1.2f);
+            Assert.True(thrown != null);
             s.Quit();
         }
 

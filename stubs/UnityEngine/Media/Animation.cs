@@ -13,7 +13,7 @@ namespace UnityEngine
         public float length { get; internal set; }
     }
 
-    public struct AnimatorClipInfo { }
+    public struct AnimatorClipInfo { public AnimationClip clip { get; internal set; } }
 
     public struct AnimatorStateInfo
     {
@@ -77,10 +77,10 @@ namespace UnityEngine
             };
         }
 
-        /// <summary>The current state plays one (blank) clip; none before any state is set.</summary>
+        /// <summary>The current state plays one blank clip of the state's length; none before any state is set.</summary>
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
-            return state == null ? new AnimatorClipInfo[0] : new AnimatorClipInfo[1];
+            return state == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { clip = new AnimationClip { length = stateLength } } };
         }
 
         /// <summary>Unity's hash of a state or parameter name: the CRC-32 of its UTF-8 bytes.</summary>
