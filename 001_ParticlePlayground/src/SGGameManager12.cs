@@ -318,7 +318,7 @@ public class SGGameManager12 : MonoBehaviour {
         FindMaxContours(recTImg,contours1,out index1,out maxArea);
         if(contours1.Count > 0 ){
 
-            Mat showTempTargetImg = new Mat(new Size(480,640),CvType.CV_8UC4);
+            Mat showTempTargetImg = new Mat(new Size(480,640),CvType.CV_8UC4,new Scalar(0,0,0,0));
             Imgproc.resize(showTempTargetImg,showTempTargetImg,new Size(160,90));
             Imgproc.drawContours (showTempTargetImg, contours1,index1, new Scalar(0,255,255,255), -1);
             Imgproc.cvtColor(showTempTargetImg,showTempTargetImg,Imgproc.COLOR_RGB2GRAY);

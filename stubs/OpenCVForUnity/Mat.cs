@@ -23,6 +23,7 @@ namespace OpenCVForUnity
         public Mat() { }
         public Mat(int rows, int cols, int type) { Create(rows, cols, CvType.Channels(type)); }
         public Mat(Size size, int type) : this((int)size.height, (int)size.width, type) { }
+        public Mat(Size size, int type, Scalar s) : this(size, type) { for (int i = 0; i < d.Length; i++) d[i] = (byte)s.val[i % ch]; }
 
         public Mat(Mat m, Rect roi)
         {
