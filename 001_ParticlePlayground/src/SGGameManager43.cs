@@ -246,6 +246,7 @@ public class SGGameManager43 : MonoBehaviour
         // 判断resorceDonwload值是否为true，加载不同方式的资源
         string ResDownLoadPath = aBURLJd["GAMESG"]["AB" + openedLessonNum].ToString();
         resBundle = WWW.LoadFromCacheOrDownload(ResDownLoadPath, 1);
+        yield return resBundle;
 
         // 加载
         resources = resBundle.assetBundle.LoadAsset("mbgm", typeof(AudioClip));
