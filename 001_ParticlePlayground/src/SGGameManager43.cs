@@ -180,6 +180,8 @@ public class SGGameManager43 : MonoBehaviour
     {
         // Input Detection
         InputDetect();
+        if (loadingImg.activeSelf)
+            return;
         timer += Time.deltaTime;
         if (timer > 8f)
 
