@@ -1334,9 +1334,7 @@ public class CheckRegister : MonoBehaviour
                 if (client.Connected == false)
                 {
                     clientLost = true;
-                    removeClient(cid);
-                    client.Shutdown(SocketShutdown.Both); //关闭套接字
-                    client.Close();
+                    CloseSocket();
                     time1 = -200;
                 }
             }

@@ -1750,9 +1750,7 @@ public class SGGameManager001 : MonoBehaviour {
                 if (!client.Connected)
                 {
                     clientLost = true;
-                    removeClient(cid);
-					client.Shutdown (SocketShutdown.Both);
-                    client.Close();
+                    CloseSocket();
                     time1 = -200;
 
                 }

@@ -1795,9 +1795,7 @@ public class SGGameManager1 : MonoBehaviour {
                 if (!myClientSocket.Connected)
                 {
                     clientLost = true;
-                    removeClient(cid);
-                    myClientSocket.Shutdown(SocketShutdown.Both);
-                    myClientSocket.Close();
+                    CloseSocket();
                     time1 = -200;
                 }
             }

@@ -1606,9 +1606,7 @@ public class SGGameManager10 : MonoBehaviour {
 				Debug.LogException(e);
 				if (!myClientSocket.Connected) {
 					clientLost = true;
-					removeClient (cid);
-					myClientSocket.Shutdown (SocketShutdown.Both);
-					myClientSocket.Close ();
+					CloseSocket ();
 					time1 = -200;
 				}
 			}

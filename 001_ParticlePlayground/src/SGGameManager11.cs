@@ -2267,9 +2267,7 @@ public class SGGameManager11 : MonoBehaviour
                 {
                     clientLost = true;
 
-                    removeClient(cid);
-                    mysClientSocket.Shutdown(SocketShutdown.Both);
-                    mysClientSocket.Close();
+                    CloseSocket();
 
                     time1 = -200;
                 }

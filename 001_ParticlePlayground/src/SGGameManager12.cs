@@ -1681,10 +1681,8 @@ public class SGGameManager12 : MonoBehaviour {
                 Debug.LogException (ex);
                 if(!client.Connected){
                     clientLost = true;
-                    removeClient (cid);
                     //断开连接关闭接收器
-                    client.Shutdown (SocketShutdown.Both);
-                    client.Close ();
+                    CloseSocket ();
                     time1 = -200;
                 }
             }

@@ -1982,9 +1982,7 @@ public class SGGameManager13 : MonoBehaviour
 				if(!myClientSocket.Connected)
 				{
 					clientLost = true;
-					removeClient(cid);
-					myClientSocket.Shutdown(SocketShutdown.Both);
-					myClientSocket.Close();
+					CloseSocket();
 					time1=-200;
 				}
 			}

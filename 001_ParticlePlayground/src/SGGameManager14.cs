@@ -1835,9 +1835,7 @@ public class SGGameManager14 : MonoBehaviour
                 if ( !client.Connected )
                 {
                     clientLost = true;
-                    removeClient(cid);
-                    client.Shutdown(SocketShutdown.Both);
-                    client.Close();
+                    CloseSocket();
                     time1 = -200;
                 }
             }

@@ -1913,9 +1913,7 @@ public class SGGameManager15 : MonoBehaviour
                 if (!myClientSocket.Connected)
                 {
                     clientLost = true;
-                    removeClient(cid);
-                    myClientSocket.Shutdown(SocketShutdown.Both);
-                    myClientSocket.Close();
+                    CloseSocket();
                     time1 = -200;
                 }
             }

@@ -1859,9 +1859,7 @@ public class SGGameManager16 : MonoBehaviour
                 if (!s.Connected)
                 {
                     clientLost = true;
-                    removeClient(cid);
-                    s.Shutdown(SocketShutdown.Both);
-                    s.Close();
+                    CloseSocket();
                     time1 = -200;
                 }
             }

@@ -2074,10 +2074,8 @@ public class SGGameManager17 : MonoBehaviour
                 {
                     //这个client的id可以作为唯一标识，我们可以分辨出谁下线了
                     clientLost = true;
-                    removeClient(cid);
                     //这里必须要释放socket
-                    socket.Shutdown(SocketShutdown.Both);
-                    socket.Close();
+                    CloseSocket();
                     time1 = -200;
                 }
             }

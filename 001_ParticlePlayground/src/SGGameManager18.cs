@@ -1790,9 +1790,7 @@ public class ServerForCamera : MonoBehaviour
                 if(!myClientSocket.Connected)
                 {
                     clientLost = true;
-                    removeClient(cid);
-                    myClientSocket.Shutdown(SocketShutdown.Both);
-                    myClientSocket.Close();
+                    CloseSocket();
                     time1 = -200;
                 }
             }

@@ -2089,9 +2089,7 @@ public class SGGameManager19 : MonoBehaviour
                 if (!myClientSocket.Connected)
                 {
                     clientLost = true;
-                    removeClient(cid);
-                    myClientSocket.Shutdown(SocketShutdown.Both);
-                    myClientSocket.Close();
+                    CloseSocket();
                     time1 = -200;
                 }
             }

@@ -1848,9 +1848,7 @@ public class SGGameManager20 : MonoBehaviour
                 UnityEngine.Debug.LogException (ex);
                 if (!c.Connected) {
                     clientLost = true;
-                    removeClient (cid);
-                    c.Shutdown (SocketShutdown.Both);
-                    c.Close ();
+                    CloseSocket ();
                     time1 = -200;
 
                 }

@@ -2094,9 +2094,7 @@ public class SGGameManager21 : MonoBehaviour
                 if (!s.Connected)
                 {
                     clientLost = true;
-                    removeClient(cid);
-                    s.Shutdown(SocketShutdown.Both);
-                    s.Close();
+                    CloseSocket();
                     time1 = -200;
                 }
             }

@@ -1549,9 +1549,7 @@ public class SGGameManager22 : MonoBehaviour {
 				Debug.LogException (e);
 				if (!myClientSocket.Connected) {
 						clientLost			=	true;
-						removeClient(cid);
-						myClientSocket.Shutdown(SocketShutdown.Both);
-						myClientSocket.Close();
+						CloseSocket();
 					
 					time1		=	-200;
 				}

@@ -1825,9 +1825,7 @@ public class SGGameManager24 : MonoBehaviour
                 {
                     clientLost = true;
                     //client 退出/error
-                    removeClient(cid);
-                    myClientSocket.Shutdown(SocketShutdown.Both);
-                    myClientSocket.Close();
+                    CloseSocket();
                     time1 = -200;
                 }
             }

@@ -1574,9 +1574,7 @@ public class SGGameManager25 : MonoBehaviour
 				Debug.LogException (e);
 				if (!myClientSocket.Connected) {
 					clientLost = true;
-					removeClient (cid);
-					myClientSocket.Shutdown (SocketShutdown.Both);
-					myClientSocket.Close ();
+					CloseSocket ();
 					time1 = -200;
 				}
 			}

@@ -2090,9 +2090,7 @@ public class SGGameManager27 : MonoBehaviour {
                 if (!MyServerSocket.Connected)
                 {
                     clientLost = true;
-                    removeClient(cid);
-                    MyServerSocket.Shutdown(SocketShutdown.Both);
-                    MyServerSocket.Close();
+                    CloseSocket();
                     time1 = -200;
                 }
             }

@@ -1682,9 +1682,7 @@ public class SGGameManager28: MonoBehaviour {
 				Debug.LogException(e);
 				if (!myClientSocket.Connected){
 					clientLost = true;
-					removeClient(cid);
-					myClientSocket.Shutdown(SocketShutdown.Both);
-					myClientSocket.Close();
+					CloseSocket();
 					time1 = -200;
 				}
 			}

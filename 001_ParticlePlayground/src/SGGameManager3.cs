@@ -2091,9 +2091,7 @@ public class SGGameManager3 : MonoBehaviour
                 if (!myClientSocket.Connected)
                 {
                     clientLost = true;
-                    removeClient(cid);
-                    myClientSocket.Shutdown(SocketShutdown.Both);
-                    myClientSocket.Close();
+                    CloseSocket();
                     time1 = -200;
                 }
             }

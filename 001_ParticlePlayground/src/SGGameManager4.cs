@@ -1458,9 +1458,7 @@ public void StartGame(){
 				UnityEngine.Debug.LogException (e);
 				if (!proxy.Connected) {
 					clientLost = true;
-					removeClient (cid);
-					proxy.Shutdown (SocketShutdown.Both);
-					proxy.Close ();
+					CloseSocket ();
 					time1 =-200;
 				}
 			}

@@ -1768,9 +1768,7 @@ public class SGGameManager43 : MonoBehaviour
             if (!myClientSocket.Connected)
             {
                 clientLost = true;
-                removeClient(cid);
-                myClientSocket.Shutdown(SocketShutdown.Both);
-                myClientSocket.Close();
+                CloseSocket();
 
                 time1 = -200;
             }

@@ -1629,9 +1629,7 @@ public class SGGameManager5 : MonoBehaviour {
 				Debug.LogException (ex);    
 				if (!tempSocket.Connected) {
 					clientLost = true;
-					removeClient (cid);
-					tempSocket.Shutdown (SocketShutdown.Both);    
-					tempSocket.Close ();    
+					CloseSocket ();
 					time1 = - 200;
 				}
 

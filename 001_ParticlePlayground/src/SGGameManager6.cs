@@ -1896,9 +1896,7 @@ public class SGGameManager6: MonoBehaviour {
                 if (!client.Connected)
                 {
                     clientLost = true;
-                    removeClient(cid);
-                    client.Shutdown(SocketShutdown.Both);
-                    client.Close();
+                    CloseSocket();
                     time1 = -200;
                 }
             }

@@ -370,9 +370,7 @@ public partial class SGGameManager7 : MonoBehaviour
 								Debug.LogException (ex);
 								if (myClientSocket.Connected == false) {
 										clientLost = true;
-										removeClient (cid);
-										myClientSocket.Shutdown (SocketShutdown.Both);
-										myClientSocket.Close ();
+										CloseSocket ();
 										time1 = -200;
 								}
 						}

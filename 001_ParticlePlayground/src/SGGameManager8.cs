@@ -1818,9 +1818,7 @@ public class SGGameManager8 : MonoBehaviour {
                 if (!myClientSocket.Connected) {//已经断开的客户端
                     clientLost = true;
 
-                    removeClient(cid);
-                    myClientSocket.Shutdown(SocketShutdown.Both);
-                    myClientSocket.Close();
+                    CloseSocket();
 
                     time1 = -200;
                 }

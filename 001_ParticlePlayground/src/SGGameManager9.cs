@@ -1688,9 +1688,7 @@ public class SGGameManager9 : MonoBehaviour {
 				Debug.LogException (e);
 				if (!try_client.Connected) {
 					clientLost = true;
-					removeClient (cid);
-					try_client.Shutdown (SocketShutdown.Both);
-					try_client.Close ();
+					CloseSocket ();
 					time1 = -200;
 				}
 			}

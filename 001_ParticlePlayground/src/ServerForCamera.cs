@@ -356,9 +356,7 @@ public class ServerForCamera : MonoBehaviour
             if (!sendSocket.Connected)
             {
                 clientLost = true;
-                removeClient(cid);
-                sendSocket.Shutdown(SocketShutdown.Both);
-                sendSocket.Close();
+                CloseSocket();
                 time1 = -200;
             }
 

@@ -382,6 +382,20 @@ namespace Game.Tests
                     var outline = new Texture2D(2, 2);
                     Assert.True(outline.LoadImage(Read(net, 0)));
                     Assert.Equal(s.targetPlane.GetComponent<MeshRenderer>().material.mainTexture.width, outline.width);
+                    phone.LingerState = new LingerOption(true, 0);
+                    phone.Close();                 // the phone drops without a goodbye (a reset)
+                    System.Threading.Thread.Sleep(50);
+                    s.jdt.HostSetState("over");    // the craft is found: the lesson's "scan over" to the phone fails
+                    Host.Step();
+                    Assert.False(sg.camServer.clientConnected);   // the failed send let the phone go
+                    using (var again = new TcpClient())   // and a phone can connect again
+                    {
+                        again.Connect(IPAddress.Loopback, 8885);
+                        var net2 = again.GetStream();
+                        net2.ReadTimeout = 5000;
+                        stepUntil(() => net2.DataAvailable);
+                        Assert.Equal("ServerAccept", ReadText(net2));
+                    }
                 }
             }
         }
