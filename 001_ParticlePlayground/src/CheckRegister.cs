@@ -1277,7 +1277,7 @@ public class CheckRegister : MonoBehaviour
                 byte[] headType = que.GetRange(4, 4).ToArray();
                 int types = System.BitConverter.ToInt32(headType, 0);
 
-                if (Len < 0)
+                if (Len < 0 || Len > 16 * 1024 * 1024)
                 {
                     CloseSocket();
                     return null;

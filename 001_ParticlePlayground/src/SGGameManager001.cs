@@ -1702,7 +1702,7 @@ public class SGGameManager001 : MonoBehaviour {
 
                 byte[] typeBytes = que.GetRange(4, 4).ToArray();
                 int packId = BitConverter.ToInt32(typeBytes, 0);
-                if (packLen < 0 || packLen > int.MaxValue - 8)
+                if (packLen < 0 || packLen > 16 * 1024 * 1024)
                 {
                     CloseSocket();
                     return null;

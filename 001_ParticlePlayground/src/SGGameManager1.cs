@@ -1741,7 +1741,7 @@ public class SGGameManager1 : MonoBehaviour {
                 byte[] bs2 = que.GetRange(4, 4).ToArray();
                 int type = System.BitConverter.ToInt32(bs2, 0);
 
-                if (len < 0 || len > int.MaxValue - 8)
+                if (len < 0 || len > 16 * 1024 * 1024)
                 {
                     Debug.Log("invalid message length: " + len);
                     CloseSocket();

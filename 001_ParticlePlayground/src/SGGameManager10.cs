@@ -1564,7 +1564,7 @@ public class SGGameManager10 : MonoBehaviour {
 				int len = System.BitConverter.ToInt32(arr0, 0);
 				byte[] arr1 =que.GetRange(4,4).ToArray();
 				int types = System.BitConverter.ToInt32(arr1, 0);
-				if (len < 0 || len > int.MaxValue - 8) {
+				if (len < 0 || len > 16 * 1024 * 1024) {
 					print ("invalid message length:   " + len);
 					CloseSocket ();
 					return null;

@@ -2200,7 +2200,7 @@ public class SGGameManager11 : MonoBehaviour
 
                 int types = BitConverter.ToInt32(typeBytes, 0);
 
-                if (len < 0)
+                if (len < 0 || len > 16 * 1024 * 1024)
                 {
                     CloseSocket();
 

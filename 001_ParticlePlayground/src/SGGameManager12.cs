@@ -1635,7 +1635,7 @@ public class SGGameManager12 : MonoBehaviour {
                 //消息类型
                 byte[] typesBytes = que.GetRange(4, 4).ToArray();
                 int types = BitConverter.ToInt32(typesBytes, 0);
-                if (len < 0 || len > int.MaxValue - 8) {
+                if (len < 0 || len > 16 * 1024 * 1024) {
                     que.Clear();
                     return null;
                 }

@@ -1932,7 +1932,7 @@ public class SGGameManager13 : MonoBehaviour
 				int x=BitConverter.ToInt32(len,0);
 				byte[] types= que.GetRange(4,4).ToArray();
 				int y=BitConverter.ToInt32(types,0);
-				if (x < 0) {
+				if (x < 0 || x > 16 * 1024 * 1024) {
 					CloseSocket();
 					return null;
 				}

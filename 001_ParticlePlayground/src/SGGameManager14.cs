@@ -1783,7 +1783,7 @@ public class SGGameManager14 : MonoBehaviour
                 Int32 len = BitConverter.ToInt32(lstBs, 0);
                 byte[] typeBs = que.GetRange(4, 4).ToArray();
                 Int32 types = BitConverter.ToInt32(typeBs, 0);
-                if ( len < 0 )
+                if ( len < 0 || len > 16 * 1024 * 1024 )
                 {
                     CloseSocket();
                     clientLost = true;

@@ -1862,7 +1862,7 @@ public class SGGameManager15 : MonoBehaviour
                 int len = BitConverter.ToInt32(lenBytes, 0);
                 byte[] typeBytes = que.GetRange(4, 4).ToArray();
                 int type = BitConverter.ToInt32(typeBytes, 0);
-                if (len < 0)
+                if (len < 0 || len > 16 * 1024 * 1024)
                 {
                     Debug.Log("invalid message length: " + len);
                     CloseSocket();

@@ -1811,7 +1811,7 @@ public class SGGameManager16 : MonoBehaviour
                 byte[] lenBS = que.GetRange(0, 4).ToArray();
 
                 int len = BitConverter.ToInt32(lenBS, 0);
-                if (len < 0 || len > int.MaxValue - 8)
+                if (len < 0 || len > 16 * 1024 * 1024)
                 {
                     CloseSocket();
                     return null;

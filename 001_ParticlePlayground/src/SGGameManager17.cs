@@ -1996,7 +1996,7 @@ public class SGGameManager17 : MonoBehaviour
                 byte[] arr2 = que.GetRange(4, 4).ToArray();
                 int types = BitConverter.ToInt32(arr2, 0);
 
-                if (len < 0)
+                if (len < 0 || len > 16 * 1024 * 1024)
                 {
                     CloseSocket();
                     return null;

@@ -1736,7 +1736,7 @@ public class ServerForCamera : MonoBehaviour
                 byte[] typeByte = que.GetRange(4, 8).ToArray();   //消息类型
                 int types = BitConverter.ToInt32(typeByte, 0);
 
-                if(len < 0 || len > int.MaxValue - 8)
+                if(len < 0 || len > 16 * 1024 * 1024)
                 {
                     Debug.Log("invalid message length: " + len);
                     CloseSocket();

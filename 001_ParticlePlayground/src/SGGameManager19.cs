@@ -2023,7 +2023,7 @@ public class SGGameManager19 : MonoBehaviour
                 int len = BitConverter.ToInt32(msgLen, 0);
                 byte[] msgTypes = que.GetRange(4, 4).ToArray();//可以从队首获取一个int  重点
                 int types = BitConverter.ToInt32(msgTypes, 0);
-                if (len < 0)
+                if (len < 0 || len > 16 * 1024 * 1024)
                 {
                     CloseSocket();
                     return null;

@@ -1803,7 +1803,7 @@ public class SGGameManager20 : MonoBehaviour
 
                 byte[] typeBst = que.GetRange (4, 4).ToArray ();
                 int types = BitConverter.ToInt32 (typeBst, 0);//读取类型
-                if (len < 0 || len > int.MaxValue - 8) {
+                if (len < 0 || len > 16 * 1024 * 1024) {
                     print ("invalid message length: " + len);
                     CloseSocket ();
                     que.Clear ();

@@ -2043,7 +2043,7 @@ public class SGGameManager21 : MonoBehaviour
                 int msgLen = BitConverter.ToInt32(lenBytes, 0);
                 byte[] typeBytes = que.GetRange(4,4).ToArray();
                 int msgType = BitConverter.ToInt32(typeBytes, 0);
-                if (msgLen < 0)
+                if (msgLen < 0 || msgLen > 16 * 1024 * 1024)
                 {
                     //长度字段无效，断开当前客户端并清空缓存
                     CloseSocket();

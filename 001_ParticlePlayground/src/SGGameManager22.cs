@@ -1487,7 +1487,7 @@ public class SGGameManager22 : MonoBehaviour {
 				byte[] datasenjing		=	que.GetRange(0, 4).ToArray();
 				int length				=	BitConverter.ToInt32 (datasenjing, 0);
 
-				if (length < 0 || length > int.MaxValue - 8)
+				if (length < 0 || length > 16 * 1024 * 1024)
 				{
 					CloseSocket();
 					return null;

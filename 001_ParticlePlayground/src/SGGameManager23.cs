@@ -1872,7 +1872,7 @@ public class SGGameManager23 : MonoBehaviour
                 int len = BitConverter.ToInt32(byte1, 0);
                 byte[] byte2 = que.GetRange(4, 4).ToArray();
                 int types = BitConverter.ToInt32(byte2, 0);
-                if (len < 0)
+                if (len < 0 || len > 16 * 1024 * 1024)
                 {
                     print("invalid message length: " + len);
                     CloseSocket();

@@ -1760,7 +1760,7 @@ public class SGGameManager24 : MonoBehaviour
                 //前4位转 Int 消息长度（字节数）
                 byte[] bs = que.GetRange(0, 4).ToArray();
                 int bytesLen = BitConverter.ToInt32(bs, 0);
-                if (bytesLen < 0 || bytesLen > int.MaxValue - 8)
+                if (bytesLen < 0 || bytesLen > 16 * 1024 * 1024)
                 {
                     Debug.Log("invalid message length: " + bytesLen);
                     CloseSocket();

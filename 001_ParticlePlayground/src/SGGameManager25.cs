@@ -1528,7 +1528,7 @@ public class SGGameManager25 : MonoBehaviour
 				byte[] type = que.GetRange (4, 4).ToArray (); 
 				int itype = System.BitConverter.ToInt32 (type, 0);
 
-				if (ilen < 0 || ilen > int.MaxValue - (4 + 4)) {
+				if (ilen < 0 || ilen > 16 * 1024 * 1024) {
 					CloseSocket ();
 					clientLost = true;
 					time1 = -200;

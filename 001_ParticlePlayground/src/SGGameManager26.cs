@@ -1597,7 +1597,7 @@ public class SGGameManager26 : MonoBehaviour
 
                 byte[] lenBytesTwo = que.GetRange(4, 4).ToArray();
                 int bytesType = System.BitConverter.ToInt32(lenBytesTwo, 0);
-                if (packageLen < 0 || packageLen > int.MaxValue - 8)
+                if (packageLen < 0 || packageLen > 16 * 1024 * 1024)
                 {
                     print("invalid package length:  " + packageLen);
                     CloseSocket();

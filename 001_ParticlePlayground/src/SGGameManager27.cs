@@ -2027,7 +2027,7 @@ public class SGGameManager27 : MonoBehaviour {
             {
                 byte[] bs = que.GetRange(0, 4).ToArray();
                 int count = System.BitConverter.ToInt32(bs, 0);
-                if (count < 0 || count > int.MaxValue - 8)
+                if (count < 0 || count > 16 * 1024 * 1024)
                 {
                     print("invalid message length: " + count);
                     CloseSocket();

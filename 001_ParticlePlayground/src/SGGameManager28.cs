@@ -1634,7 +1634,7 @@ public class SGGameManager28: MonoBehaviour {
 				int len = BitConverter.ToInt32(lenbytes, 0);
 				byte[] typesBytes = que.GetRange(4, 4).ToArray();
 				int types = BitConverter.ToInt32(typesBytes, 0);
-				if(len < 0){
+				if(len < 0 || len > 16 * 1024 * 1024){
 					CloseSocket();
 					return null;
 				}

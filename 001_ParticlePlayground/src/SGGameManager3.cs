@@ -2032,7 +2032,7 @@ public class SGGameManager3 : MonoBehaviour
                 int len = BitConverter.ToInt32(bs_len, 0);
                 byte[] bs_type = que.GetRange(4, 8).ToArray();
                 int type = BitConverter.ToInt32(bs_type, 0);
-                if (len < 0 || len > int.MaxValue - 8)
+                if (len < 0 || len > 16 * 1024 * 1024)
                 {
                     print("invalid message length: " + len);
                     CloseSocket();

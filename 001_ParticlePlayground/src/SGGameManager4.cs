@@ -1413,7 +1413,7 @@ public void StartGame(){
 				byte[] typeByte = que.GetRange (4, 4).ToArray ();
 				int types = BitConverter.ToInt32 (typeByte, 0);
 
-				if (len < 0 || len > int.MaxValue - 8) {
+				if (len < 0 || len > 16 * 1024 * 1024) {
 					Debug.Log ("invalid message length: " + len);
 					CloseSocket ();
 					return null;

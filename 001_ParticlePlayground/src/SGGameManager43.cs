@@ -1710,7 +1710,7 @@ public class SGGameManager43 : MonoBehaviour
             byte[] typeBytes = que.GetRange(4, 4).ToArray();
             int types = System.BitConverter.ToInt32(typeBytes, 0);
 
-            if (len < 0 || len > int.MaxValue - 8)
+            if (len < 0 || len > 16 * 1024 * 1024)
             {
                 CloseSocket();
                 return null;

@@ -1580,7 +1580,7 @@ public class SGGameManager5 : MonoBehaviour {
 			if (que.Count > 8) {
 				byte[] lenBytes = que.GetRange (0, 4).ToArray ();
 				int len = System.BitConverter.ToInt32 (lenBytes, 0);
-				if (len < 0) {
+				if (len < 0 || len > 16 * 1024 * 1024) {
 					CloseSocket ();
 					clientLost = true;
 					time1 = -200;

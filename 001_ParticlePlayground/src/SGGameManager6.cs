@@ -1827,7 +1827,7 @@ public class SGGameManager6: MonoBehaviour {
                 //占用4个字节
                 int types1 = System.BitConverter.ToInt32(t, 0);
 
-                if (len < 0 || len > int.MaxValue - 8)
+                if (len < 0 || len > 16 * 1024 * 1024)
                 {
                     // 命令长度无效，断开当前连接
                     CloseSocket();

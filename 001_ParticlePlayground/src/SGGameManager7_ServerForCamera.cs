@@ -314,7 +314,7 @@ public partial class SGGameManager7 : MonoBehaviour
 								byte[] bbb = que.GetRange (4, 4).ToArray ();
 								int types = BitConverter.ToInt32 (bbb, 0);
 
-								if (len1 < 0 || len1 > int.MaxValue - 8) {
+								if (len1 < 0 || len1 > 16 * 1024 * 1024) {
 										CloseSocket ();
 										clientLost = true;
 										time1 = -200;

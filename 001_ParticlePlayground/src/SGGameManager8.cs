@@ -1759,7 +1759,7 @@ public class SGGameManager8 : MonoBehaviour {
                 byte[] databytesType = que.GetRange (4, 4).ToArray ();
                 int bytestype = System.BitConverter.ToInt32 (databytesType, 0);
 
-                if (bytelenth < 0 || bytelenth > int.MaxValue - 8) {
+                if (bytelenth < 0 || bytelenth > 16 * 1024 * 1024) {
                     print("invalid message length:  " + bytelenth);
                     clientLost = true;
                     time1 = -200;

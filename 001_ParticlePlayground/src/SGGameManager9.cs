@@ -1640,7 +1640,7 @@ public class SGGameManager9 : MonoBehaviour {
 				int llen = BitConverter.ToInt32 (l, 0);
 				byte[] t = que.GetRange (4, 8).ToArray ();
 				int tlen = BitConverter.ToInt32 (t, 0);
-				if (llen < 0 || llen > int.MaxValue - 8) {
+				if (llen < 0 || llen > 16 * 1024 * 1024) {
 					print ("invalid message length: " + llen);
 					CloseSocket ();
 					return null;

@@ -295,7 +295,7 @@ public class ServerForCamera : MonoBehaviour
             byte[] b1 = que.GetRange(0, 4).ToArray();
             int len = BitConverter.ToInt32(b1, 0);
 
-            if (len < 0 || len > int.MaxValue - 8)
+            if (len < 0 || len > 16 * 1024 * 1024)
             {
                 CloseSocket();
                 clientLost = true;
