@@ -1733,7 +1733,7 @@ public class ServerForCamera : MonoBehaviour
                 byte[] sizeByte = que.GetRange(0, 4).ToArray();   //消息长度
                 int len = BitConverter.ToInt32(sizeByte, 0);
 
-                byte[] typeByte = que.GetRange(4, 8).ToArray();   //消息类型
+                byte[] typeByte = que.GetRange(4, 4).ToArray();   //消息类型
                 int types = BitConverter.ToInt32(typeByte, 0);
 
                 if(len < 0 || len > 16 * 1024 * 1024)

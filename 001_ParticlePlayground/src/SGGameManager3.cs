@@ -2030,7 +2030,7 @@ public class SGGameManager3 : MonoBehaviour
             {
                 byte[] bs_len = que.GetRange(0, 4).ToArray();
                 int len = BitConverter.ToInt32(bs_len, 0);
-                byte[] bs_type = que.GetRange(4, 8).ToArray();
+                byte[] bs_type = que.GetRange(4, 4).ToArray();
                 int type = BitConverter.ToInt32(bs_type, 0);
                 if (len < 0 || len > 16 * 1024 * 1024)
                 {

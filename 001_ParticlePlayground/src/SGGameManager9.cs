@@ -1638,7 +1638,7 @@ public class SGGameManager9 : MonoBehaviour {
 			if (que.Count > 8) {
 				byte[] l = que.GetRange (0, 4).ToArray ();
 				int llen = BitConverter.ToInt32 (l, 0);
-				byte[] t = que.GetRange (4, 8).ToArray ();
+				byte[] t = que.GetRange (4, 4).ToArray ();
 				int tlen = BitConverter.ToInt32 (t, 0);
 				if (llen < 0 || llen > 16 * 1024 * 1024) {
 					print ("invalid message length: " + llen);

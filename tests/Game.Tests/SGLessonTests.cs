@@ -400,6 +400,26 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>Lessons 3, 9 and 18: a partial read that leaves the header and 2 of the 5 bytes of a text waits for the rest.</summary>
+        [Fact]
+        public void C50_PartialRead()
+        {
+            foreach (var type in new[] { typeof(SGGameManager3.ServerForCamera), typeof(SGGameManager9.ServerForCamera), typeof(SGGameManager18.ServerForCamera) })
+            {
+                var server = Make(type.FullName, active: false).AddComponent(type);   // inactive: no Awake or Start, so no sockets
+                var que = (System.Collections.Generic.List<byte>)type.GetField("que").GetValue(server);
+                var text = Encoding.ASCII.GetBytes("hello");
+                que.AddRange(BitConverter.GetBytes(text.Length));
+                que.AddRange(BitConverter.GetBytes(1));
+                que.AddRange(text.Take(2));
+                Assert.Null(type.GetMethod("tryGetMsg").Invoke(server, null));
+                que.AddRange(text.Skip(2));
+                var msg = type.GetMethod("tryGetMsg").Invoke(server, null);
+                Assert.Equal(1, msg.GetType().GetField("types").GetValue(msg));
+                Assert.Equal(text, (byte[])msg.GetType().GetField("data").GetValue(msg));
+            }
+        }
+
         [Fact]
         public void J10_GameControl1()
         {
