@@ -1207,7 +1207,7 @@ public class SGGameManager27 : MonoBehaviour {
                 return;
             }
 
-            if (Input.GetKeyUp(KeyCode.JoystickButton0) || Input.GetKeyUp((KeyCode)10) || Input.GetKeyUp(KeyCode.A) || Input.GetKeyUp(KeyCode.L) && (transform.localPosition.y < 0.075f && b))
+            if ((Input.GetKeyUp(KeyCode.JoystickButton0) || Input.GetKeyUp((KeyCode)10) || Input.GetKeyUp(KeyCode.A) || Input.GetKeyUp(KeyCode.L)) && (transform.localPosition.y < 0.075f && b))
             {
 
                 gameObject.GetComponent<Animator>().SetTrigger("fly");

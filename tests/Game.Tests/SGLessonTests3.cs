@@ -126,6 +126,11 @@ namespace Game.Tests
             Prefab("yw_x2");
             var s = new SGScene(27, typeof(SGGameManager27));
             s.FindCraft(Red, "yidong");
+            // While the voice prompt plays (no gravity yet) OK does not make the parrot fly.
+            float y = s.Model.transform.localPosition.y;
+            Host.Tap((KeyCode)10);
+            Assert.False(s.Model.GetComponent<Rigidbody>().useGravity);
+            Assert.Equal(y, s.Model.transform.localPosition.y);
             bool pressed = false;
             float flewAt = -1f;
             s.PlayUntilScored(() =>
