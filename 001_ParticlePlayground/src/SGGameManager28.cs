@@ -270,7 +270,6 @@ public class SGGameManager28: MonoBehaviour {
 		modelAnimationContorl();
 
 		rgbMat.release ();
-		targetMat.release ();
 	}
 
 	void initServerCamera(){
@@ -349,7 +348,6 @@ public class SGGameManager28: MonoBehaviour {
 		Imgproc.resize (targetMat, targetMat, new Size (160, 90));
 
 		targetRgbaMat.release ();
-		newObjFindMat.release ();
 
 	}
 

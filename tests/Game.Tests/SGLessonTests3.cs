@@ -100,6 +100,13 @@ namespace Game.Tests
             Prefab("fengc_x1");
             Prefab("fengc_x2");
             var s = new SGScene(28, typeof(SGGameManager28));
+            // A craft held on the paper beside the outline's window is not found.
+            var beside = Frame(White);
+            for (int i = 0; i < beside.Length; i++) if (i % 320 >= 16 && i % 320 < 36 && Mathf.Abs(i / 320 - 120) < 10) beside[i] = Yellow;
+            Host.SetWebCamFrame(beside, 320, 240);
+            Host.Run(3f);
+            Assert.False(s.loadingImg.activeSelf);
+            Assert.False(s.jdt.GetBool("found"));
             s.FindCraft(Yellow, "yidong");
             var mill = s.Model.transform;
             mill.localPosition = new Vector3(0, -0.123f, 0.8f); // gravity has set it down on the ground
