@@ -168,6 +168,7 @@ public class SGGameManager24 : MonoBehaviour
                 Mat frame = new Mat(this.camServer.texture.height, this.camServer.texture.width, CvType.CV_8UC4);
                 Utils.texture2DToMat(camServer.texture, frame);
                 frame.copyTo(rgbMat);
+                frame.release();
                 if (cameraLostImg.activeSelf)
                 {
                     cameraLostImg.SetActive(false);
@@ -1131,8 +1132,9 @@ public class SGGameManager24 : MonoBehaviour
 
                 transform.Translate(Time.deltaTime * speed/4f , Time.deltaTime / 5, 0);
             }
-            if (transform.localPosition.y > 0.04f && Vector3.Distance(transform.localPosition, SGGameManager24.Instance.model.transform.localPosition) < 0.05f)
+            if (!stop && transform.localPosition.y > 0.04f && Vector3.Distance(transform.localPosition, SGGameManager24.Instance.model.transform.localPosition) < 0.05f)
             {
+                stop = true;
 
                 SGGameManager24.Instance.model.GetComponent<Animator>().SetTrigger("jieqiu");
                 ScoreMananger.Instance.addPoint();

@@ -260,6 +260,8 @@ namespace Game.Tests
                 return dx * leftGoes > 0 ? KeyCode.LeftArrow : KeyCode.RightArrow;
             });
             Assert.True(moves > 0);
+            Host.Run(0.3f);                // the ball the keeper holds scores once, not on each physics step
+            Assert.Equal("1", s.Points);
             s.Quit();
         }
 
