@@ -155,6 +155,7 @@ public class SGGameManager9 : MonoBehaviour {
                 Mat recMat = new Mat(camServer.texture.height, camServer.texture.width, CvType.CV_8UC4);
                 Utils.texture2DToMat(camServer.texture, recMat);
                 recMat.copyTo(rgbMat);
+                recMat.release();
                 if (cameraLostImg.activeSelf) {
                     cameraLostImg.SetActive(false);
                     mainCamera.GetComponent<Camera>().orthographicSize = 180;
@@ -1255,7 +1256,7 @@ public class SGGameManager9 : MonoBehaviour {
 
         public void showStar() {
             print("point: " + point);
-            if (point == 0) {
+            if (point <= 0) {
                 StartCoroutine(SetStar(0));
             } else if (point > 0 && point < 10) {
                 StartCoroutine(SetStar(1));
