@@ -189,6 +189,7 @@ public class SGGameManager3 : MonoBehaviour
                 Utils.texture2DToMat(camServer.texture, mat);
 
                 mat.copyTo(rgbMat);
+                mat.release();
 
                 if (cameraLostImg.activeSelf)
                 {
@@ -1125,7 +1126,8 @@ public class SGGameManager3 : MonoBehaviour
             Screen.sleepTimeout = SleepTimeout.NeverSleep;
             rgbaMat = new Mat();
             quadQTMat = Quad.GetComponent<WebCamTextureToMatSample>();
-            faceTexture = new Texture2D(quadQTMat.rgbaMat.width(), quadQTMat.rgbaMat.height(), TextureFormat.RGBA32, false);
+            if (quadQTMat != null)
+                faceTexture = new Texture2D(quadQTMat.rgbaMat.width(), quadQTMat.rgbaMat.height(), TextureFormat.RGBA32, false);
 
 
             InitGameModel();

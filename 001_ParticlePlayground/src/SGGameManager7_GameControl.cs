@@ -82,7 +82,8 @@ public partial class SGGameManager7 : MonoBehaviour
 
 						quadQTMat = Quad.GetComponent<WebCamTextureToMatSample> ();
 			
-						faceTexture = new Texture2D (quadQTMat.rgbaMat.width (), quadQTMat.rgbaMat.height (), TextureFormat.RGBA32, false);
+						if (quadQTMat != null)
+								faceTexture = new Texture2D (quadQTMat.rgbaMat.width (), quadQTMat.rgbaMat.height (), TextureFormat.RGBA32, false);
 
 						rgTime = 0;
 

@@ -90,6 +90,20 @@ namespace Game.Tests
             s.Quit();
         }
 
+        /// <summary>With the phone as the camera (no TV camera), the game starts though no webcam component is on the Quad.</summary>
+        [Fact]
+        public void C03_PhoneCameraGame()
+        {
+            Prefab("zy_0929");
+            Prefab("zy_x1");
+            var s = new SGScene(3, typeof(SGGameManager3));
+            Host.Run(2f);
+            Assert.True(s.cameraLostImg.activeSelf);
+            s.manager.AddComponent<SGGameManager3.GameControl>();   // as Update adds it once the model swims
+            Host.Run(0.5f);
+            Assert.True(s.UI("timeSlider").activeInHierarchy);
+        }
+
         [Fact]
         public void C04_Thieves()
         {
@@ -201,6 +215,12 @@ namespace Game.Tests
             Host.Release(key);
             for (int i = 0; i < 400 && !number.is_chufa; i++) Host.Step();
             Assert.Equal("1", s.Points);
+            var score = SGGameManager9.ScoreMananger.Instance;   // two wrong numbers leave the score below zero: no star
+            score.subPoint();
+            score.subPoint();
+            score.showStar();
+            Host.Run(1.5f);
+            Assert.False(s.UI("star0").activeSelf);
             s.Quit();
         }
 
