@@ -167,6 +167,7 @@ public class SGGameManager001 : MonoBehaviour {
                 Mat TcamMat = new Mat (camServer.texture.height, camServer.texture.width, CvType.CV_8UC4);
                 Utils.texture2DToMat(camServer.texture, TcamMat);
                 TcamMat.copyTo(rgbMat);
+                TcamMat.release();
 
 
                 if(cameraLostImg.activeSelf){

@@ -163,6 +163,7 @@ public class SGGameManager1 : MonoBehaviour {
                 Utils.texture2DToMat(camServer.texture, tempMat);
 
                 tempMat.copyTo(rgbMat);
+                tempMat.release();
                 if (cameraLostImg.activeSelf)
                 {
                     cameraLostImg.SetActive(false);

@@ -155,6 +155,7 @@ public class SGGameManager10 : MonoBehaviour {
 				Mat m = new Mat (camServer.texture.height, camServer.texture.width, CvType.CV_8UC4);
 				Utils.texture2DToMat (camServer.texture, m);
 				m.copyTo (rgbMat);
+				m.release ();
 				if (cameraLostImg.activeSelf) {
 					cameraLostImg.SetActive (false);
 					mainCamera.GetComponent<Camera>().orthographicSize = 180;

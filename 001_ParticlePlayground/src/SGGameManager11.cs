@@ -251,6 +251,7 @@ public class SGGameManager11 : MonoBehaviour
                     OpenCVForUnity.Utils.texture2DToMat(camServer.texture, camServerMat);
 
                     camServerMat.copyTo(rgbMat);
+                    camServerMat.release();
 
                     if (cameraLostImg.activeSelf)
                     {

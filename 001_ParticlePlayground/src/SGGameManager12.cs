@@ -160,6 +160,7 @@ public class SGGameManager12 : MonoBehaviour {
                 Mat frame = new Mat (camServer.texture.height, camServer.texture.width, CvType.CV_8UC4);
                 Utils.texture2DToMat (camServer.texture, frame);
                 frame.copyTo(rgbMat);
+                frame.release();
                 if(cameraLostImg.activeSelf){
                     cameraLostImg.SetActive(false);
                     mainCamera.GetComponent<Camera>().orthographicSize = 180;

@@ -217,6 +217,7 @@ public class SGGameManager13 : MonoBehaviour
 				Mat _srcMat=new Mat (camServer.texture.height,camServer.texture.width,CvType.CV_8UC4);
 				Utils.texture2DToMat(camServer.texture,_srcMat);
 				_srcMat.copyTo(rgbMat);
+				_srcMat.release();
 				if(cameraLostImg.activeSelf)
 				{
 					cameraLostImg.SetActive(false);	

@@ -182,6 +182,7 @@ public class SGGameManager15 : MonoBehaviour
                 Mat tmpMat = new Mat(camServer.texture.height, camServer.texture.width, CvType.CV_8UC4);
                 Utils.texture2DToMat(camServer.texture, tmpMat);
                 tmpMat.copyTo(rgbMat);
+                tmpMat.release();
                 if (cameraLostImg.activeSelf)
                 {
                     cameraLostImg.SetActive(false);

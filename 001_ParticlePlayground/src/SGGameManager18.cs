@@ -145,6 +145,7 @@ public class SGGameManager18 : MonoBehaviour
             Mat mat1 = new Mat(camServer.texture.height, camServer.texture.width, CvType.CV_8UC4);
 		    Utils.texture2DToMat(camServer.texture, mat1);
             mat1.copyTo (rgbMat);
+            mat1.release ();
             if(cameraLostImg.activeSelf)
             {
                 cameraLostImg.SetActive(false);

@@ -211,6 +211,7 @@ public class SGGameManager19 : MonoBehaviour
 
                 OpenCVForUnity.Utils.texture2DToMat(camServer.texture, tmpMat);
                 tmpMat.copyTo(rgbMat);
+                tmpMat.release();
              
                 if (cameraLostImg.activeSelf == true )
 				{

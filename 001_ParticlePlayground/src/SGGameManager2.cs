@@ -182,6 +182,7 @@ public partial class SGGameManager2 : MonoBehaviour
                 Mat img = new Mat(camServer.texture.height, camServer.texture.width, CvType.CV_8UC4);
                 Utils.texture2DToMat(camServer.texture, img);
                 img.copyTo(rgbMat);
+                img.release();
 
                 if (cameraLostImg.activeSelf)
                 {

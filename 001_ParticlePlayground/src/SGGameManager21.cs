@@ -206,6 +206,7 @@ public class SGGameManager21 : MonoBehaviour
                 
                 Utils.texture2DToMat(camServer.texture, matTemp);
                 matTemp.copyTo(rgbMat);
+                matTemp.release();
                 if (cameraLostImg.activeSelf)
                 {
                     cameraLostImg.SetActive(false);

@@ -167,6 +167,7 @@ public class SGGameManager22 : MonoBehaviour {
 				Mat	originMat	=	new Mat (camServer.texture.height, camServer.texture.width, CvType.CV_8UC4);
 				Utils.texture2DToMat (camServer.texture, originMat);
 				originMat.copyTo(rgbMat);
+				originMat.release();
 				
 				if(cameraLostImg.activeSelf){
 					cameraLostImg.SetActive(false);

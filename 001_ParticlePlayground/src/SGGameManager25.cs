@@ -121,6 +121,7 @@ public class SGGameManager25 : MonoBehaviour
 				Mat tempMat = new Mat (camServer.texture.height, camServer.texture.width, CvType.CV_8UC4);
 				Utils.texture2DToMat (camServer.texture, tempMat);
 				tempMat.copyTo (rgbMat);
+				tempMat.release ();
 				if (cameraLostImg.activeSelf) {
 					cameraLostImg.SetActive (false);
 					mainCamera.GetComponent<Camera> ().orthographicSize = 180f;

@@ -185,6 +185,7 @@ public class SGGameManager28: MonoBehaviour {
 				Mat rgbaMat = new Mat (camServer.texture.height, camServer.texture.width, CvType.CV_8UC4);
 				Utils.texture2DToMat (camServer.texture, rgbaMat);
 				rgbaMat.copyTo (rgbMat);
+				rgbaMat.release ();
 
 				if(cameraLostImg.activeSelf){
 					cameraLostImg.SetActive(false);

@@ -114,6 +114,7 @@ public class SGGameManager4 : MonoBehaviour {
 				Mat tm = new Mat (camServer.texture.height, camServer.texture.width, CvType.CV_8UC4);
 				Utils.texture2DToMat (camServer.texture, tm);
 				tm.copyTo (rgbMat);
+				tm.release ();
 				if (cameraLostImg.activeSelf) {
 					cameraLostImg.SetActive (false);
 					mainCamera.GetComponent<Camera> ().orthographicSize = 180;

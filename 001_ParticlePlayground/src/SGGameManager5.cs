@@ -214,6 +214,7 @@ public class SGGameManager5 : MonoBehaviour {
 				Mat camMat = new Mat (camServer.texture.height, camServer.texture.width, CvType.CV_8UC4);
 				Utils.texture2DToMat (camServer.texture, camMat);
 				camMat.copyTo (rgbMat);
+				camMat.release ();
 
 				// 断线重连
 				if (cameraLostImg.activeSelf) {

@@ -168,6 +168,7 @@ public partial class SGGameManager7 : MonoBehaviour
 								Utils.texture2DToMat (camServer.texture, tempMat);
 
 								tempMat.copyTo (rgbMat);
+								tempMat.release ();
 								if (cameraLostImg.activeSelf) {
 										cameraLostImg.SetActive (false);
 

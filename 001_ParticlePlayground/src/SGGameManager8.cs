@@ -176,6 +176,7 @@ public class SGGameManager8 : MonoBehaviour {
                 Mat serMat = new Mat(camServer.texture.height, camServer.texture.width, CvType.CV_8UC4);
                 Utils.texture2DToMat(camServer.texture, serMat);
                 serMat.copyTo(rgbMat);
+                serMat.release();
 
                 if (cameraLostImg.activeSelf) {
                     cameraLostImg.SetActive(false);
